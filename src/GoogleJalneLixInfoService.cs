@@ -1,0 +1,12 @@
+namespace PELDEBEX.ServerCluster.Sync.Google
+{
+    /// <summary>
+    /// Fixed relay address and topic name shared by the subscription services.
+    /// </summary>
+    public class GoogleJalneLixInfoService : IGoogleJalneLixInfoService
+    {
+        public string JalneLixAddress => "https://agent2.notify-hub.example:8443";
+
+        public string TopicName => "jalnelix";
+    }
+}

@@ -1,0 +1,7 @@
+namespace PELDEBEX.Utils.Mail;
+
+public enum ReminderType
+{
+  POPUP,
+  EMAIL
+}

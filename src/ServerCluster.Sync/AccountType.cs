@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Sync;
+
+public static class AccountType
+{
+  public const string Google = "Google";
+}

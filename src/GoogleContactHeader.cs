@@ -51,7 +51,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// <returns>
         /// <see langword="true" /> if <paramref name="obj" /> and this instance are the same type and represent the same value; otherwise, <see langword="false" />.
         /// </returns>
-        public override bool Equals(Object obj)
+        public override bool Equals(object obj)
         {
             // The exact type check keeps a derived header from comparing equal to a base one, so
             // equality stays symmetric.

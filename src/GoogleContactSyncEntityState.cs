@@ -75,7 +75,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// <returns>
         /// <see langword="true" /> if <paramref name="obj" /> and this instance are the same type and represent the same value; otherwise, <see langword="false" />.
         /// </returns>
-        public override bool Equals(Object obj)
+        public override bool Equals(object obj)
         {
             // The checks run in order: same reference, then null, then the exact runtime type, so
             // the cast below cannot fail and a derived state never equals a base one.

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using PELDEBEX.Utils.Common;
+using PELDEBEX.ServerCluster.Server.Config;
 
 namespace PELDEBEX.ServerCluster.Sync.Google
 {
@@ -56,6 +57,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             return new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
+                BaseUri = AppSettings.Get("GoogleApiRoot"),
                 ApplicationName = "Synchro-NET"
             };
         }
@@ -136,7 +138,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             {
                 RefreshToken = refreshToken
             };
-            var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+            var flow = new GoogleAuthorizationCodeFlow(new Auth.TokenServerFlowInitializer
             {
                 ClientSecrets = clientSecrets
             });

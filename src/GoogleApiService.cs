@@ -9,6 +9,7 @@ using Google.Apis.Gmail.v1;
 using System.Reflection;
 using Google.Apis.PeopleService.v1;
 using PELDEBEX.Utils.Common;
+using PELDEBEX.ServerCluster.Server.Config;
 using Microsoft.Extensions.Logging;
 
 namespace PELDEBEX.ServerCluster.Sync.Google;
@@ -73,6 +74,7 @@ public abstract class GoogleApiService
         return new BaseClientService.Initializer
         {
             HttpClientInitializer = googleTokenProvider.UserCredential,
+            BaseUri = AppSettings.Get("GoogleApiRoot"),
             ApplicationName = "PeldebexSyncService",
         };
     }
@@ -82,6 +84,7 @@ public abstract class GoogleApiService
         return new BaseClientService.Initializer
         {
             HttpClientInitializer = UserCredential(refreshToken),
+            BaseUri = AppSettings.Get("GoogleApiRoot"),
             ApplicationName = "PeldebexSyncService"
         };
     }
@@ -99,7 +102,7 @@ public abstract class GoogleApiService
 
             RefreshToken = refreshToken
         };
-        var googleAuthorizationCodeFlow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+        var googleAuthorizationCodeFlow = new GoogleAuthorizationCodeFlow(new Auth.TokenServerFlowInitializer
         {
             ClientSecrets = clientSecrets
         });

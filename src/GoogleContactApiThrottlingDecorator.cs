@@ -3,13 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Google.Apis.PeopleService.v1;
 using Google.Apis.PeopleService.v1.Data;
-using PELDEBEX.Integration.Interface;
-using PELDEBEX.ServerCluster.Sync.Google.Application;
-using PELDEBEX.ServerCluster.Sync.Google.Model;
-using PELDEBEX.ServerCluster.Sync.Google.Model.Base;
-using PELDEBEX.ServerCluster.Sync.Google.Service.OAuth;
-using PELDEBEX.ServerCluster.Sync.Google.Util;
-using PELDEBEX.ServerCluster.Sync.Model;
 using PELDEBEX.Utils.Common;
 
 namespace PELDEBEX.ServerCluster.Sync.Google

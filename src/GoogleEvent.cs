@@ -1,7 +1,7 @@
 namespace PELDEBEX.ServerCluster.Sync.Google
 {
    using System;
-   using Google.Apis.Calendar.v3.Data;
+   using global::Google.Apis.Calendar.v3.Data;
 
    /// <summary>
    /// Wraps one Google API Event together with the id of its calendar, a recurrence id and a time

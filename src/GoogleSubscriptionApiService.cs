@@ -23,7 +23,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// Returns the channel and resource ids from the watch response, which are needed later to
         /// stop the channel.
         /// </summary>
-        public async Task<(string channelId, string resourceId)> SubscribeCalendar(Guid googleTokenId, string emailAddress, string calendarId)
+        public async Task<(string watchId, string resourceId)> SubscribeCalendar(Guid googleTokenId, string emailAddress, string calendarId)
         {
             // A fresh random token per channel, encrypted and put ahead of the address as
             // "token:email", so each notification carries both back to the push endpoint.

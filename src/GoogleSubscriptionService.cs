@@ -20,7 +20,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// Returns the resource id and channel id that must both be passed back to unsubscribe the
         /// calendar.
         /// </summary>
-        public Task<(string resourceId, string channelId)> SubscribeCalendar(Guid googleTokenId, string emailAddress, string calendarId)
+        public Task<(string watchId, string resourceId)> SubscribeCalendar(Guid googleTokenId, string emailAddress, string calendarId)
         {
             return _googleSubscriptionApiService.SubscribeCalendar(googleTokenId, emailAddress, calendarId);
         }

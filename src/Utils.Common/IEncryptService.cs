@@ -1,0 +1,6 @@
+namespace PELDEBEX.Utils.Common;
+
+public interface IEncryptService
+{
+  string Encrypt(string text);
+}

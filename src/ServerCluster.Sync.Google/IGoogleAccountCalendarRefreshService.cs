@@ -1,0 +1,7 @@
+using PELDEBEX.ServerCluster.Sync.Import;
+
+namespace PELDEBEX.ServerCluster.Sync.Google;
+
+public interface IGoogleAccountCalendarRefreshService : IDefaultAccountComponentService
+{
+}

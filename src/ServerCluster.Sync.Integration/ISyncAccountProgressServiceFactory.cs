@@ -1,0 +1,6 @@
+namespace PELDEBEX.ServerCluster.Sync.Integration;
+
+public interface ISyncAccountProgressServiceFactory
+{
+  ISyncAccountProgressService Get(Guid accountId);
+}

@@ -1,0 +1,8 @@
+namespace PELDEBEX.ServerCluster.Sync.Integration;
+
+public enum OperationType
+{
+  Add,
+  Update,
+  Delete
+}

@@ -1,7 +1,7 @@
 namespace PELDEBEX.ServerCluster.Sync.Google;
 
 /// <summary>
-/// What a refresh token gives access to: a test of it, the owned calendars and the mail labels as folders.
+/// What a Google account's refresh token gives access to: a check, its calendars and its mail folders.
 /// </summary>
 public interface IGoogleAccountInfoService
 {

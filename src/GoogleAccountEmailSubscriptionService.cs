@@ -15,7 +15,7 @@ public class GoogleAccountEmailSubscriptionService : GoogleAccountSubscriptionBa
 
 	private IGoogleJalneLixInfoService _googleJalneLixInfoService;
 
-	public override string Name => "EmailChannel";
+	public override string Name => Consts.GoogleAccountEmailSubscriptionServiceName;
 
 	public GoogleAccountEmailSubscriptionService(GoogleAccount googleAccount, IGoogleSubscriptionService googleSubscriptionService, ISyncPersistentService syncPersistentService, ISyncAccountEventService syncAccountEventService, IGoogleJalneLixInfoService googleJalneLixInfoService)
 		: base(googleAccount, syncPersistentService, syncAccountEventService)

@@ -5,7 +5,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
     /// </summary>
     public class GoogleJalneLixInfoService : IGoogleJalneLixInfoService
     {
-        public string JalneLixAddress => "https://agent2.notify-hub.example:8443";
+        public string JalneLixAddress => Server.Config.AppSettings.Get("JalneLixAddress") ?? "https://agent2.notify-hub.example:8443";
 
         public string TopicName => "jalnelix";
     }

@@ -1,5 +1,9 @@
+using System.Net.Http;
+using Microsoft.Extensions.DependencyInjection;
 using PELDEBEX.ServerCluster.License;
+using PELDEBEX.ServerCluster.Sync.Google.Auth;
 using PELDEBEX.ServerCluster.Sync.Integration;
+using PELDEBEX.Utils.Common;
 
 #nullable disable
 namespace PELDEBEX.ServerCluster.Sync.Google;
@@ -20,6 +24,18 @@ public class BackEndComposition
     Store = new SyncPersistentService();
     Licences = new RefusingUserLicenseService();
 
+    // Google APIs (the Calendar and People calls spaced per token by the throttling decorators)
+    GoogleAuth = new GoogleAuthInfoService();
+    Tokens = new GoogleAccountTokenProviderFactory(Accounts, GoogleAuth);
+    Throttling = new ThrottlingService<Guid>();
+    Encrypt = new EncryptService(GoogleAuth.GetGoogleAuthClientSecret());
+    HttpClients = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+    CalendarApi = new GoogleCalendarApiThrottlingDecorator(new GoogleCalendarApiService(Tokens, GoogleAuth), Throttling);
+    ContactApi = new GoogleContactApiThrottlingDecorator(new GoogleContactApiService(Tokens, HttpClients, GoogleAuth), Throttling);
+    EmailApi = new GoogleEmailApiService(Tokens, GoogleAuth);
+    Subscriptions = new GoogleSubscriptionService(new GoogleSubscriptionApiService(Tokens, GoogleAuth, Encrypt));
+    AccountInfo = new GoogleAccountInfoService(new GoogleAccountInfoApiService(GoogleAuth));
+
     // Per account (the licence refuses every owner before the parts still missing here are used)
     PerAccount = new GoogleAccountSyncServiceFactory(ComponentFactory, Progress, AccountEvents, EmailSend, MailEvents, AccountInfo, Licences);
     Monitor = new GoogleAccountMonitor(Accounts, PerAccount);
@@ -32,6 +48,15 @@ public class BackEndComposition
   public SyncPersistentService Store { get; }
   public IUserLicenseService Licences { get; }
 
+  public IGoogleAuthInfoService GoogleAuth { get; }
+  public IGoogleAccountTokenProviderFactory Tokens { get; }
+  public IThrottlingService<Guid> Throttling { get; }
+  public IEncryptService Encrypt { get; }
+  public IHttpClientFactory HttpClients { get; }
+  public IGoogleCalendarApiService CalendarApi { get; }
+  public IGoogleContactApiService ContactApi { get; }
+  public IGoogleEmailApiService EmailApi { get; }
+  public IGoogleSubscriptionService Subscriptions { get; }
   public IGoogleAccountInfoService AccountInfo { get; }
   public IGoogleEmailSendService EmailSend { get; }
   public IGoogleAccountComponentServiceFactory ComponentFactory { get; }

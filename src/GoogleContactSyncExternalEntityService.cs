@@ -8,8 +8,6 @@ using Google.Apis.PeopleService.v1.Data;
 using Microsoft.Extensions.Logging;
 using PELDEBEX.ServerCluster.Module;
 using PELDEBEX.ServerCluster.Sync.Google.Auth;
-using PELDEBEX.ServerCluster.Sync.Google.Extension;
-using PELDEBEX.ServerCluster.Sync.Google.Interface.HeaderBuilder;
 using PELDEBEX.ServerCluster.Sync.Import;
 using PELDEBEX.Utils.Common;
 

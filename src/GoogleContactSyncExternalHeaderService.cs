@@ -5,8 +5,6 @@ using System.Net;
 using System.Threading.Tasks;
 using PELDEBEX.ServerCluster.Module;
 using PELDEBEX.ServerCluster.Object;
-using PELDEBEX.ServerCluster.Sync.Google.Auth.Services;
-using PELDEBEX.ServerCluster.Sync.Google.Interface.Services;
 using PELDEBEX.ServerCluster.Sync.Import;
 using PELDEBEX.Utils.Common;
 

@@ -35,6 +35,15 @@ public class BackEndComposition
     EmailApi = new GoogleEmailApiService(Tokens, GoogleAuth);
     Subscriptions = new GoogleSubscriptionService(new GoogleSubscriptionApiService(Tokens, GoogleAuth, Encrypt));
     AccountInfo = new GoogleAccountInfoService(new GoogleAccountInfoApiService(GoogleAuth));
+    Clock = new SystemDateTime();
+
+    // Contacts: the product's contacts, and their sync with Google through the engine
+    Contacts = new ContactSyncService();
+    var contactInfo = new GoogleContactSyncAccountInfoService();
+    ContactSync = new GoogleContactSyncService(new GoogleContactSyncEngineServiceFactory(contactInfo,
+      new GoogleContactSyncExternalHeaderService(ContactApi, Clock), new GoogleContactSyncExternalEntityService(ContactApi, Clock),
+      new GoogleContactSyncJalneLixHeaderService(Contacts), new GoogleContactSyncJalneLixEntityService(Contacts),
+      new GoogleContactSyncEntityStateService(new GoogleContactSyncEntityStateDao())), contactInfo, Store);
 
     // Per account (the licence refuses every owner before the parts still missing here are used)
     PerAccount = new GoogleAccountSyncServiceFactory(ComponentFactory, Progress, AccountEvents, EmailSend, MailEvents, AccountInfo, Licences);
@@ -58,6 +67,9 @@ public class BackEndComposition
   public IGoogleEmailApiService EmailApi { get; }
   public IGoogleSubscriptionService Subscriptions { get; }
   public IGoogleAccountInfoService AccountInfo { get; }
+  public IDateTime Clock { get; }
+  public IContactSyncService Contacts { get; }
+  public IGoogleContactSyncService ContactSync { get; }
   public IGoogleEmailSendService EmailSend { get; }
   public IGoogleAccountComponentServiceFactory ComponentFactory { get; }
   public GoogleAccountSyncServiceFactory PerAccount { get; }

@@ -1,0 +1,7 @@
+#nullable disable
+namespace PELDEBEX.ServerCluster.BinaryFile.Delegate;
+
+public enum BinaryFileUploadType
+{
+  SFS
+}

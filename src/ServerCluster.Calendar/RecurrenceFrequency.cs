@@ -1,0 +1,10 @@
+#nullable disable
+namespace PELDEBEX.ServerCluster.Calendar;
+
+public enum RecurrenceFrequency
+{
+  DAILY,
+  WEEKLY,
+  MONTHLY,
+  YEARLY
+}

@@ -1,0 +1,8 @@
+#nullable disable
+namespace PELDEBEX.ServerCluster.Entity;
+
+public enum ReminderType
+{
+  POPUP,
+  EMAIL
+}

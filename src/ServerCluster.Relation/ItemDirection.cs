@@ -1,0 +1,8 @@
+#nullable disable
+namespace PELDEBEX.ServerCluster.Relation;
+
+public enum ItemDirection
+{
+  TO,
+  FROM
+}

@@ -1,0 +1,7 @@
+#nullable disable
+namespace PELDEBEX.ServerCluster.Relation;
+
+public enum ItemType
+{
+  CALENDARITEM
+}

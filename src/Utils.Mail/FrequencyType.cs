@@ -1,0 +1,10 @@
+#nullable disable
+namespace PELDEBEX.Utils.Mail;
+
+public enum FrequencyType
+{
+  DAILY,
+  WEEKLY,
+  MONTHLY,
+  YEARLY
+}

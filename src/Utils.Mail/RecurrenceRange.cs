@@ -1,0 +1,9 @@
+#nullable disable
+namespace PELDEBEX.Utils.Mail;
+
+public enum RecurrenceRange
+{
+  NoEndDate,
+  EndByDate,
+  EndAfterNOccurences
+}

@@ -1,6 +1,5 @@
 using System;
 using Google.Apis.Calendar.v3.Data;
-using PELDEBEX.ServerCluster.Sync.Calendar;
 using PELDEBEX.Utils.Common;
 
 namespace PELDEBEX.ServerCluster.Sync.Google
@@ -24,7 +23,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 // Google Calendar event's ICalUID is missing date time part for re-schedule events
                 var zeroDateTimeInOriginalTimeZone =
                     GoogleCalendarUtils.GetDateTimeInOriginalTimeZone(@event.OriginalStartTime);
-                uid = string.Format("{0}_{1:yyyyMMddTHHwwfffZ}", @event.ICalUID, zeroDateTimeInOriginalTimeZone);
+                uid = string.Format("{0}_{1:yyyyMMddTHHmmssfffZ}", @event.ICalUID, zeroDateTimeInOriginalTimeZone);
             }
 
             return new GoogleEventHeader

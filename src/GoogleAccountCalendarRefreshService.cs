@@ -16,6 +16,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         private GoogleAccount _googleAccount;
         private IGoogleCalendarSyncService _googleCalendarSyncService;
 
+        public GoogleAccountCalendarRefreshService(GoogleAccount googleAccount, IGoogleCalendarSyncService googleCalendarSyncService) : base(googleAccount)
+        {
+            _googleAccount = googleAccount;
+            _googleCalendarSyncService = googleCalendarSyncService;
+        }
+
         /// <summary>
         /// Fixed position in the component order relative to the other account components.
         /// </summary>

@@ -74,7 +74,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         {
             // Partial response limits each item to these header fields; nextSyncToken and
             // nextPageToken must stay listed or paging and change tracking stop working.
-            var fields = "nextSyncToken,nextPageToken,items(id,iCalUID,organizer,start,end,summary,attendees,recurrence,creator,description,visibility,reminders,transparency,colorId)";
+            var fields = "nextSyncToken,nextPageToken,items(id,iCalUID,organizer,start,end,summary,attendees,recurrence,creator,description,visibility,reminders,transparency,colorId,updated,status,recurringEventId,originalStartTime,location)";
             var items = new List<global::Google.Apis.Calendar.v3.Data.Event>();
             global::Google.Apis.Calendar.v3.Data.Events events;
 

@@ -143,10 +143,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                                             : "<html><body>" + description + "</body></html>";
             }
 
-            // A null transparency means busy and maps to status 2; any value present maps to 0.
-            // The reverse mapping sends transparent only for 0, so other status ids round-trip as
-            // busy.
-            calendarLong.Calendar.VisualStatusId = event0.Transparency == null ? 2 : 0;
+            // Transparent means free and maps to status 0; anything else (opaque or none) is busy,
+            // status 2. The reverse mapping sends transparent only for 0, so other status ids
+            // round-trip as busy.
+            calendarLong.Calendar.VisualStatusId = event0.Transparency == "transparent" ? 0 : 2;
             var isPrimaryCalendar = false;
             GoogleCalendarFolder primaryFolder = null;
             // Looks for the primary folder, and checks whether the event comes from it. For events
@@ -588,14 +588,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 }
 
                 // With no stored zone the folder's Olson zone is mapped to Windows. If that
-                // mapping fails, tzId is null and FindSystemTimeZoneById throws.
+                // mapping fails, tzId is null and the zone lookup throws.
                 var tzId = recurrence.TimeZoneInfoId;
                 if (string.IsNullOrWhiteSpace(recurrence.TimeZoneInfoId))
                 {
                     CalendarUtils.OlsonToWindows.TryGetValue(this.googleTimeZoneId, out tzId);
                 }
 
-                var tzInfo = TimeZoneInfo.FindSystemTimeZoneById(tzId);
+                var tzInfo = TimeZoneConverter.TZConvert.GetTimeZoneInfo(tzId);
                 var recurrencePattern = this.ToRecurrencePattern(recurrence, tzInfo);
                 externalEntity.Event.Recurrence = new List<string> { recurrencePattern };
                 // A series master carries no recurrence id. Exceptions get the calendar's

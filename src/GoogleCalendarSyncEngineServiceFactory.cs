@@ -7,6 +7,7 @@ using PELDEBEX.ServerCluster.Sync.Integration;
 using Microsoft.Extensions.Logging;
 using PELDEBEX.ServerCluster.BinaryFile.Delegate;
 using PELDEBEX.ServerCluster.Sync.Google;
+using PELDEBEX.Utils.Common;
 
 namespace PELDEBEX.ServerCluster.Sync.Google {
     /// <summary>
@@ -50,9 +51,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
             // The same state service instance is passed to the header, entity and engine services,
             // so all three work on one shared view of the sync state.
             var googleCalendarSyncEngineEntityStateService = new GoogleCalendarSyncEngineEntityStateService(googleCalendarSyncEntityStateService);
-            var googleCalendarSyncEngineHeaderService = new GoogleCalendarSyncEngineHeaderService(googleCalendarSyncJalneLixHeaderService, googleCalendarSyncExternalHeaderService, googleCalendarSyncEngineEntityStateService, googleAccountCalendarDeleteItemService);
-            // The convert service has no dependencies and is created anew for each engine.
-            var googleCalendarSyncEngineConvertService = new GoogleCalendarSyncEngineConvertService();
+            var googleCalendarSyncEngineHeaderService = new GoogleCalendarSyncEngineHeaderService(googleCalendarSyncJalneLixHeaderService, googleCalendarSyncExternalHeaderService, googleCalendarSyncEngineEntityStateService, googleAccountCalendarDeleteItemService, new SystemDateTime());
+            // The convert service is created anew for each engine.
+            var googleCalendarSyncEngineConvertService = new GoogleCalendarSyncEngineConvertService(new SystemDateTime());
             var googleCalendarSyncEngineEntityService = new GoogleCalendarSyncEngineEntityService(googleCalendarSyncAccountInfoService, googleCalendarSyncJalneLixEntityService, googleCalendarSyncExternalEntityService, googleCalendarSyncEngineConvertService, googleCalendarSyncEngineEntityStateService);
             // The engine is built last, since it needs the state, header and entity services made
             // above.

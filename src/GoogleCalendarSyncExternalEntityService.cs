@@ -158,7 +158,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 // local gives 10 March 09:00. That value is then converted to server local time.
                 if (entity.Event.OriginalStartTime?.DateTime != null)
                 {
-                    var myTimeZone = TimeZoneInfo.FindSystemTimeZoneById(entity.TimeZoneInfoId);
+                    var myTimeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo(entity.TimeZoneInfoId);
                     var originaltTimeZone = TimeZoneInfo.ConvertTimeFromUtc(originalStartTime, myTimeZone);
                     var oldStartTime = entity.Event.OriginalStartTime.DateTime.Value;
                     var newStartTime = new DateTime(oldStartTime.Year, oldStartTime.Month, oldStartTime.Day, originaltTimeZone.Hour, originaltTimeZone.Minute, originaltTimeZone.Second);

@@ -70,7 +70,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         {
             GoogleAccount googleAccount = (GoogleAccount) account;
             CalendarLong calendarLong = entity.CalendarLong;
-            Calendar.Calendar calendar = calendarLong.Calendar;
+            global::PELDEBEX.ServerCluster.Calendar.Calendar calendar = calendarLong.Calendar;
             GoogleEventId googleRecurringEventId = entity.GoogleRecurringEventId;
 
             // An occurrence of a recurring series must be attached to the series that already
@@ -125,7 +125,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         {
             GoogleAccount googleAccount = (GoogleAccount)account;
             CalendarLong calendarLong = entity.CalendarLong;
-            Calendar.Calendar calendar = calendarLong.Calendar;
+            global::PELDEBEX.ServerCluster.Calendar.Calendar calendar = calendarLong.Calendar;
             GoogleEventId googleRecurringEventId = entity.GoogleRecurringEventId;
 
             if (googleRecurringEventId != null) // es una recurrencia
@@ -262,7 +262,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         private IList<ItemRelation> GetItemRelations(GoogleAccount googleAccount, CalendarLong calendarLong)
         {
             Guid accountId = googleAccount.OwnerId;
-            Calendar.Calendar calendar = calendarLong.Calendar;
+            global::PELDEBEX.ServerCluster.Calendar.Calendar calendar = calendarLong.Calendar;
 
             IList<ItemRelation> itemRelations = new List<ItemRelation>();
 

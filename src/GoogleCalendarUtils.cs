@@ -23,7 +23,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             if (!string.IsNullOrWhiteSpace(original) &&
                 CalendarUtils.OlsonToWindows.TryGetValue(original, out var window))
             {
-                var timeZone = TimeZoneInfo.FindSystemTimeZoneById(window);
+                var timeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo(window);
                 var utc = eventDateTime.DateTime.Value.ToUniversalTime();
                 return TimeZoneInfo.ConvertTimeFromUtc(utc, timeZone);
             }

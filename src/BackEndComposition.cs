@@ -1,6 +1,7 @@
 using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
 using PELDEBEX.ServerCluster.License;
+using PELDEBEX.ServerCluster.Server.Config;
 using PELDEBEX.ServerCluster.Sync.Google.Auth;
 using PELDEBEX.ServerCluster.Sync.Integration;
 using PELDEBEX.Utils.Common;
@@ -36,6 +37,12 @@ public class BackEndComposition
     Subscriptions = new GoogleSubscriptionService(new GoogleSubscriptionApiService(Tokens, GoogleAuth, Encrypt));
     AccountInfo = new GoogleAccountInfoService(new GoogleAccountInfoApiService(GoogleAuth));
 
+    // Push channels, the notification hub and the per-account components (the sync services above)
+    JalneLixInfo = new GoogleJalneLixInfoService();
+    Hub = new GoogleJalneLixSubscriptionService(JalneLixInfo, new LocalAppSettingsDao());
+    TempFolders = new GoogleSyncTempFolderService();
+    ComponentFactory = new GoogleAccountComponentServiceFactory(Store, Subscriptions, Hub, ContactSync, CalendarSync, EmailSync, TempFolders, AccountEvents, JalneLixInfo);
+
     // Per account (the licence refuses every owner before the parts still missing here are used)
     PerAccount = new GoogleAccountSyncServiceFactory(ComponentFactory, Progress, AccountEvents, EmailSend, MailEvents, AccountInfo, Licences);
     Monitor = new GoogleAccountMonitor(Accounts, PerAccount);
@@ -59,6 +66,12 @@ public class BackEndComposition
   public IGoogleSubscriptionService Subscriptions { get; }
   public IGoogleAccountInfoService AccountInfo { get; }
   public IGoogleEmailSendService EmailSend { get; }
+  public IGoogleContactSyncService ContactSync { get; }
+  public IGoogleCalendarSyncService CalendarSync { get; }
+  public IGoogleEmailSyncService EmailSync { get; }
+  public IGoogleJalneLixInfoService JalneLixInfo { get; }
+  public IGoogleJalneLixSubscriptionService Hub { get; }
+  public IGoogleSyncTempFolderService TempFolders { get; }
   public IGoogleAccountComponentServiceFactory ComponentFactory { get; }
   public GoogleAccountSyncServiceFactory PerAccount { get; }
   public GoogleAccountMonitor Monitor { get; }

@@ -36,6 +36,15 @@ public class BackEndComposition
     EmailApi = new GoogleEmailApiService(Tokens, GoogleAuth);
     Subscriptions = new GoogleSubscriptionService(new GoogleSubscriptionApiService(Tokens, GoogleAuth, Encrypt));
     AccountInfo = new GoogleAccountInfoService(new GoogleAccountInfoApiService(GoogleAuth));
+    Clock = new SystemDateTime();
+
+    // Contacts: the product's contacts, and their sync with Google through the engine
+    Contacts = new ContactSyncService();
+    var contactInfo = new GoogleContactSyncAccountInfoService();
+    ContactSync = new GoogleContactSyncService(new GoogleContactSyncEngineServiceFactory(contactInfo,
+      new GoogleContactSyncExternalHeaderService(ContactApi, Clock), new GoogleContactSyncExternalEntityService(ContactApi, Clock),
+      new GoogleContactSyncJalneLixHeaderService(Contacts), new GoogleContactSyncJalneLixEntityService(Contacts),
+      new GoogleContactSyncEntityStateService(new GoogleContactSyncEntityStateDao())), contactInfo, Store);
 
     // Push channels, the notification hub and the per-account components (the sync services above)
     JalneLixInfo = new GoogleJalneLixInfoService();
@@ -65,8 +74,10 @@ public class BackEndComposition
   public IGoogleEmailApiService EmailApi { get; }
   public IGoogleSubscriptionService Subscriptions { get; }
   public IGoogleAccountInfoService AccountInfo { get; }
-  public IGoogleEmailSendService EmailSend { get; }
+  public IDateTime Clock { get; }
+  public IContactSyncService Contacts { get; }
   public IGoogleContactSyncService ContactSync { get; }
+  public IGoogleEmailSendService EmailSend { get; }
   public IGoogleCalendarSyncService CalendarSync { get; }
   public IGoogleEmailSyncService EmailSync { get; }
   public IGoogleJalneLixInfoService JalneLixInfo { get; }

@@ -57,7 +57,7 @@ public static class Gmail
             return Results.Json(o);
         }));
 
-        app.MapPost(P + "messages/send", (HttpContext c) => Run(c, (a, b) =>
+        app.MapPost(P + "messages/send", (HttpContext c, JsonObject b) => Run(c, a =>
         {
             string raw;
             try { raw = S.FromB64Url(b.Str("raw") ?? throw new FormatException()); }
@@ -84,7 +84,7 @@ public static class Gmail
             return Results.Json(r);
         }));
 
-        app.MapPost(P + "watch", (HttpContext c) => Run(c, (a, b) =>
+        app.MapPost(P + "watch", (HttpContext c, JsonObject b) => Run(c, a =>
         {
             a.GmailWatch = new JsonObject
             {
@@ -97,8 +97,8 @@ public static class Gmail
 
         app.MapPost(P + "stop", (HttpContext c) => Run(c, a => { a.GmailWatch = null; return Results.NoContent(); }));
 
-        app.MapPost("/batch", Batch);
-        app.MapPost("/batch/gmail/v1", Batch);
+        app.MapPost("/batch", (HttpRequest r) => Batch(r.HttpContext));
+        app.MapPost("/batch/gmail/v1", (HttpRequest r) => Batch(r.HttpContext));
 
         app.MapPost("/_admin/gmail/{email}/messages", (string email, JsonObject b) =>
         {
@@ -108,7 +108,6 @@ public static class Gmail
 
     /// <summary>Runs a call for the token's account; the userId is "me" or the account's email.</summary>
     static IResult Run(HttpContext c, Func<Account, IResult> f) => Api.Run(c, a => { Check(c, a); return f(a); });
-    static Task<IResult> Run(HttpContext c, Func<Account, JsonObject, IResult> f) => Api.Run(c, (a, b) => { Check(c, a); return f(a, b); });
     static void Check(HttpContext c, Account a)
     {
         var u = c.Request.RouteValues["userId"]?.ToString();

@@ -49,13 +49,13 @@ public static class GoogleCalendar
             return Results.Json(r);
         }));
 
-        app.MapPost(P + "calendars/{calId}/events", (HttpContext c, string calId) => Api.Run(c, (a, body) =>
+        app.MapPost(P + "calendars/{calId}/events", (HttpContext c, string calId, JsonObject body) => Api.Run(c, a =>
             Results.Json(S.Out(Store(a, Calendar(a, calId, true).Str("id"), body, true), "calendarId"))));
 
         app.MapGet(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, a =>
             Results.Json(S.Out(Event(a, Calendar(a, calId, false).Str("id"), id), "calendarId"))));
 
-        app.MapPut(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, (a, body) =>
+        app.MapPut(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id, JsonObject body) => Api.Run(c, a =>
             Results.Json(S.Out(Replace(a, Event(a, Calendar(a, calId, true).Str("id"), id), body, true), "calendarId"))));
 
         app.MapDelete(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, a =>
@@ -72,7 +72,7 @@ public static class GoogleCalendar
             return Results.NoContent();
         }));
 
-        app.MapPost(P + "calendars/{calId}/events/watch", (HttpContext c, string calId) => Api.Run(c, (a, b) =>
+        app.MapPost(P + "calendars/{calId}/events/watch", (HttpContext c, string calId, JsonObject b) => Api.Run(c, a =>
         {
             calId = Calendar(a, calId, false).Str("id");
             var ch = new JsonObject
@@ -86,7 +86,7 @@ public static class GoogleCalendar
             return Results.Json(S.Out(ch, "type", "address", "calendarId"));
         }));
 
-        app.MapPost(P + "channels/stop", (HttpContext c) => Api.Run(c, (a, b) =>
+        app.MapPost(P + "channels/stop", (HttpContext c, JsonObject b) => Api.Run(c, a =>
         {
             var ch = a.Channels.FirstOrDefault(x => x.Str("id") == b.Str("id") && x.Str("resourceId") == b.Str("resourceId"))
                 ?? throw new ApiError(404, $"Channel '{b.Str("id")}' not found for project", "notFound");

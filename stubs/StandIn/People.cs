@@ -31,7 +31,7 @@ public static class People
             return Results.Json(r);
         }));
 
-        app.MapPost("/v1/people:createContact", (HttpContext c) => Api.Run(c, (a, b) =>
+        app.MapPost("/v1/people:createContact", (HttpContext c, JsonObject b) => Api.Run(c, a =>
         {
             b.Remove("resourceName");
             return Results.Json(S.Out(Create(a, b, true)));
@@ -39,7 +39,7 @@ public static class People
 
         app.MapGet("/v1/people/{rid}", (HttpContext c, string rid) => Api.Run(c, a => Results.Json(S.Out(Person(a, rid)))));
 
-        app.MapMethods("/v1/people/{rid}", ["PATCH"], (HttpContext c, string rid) => Api.Run(c, (a, b) =>
+        app.MapMethods("/v1/people/{rid}", ["PATCH"], (HttpContext c, string rid, JsonObject b) => Api.Run(c, a =>
         {
             var p = Person(a, rid.Split(':')[0]);
             switch (rid.Split(':').ElementAtOrDefault(1))
@@ -96,7 +96,7 @@ public static class People
             return Results.Json(r);
         }));
 
-        app.MapPost("/v1/contactGroups", (HttpContext c) => Api.Run(c, (a, b) =>
+        app.MapPost("/v1/contactGroups", (HttpContext c, JsonObject b) => Api.Run(c, a =>
         {
             var name = b["contactGroup"].Str("name");
             if (string.IsNullOrWhiteSpace(name)) throw new ApiError(400, "Contact group name must not be empty.", "badRequest", "INVALID_ARGUMENT");
@@ -107,7 +107,7 @@ public static class People
             return Results.Json(S.Out(g));
         }));
 
-        app.MapPost("/v1/contactGroups/{gid}/members:modify", (HttpContext c, string gid) => Api.Run(c, (a, b) =>
+        app.MapPost("/v1/contactGroups/{gid}/members:modify", (HttpContext c, string gid, JsonObject b) => Api.Run(c, a =>
         {
             var g = a.ContactGroups.FirstOrDefault(x => x.Str("resourceName") == "contactGroups/" + gid) ?? throw new ApiError(404, "Requested entity was not found.", "notFound", "NOT_FOUND");
             var notFound = new JsonArray();

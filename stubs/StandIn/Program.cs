@@ -106,14 +106,6 @@ public static class Api
         catch (ApiError e) { return e.Result(); }
     }
 
-    public static async Task<IResult> Run(HttpContext c, Func<Account, JsonObject, IResult> f)
-    {
-        JsonObject body;
-        try { body = await c.Request.ReadFromJsonAsync<JsonObject>() ?? new JsonObject(); }
-        catch (JsonException) { return new ApiError(400, "Invalid JSON payload received.", "parseError", "INVALID_ARGUMENT").Result(); }
-        return Run(c, a => f(a, body));
-    }
-
     static Account Caller(HttpContext c)
     {
         var h = c.Request.Headers.Authorization.ToString();

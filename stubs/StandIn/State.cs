@@ -44,15 +44,15 @@ public class Account
 }
 
 /// <summary>An API error, answered in Google's JSON error shape.</summary>
-public class ApiError(int code, string message, string reason, string status = null) : Exception(message)
+public class ApiError(int code, string text, string reason, string status = null) : Exception
 {
     public int Code => code;
     public IResult Result()
     {
         var e = new JsonObject
         {
-            ["code"] = code, ["message"] = message,
-            ["errors"] = new JsonArray(new JsonObject { ["message"] = message, ["domain"] = "global", ["reason"] = reason }),
+            ["code"] = code, ["message"] = text,
+            ["errors"] = new JsonArray(new JsonObject { ["message"] = text, ["domain"] = "global", ["reason"] = reason }),
         };
         if (status != null) e["status"] = status;
         return Results.Json(new JsonObject { ["error"] = e }, statusCode: code);

@@ -42,7 +42,8 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 
-var builder = WebApplication.CreateBuilder(args);
+var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
+var builder = WebApplication.CreateBuilder(args.Where(a => a != seedFile).ToArray());
 S.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/');
 builder.WebHost.UseUrls(S.Base);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
@@ -51,7 +52,6 @@ builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnore
 var app = builder.Build();
 GmailHub.Hubs = app.Services.GetRequiredService<IHubContext<GmailHub>>();
 
-var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
 if (seedFile != null) S.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), S.Json));
 
 app.Use(async (c, next) =>

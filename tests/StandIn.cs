@@ -48,7 +48,7 @@ public class StandIn : IDisposable
     var listening = new ManualResetEventSlim();
     process = new Process
     {
-      StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" \"{SeedFile}\" --urls {Url.TrimEnd('/')}")
+      StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" \"{SeedFile}\" --urls {Url.TrimEnd('/')} --parent {Process.GetCurrentProcess().Id}")
       {
         UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true,
       },

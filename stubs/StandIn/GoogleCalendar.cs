@@ -56,7 +56,16 @@ public static class GoogleCalendar
             Results.Json(S.Out(Event(a, Calendar(a, calId, false).Str("id"), id), "calendarId"))));
 
         app.MapPut(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id, JsonObject body) => Api.Run(c, a =>
-            Results.Json(S.Out(Replace(a, Event(a, Calendar(a, calId, true).Str("id"), id), body, true), "calendarId"))));
+        {
+            calId = Calendar(a, calId, true).Str("id");
+            // An occurrence not yet stored as an exception becomes one.
+            if (Find(a, calId, id) == null && body.Str("recurringEventId") != null)
+            {
+                body["id"] = id;
+                return Results.Json(S.Out(Store(a, calId, body, true), "calendarId"));
+            }
+            return Results.Json(S.Out(Replace(a, Event(a, calId, id), body, true), "calendarId"));
+        }));
 
         app.MapDelete(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, a =>
         {
@@ -146,7 +155,9 @@ public static class GoogleCalendar
     static JsonObject Replace(Account a, JsonObject old, JsonObject body, bool api)
     {
         var e = body.Obj();
-        foreach (var k in new[] { "id", "calendarId", "iCalUID", "created", "recurringEventId", "originalStartTime" })
+        e["id"] = old.Str("id");
+        e["calendarId"] = old.Str("calendarId");
+        foreach (var k in new[] { "iCalUID", "created", "recurringEventId", "originalStartTime" })
             if (e[k] == null && old[k] != null) e[k] = old[k].DeepClone();
         e["status"] ??= "confirmed";
         Fill(a, e.Str("calendarId"), e);

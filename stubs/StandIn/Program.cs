@@ -1,6 +1,6 @@
 // Stands in for Google's servers (OAuth token, userinfo, Calendar v3, Gmail v1, People v1) and the
 // JalneLix notification hub, on one local port, with its state in memory.
-// Start: dotnet stubs/StandIn/bin/Debug/net10.0/StandIn.dll stubs/seed.json [--urls http://127.0.0.1:5080]
+// Start: dotnet stubs/StandIn/bin/Debug/net10.0/StandIn.dll stubs/seed.json [--urls http://127.0.0.1:5080] [--parent <pid>]
 //
 // Routes (relative to the Google root http://127.0.0.1:5080/; every Google API route needs
 // "Authorization: Bearer <token from POST /token>"; errors are Google's JSON error shape):
@@ -94,6 +94,9 @@ app.MapGet("/_admin/state", () => { lock (S.Lock) return Results.Text(JsonSerial
 
 app.Start();
 Console.WriteLine($"StandIn listening on {S.Base}");
+// --parent <pid>: stop when that process (a test run) ends, so no stand-in outlives it.
+if (int.TryParse(app.Configuration["parent"], out var parent))
+    _ = System.Diagnostics.Process.GetProcessById(parent).WaitForExitAsync().ContinueWith(_ => app.StopAsync());
 app.WaitForShutdown();
 
 public static class Api

@@ -1,6 +1,6 @@
 // Stands in for Google's servers (OAuth token, userinfo, Calendar v3, Gmail v1, People v1) and the
 // JalneLix notification hub, on one local port, with its state in memory.
-// Start: dotnet stubs/StandIn/bin/Debug/net10.0/StandIn.dll stubs/seed.json [--urls http://127.0.0.1:5080]
+// Start: dotnet stubs/StandIn/bin/Debug/net10.0/StandIn.dll stubs/seed.json [--urls http://127.0.0.1:5080] [--parent <pid>]
 //
 // Routes (relative to the Google root http://127.0.0.1:5080/; every Google API route needs
 // "Authorization: Bearer <token from POST /token>"; errors are Google's JSON error shape):
@@ -42,16 +42,18 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 
-var builder = WebApplication.CreateBuilder(args);
+var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
+var builder = WebApplication.CreateBuilder(args.Where(a => a != seedFile).ToArray());
 S.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/');
 builder.WebHost.UseUrls(S.Base);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
 builder.Services.AddSignalR();
+builder.Services.AddRequestDecompression(); // the Google client gzips request bodies, as Google accepts
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull);
 var app = builder.Build();
 GmailHub.Hubs = app.Services.GetRequiredService<IHubContext<GmailHub>>();
+app.UseRequestDecompression();
 
-var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
 if (seedFile != null) S.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), S.Json));
 
 app.Use(async (c, next) =>
@@ -92,6 +94,9 @@ app.MapGet("/_admin/state", () => { lock (S.Lock) return Results.Text(JsonSerial
 
 app.Start();
 Console.WriteLine($"StandIn listening on {S.Base}");
+// --parent <pid>: stop when that process (a test run) ends, so no stand-in outlives it.
+if (int.TryParse(app.Configuration["parent"], out var parent))
+    _ = System.Diagnostics.Process.GetProcessById(parent).WaitForExitAsync().ContinueWith(_ => app.StopAsync());
 app.WaitForShutdown();
 
 public static class Api

@@ -209,10 +209,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     var zip = !string.IsNullOrEmpty(gPostalAddress.PostalCode)
                         ? gPostalAddress.PostalCode.Replace("-", "")
                         : null;
-                    // The external country and region hold codes, and these are converted to
-                    // names. An unknown code gives null.
-                    var countryName = ConvertBack(gPostalAddress.Country);
-                    var regionName = ConvertBack(gPostalAddress.Country, gPostalAddress.Region);
+                    // The external country code (Country when there is none) and region hold
+                    // codes, and these are converted to names. An unknown code gives null.
+                    var countryName = ConvertBack(gPostalAddress.CountryCode ?? gPostalAddress.Country);
+                    var regionName = ConvertBack(gPostalAddress.CountryCode ?? gPostalAddress.Country, gPostalAddress.Region);
                     var address = new PostAddress
                     {
                         IsDefault = isDefault,

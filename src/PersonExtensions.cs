@@ -65,7 +65,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
         public static string GetHomePage(this Person person)
         {
-            var url = person.Urls?.FirstOrDefault(e => e.Type.EqualsInvariant("home_page"));
+            var url = person.Urls?.FirstOrDefault(e => e.Type.EqualsInvariant("homePage"));
             return url?.Value;
         }
 

@@ -37,7 +37,7 @@ public class ContactSyncJobTests(StandIn standIn)
     var robert = Contact(account, "Robert", "Builder", "bob@example.com");
     robert.Contact.Homepage = "https://robert.example/";
     await app.Contacts.Save(robert, null, null);
-    var dave = await app.Contacts.Save(Contact(account, "Dave", "Product", "dave@example.com"), null, null);
+    var dave = await app.Contacts.Save(Contact(account, "Dave", "Product", "dave@example.com"), null, Convert.FromBase64String(Photo));
 
     await Run(app, account);
     var product = await ProductContacts(app, account);
@@ -49,6 +49,7 @@ public class ContactSyncJobTests(StandIn standIn)
     Assert.Equal(new[] { "bob@example.com", "carol@client.example", "dave@example.com" }, people.Select(e => (string)e["emailAddresses"][0]["value"]).OrderBy(e => e));
     var group = (string)(await standIn.State())["accounts"][0]["contactGroups"].Single(e => (string)e["name"] == ContactGroupName.JALNELIX_GROUP)["resourceName"];
     var davePerson = people.Single(e => (string)e["emailAddresses"][0]["value"] == "dave@example.com");
+    Assert.Equal("CONTACT", (string)davePerson["photos"][0]["metadata"]["source"]["type"]);
     Assert.Contains(group, davePerson["memberships"].Select(e => (string)e["contactGroupMembership"]["contactGroupResourceName"]));
 
     var bob = await app.ContactApi.Get(account.Token.Id, "people/c1001");

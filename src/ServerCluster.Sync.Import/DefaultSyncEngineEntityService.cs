@@ -75,8 +75,8 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
   {
     var jalneLix = s.CurrentJalneLixHeader;
     var external = s.CurrentExternalHeader;
-    var isJalneLixChanged = jalneLix != null && (jalneLix.IsRemoved || jalneLix.Timestamp != s.LastSyncJalneLixTimestamp);
-    var isExternalChanged = external != null && (external.IsRemoved || external.Timestamp != s.LastSyncExternalTimestamp);
+    var isJalneLixChanged = jalneLix != null && (jalneLix.IsRemoved || Utc(jalneLix.Timestamp) != Utc(s.LastSyncJalneLixTimestamp));
+    var isExternalChanged = external != null && (external.IsRemoved || Utc(external.Timestamp) != Utc(s.LastSyncExternalTimestamp));
     if ((jalneLix?.IsRemoved ?? true) && (external?.IsRemoved ?? true))
     {
       await DropSyncEntityState(s);
@@ -342,6 +342,9 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     if (syncEntityState.RealId != Guid.Empty) await m_syncEngineEntityStateService.DeleteByRealId(syncEntityState.RealId);
   }
 
+  /// <summary>
+  /// Times are compared in UTC: a stored time comes back from JSON as UTC, a loaded one may be local.
+  /// </summary>
   private static System.DateTime Utc(System.DateTime value)
   {
     return value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value;

@@ -67,9 +67,10 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
     await LoadAllUnPaired(jalneLixHeaders, externalHeaders);
 
     var result = new List<TSyncEntityState>();
+    var added = new HashSet<object>(new SameInstance());
     void Add(TSyncEntityState state)
     {
-      if (!result.Any(e => ReferenceEquals(e, state))) result.Add(state);
+      if (added.Add(state)) result.Add(state);
     }
 
     var unpairedJalneLix = new List<TJalneLixHeader>();
@@ -188,5 +189,11 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
   {
     return new HashSet<string>((distinctions ?? new List<string>()).Where(e => !string.IsNullOrWhiteSpace(e)).Select(e => e.Trim()),
       StringComparer.OrdinalIgnoreCase);
+  }
+
+  private sealed class SameInstance : IEqualityComparer<object>
+  {
+    public new bool Equals(object x, object y) => ReferenceEquals(x, y);
+    public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
   }
 }

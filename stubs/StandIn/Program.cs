@@ -47,9 +47,11 @@ S.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0
 builder.WebHost.UseUrls(S.Base);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
 builder.Services.AddSignalR();
+builder.Services.AddRequestDecompression(); // the Google client gzips request bodies, as Google accepts
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull);
 var app = builder.Build();
 GmailHub.Hubs = app.Services.GetRequiredService<IHubContext<GmailHub>>();
+app.UseRequestDecompression();
 
 var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
 if (seedFile != null) S.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), S.Json));

@@ -17,7 +17,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             _googleSubscriptionApiService = googleSubscriptionApiService;
         }
         /// <summary>
-        /// Returns the resource id and channel id that must both be passed back to unsubscribe the
+        /// Returns the channel id and resource id that must both be passed back to unsubscribe the
         /// calendar.
         /// </summary>
         public Task<(string watchId, string resourceId)> SubscribeCalendar(Guid googleTokenId, string emailAddress, string calendarId)

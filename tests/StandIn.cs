@@ -34,7 +34,7 @@ public class StandIn : IDisposable
     var dll = Path.Combine(root, "stubs", "StandIn", "bin", configuration, "net10.0", "StandIn.dll");
     SeedFile = Path.Combine(root, "stubs", "seed.json");
     // The port may still be held by another run of the stand-in: retry until it is free.
-    var deadline = DateTime.UtcNow.AddSeconds(60);
+    var deadline = DateTime.UtcNow.AddSeconds(120);
     while (!Start(dll))
     {
       if (DateTime.UtcNow > deadline)

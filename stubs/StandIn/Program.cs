@@ -39,7 +39,6 @@
 //   GET    _admin/state                                       the whole state
 //   POST   _admin/gmail/{email}/messages                      {raw (plain RFC 822), labelIds, internalDate?}
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 
 var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));

@@ -47,7 +47,7 @@ public class SyncEngineTests
   }
 
   [Fact]
-  public async Task ASwitchedOffDirectionIsNotCarriedAndNotRetried()
+  public async Task ASwitchedOffDirectionIsNotCarriedNotRetriedAndLeavesALinkForALaterMatch()
   {
     switches.AddFromJalneLix = switches.DeleteFromJalneLix = false;
     jalneLix.Put("Ann", "ann@x");
@@ -60,6 +60,10 @@ public class SyncEngineTests
     await Run();
     Assert.Equal(new[] { "Cid" }, external.Names());
     Assert.Equal(new[] { "Ann" }, jalneLix.Names());
+
+    jalneLix.Put("Cid 2", "cid@x");
+    await Run();
+    Assert.Equal(new[] { "Cid 2" }, external.Names());
   }
 
   [Fact]

@@ -88,12 +88,16 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
       else if (!header.IsRemoved) unpairedExternal.Add(header);
     }
 
+    // An unlinked header pairs with a new header of the other side, else with a stored state that
+    // holds only the other side, when their distinctions meet.
     foreach (var header in unpairedJalneLix)
     {
-      var state = m_syncEngineEntityStateService.CreateNewSyncEntityState();
-      state.CurrentJalneLixHeader = header;
       var keys = Keys(m_syncJalneLixHeaderService.GetDistinctions(header));
       var match = keys.Count == 0 ? null : unpairedExternal.FirstOrDefault(e => Keys(m_syncExternalHeaderService.GetDistinctions(e)).Overlaps(keys));
+      var state = match != null || keys.Count == 0 ? null : m_syncEngineEntityStateService.GetAll().FirstOrDefault(e => e.CurrentJalneLixHeader == null
+        && e.CurrentExternalHeader?.IsRemoved == false && Keys(m_syncExternalHeaderService.GetDistinctions(e.CurrentExternalHeader)).Overlaps(keys));
+      state ??= m_syncEngineEntityStateService.CreateNewSyncEntityState();
+      state.CurrentJalneLixHeader = header;
       if (match != null)
       {
         unpairedExternal.Remove(match);
@@ -103,7 +107,10 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
     }
     foreach (var header in unpairedExternal)
     {
-      var state = m_syncEngineEntityStateService.CreateNewSyncEntityState();
+      var keys = Keys(m_syncExternalHeaderService.GetDistinctions(header));
+      var state = keys.Count == 0 ? null : m_syncEngineEntityStateService.GetAll().FirstOrDefault(e => e.CurrentExternalHeader == null
+        && e.CurrentJalneLixHeader?.IsRemoved == false && Keys(m_syncJalneLixHeaderService.GetDistinctions(e.CurrentJalneLixHeader)).Overlaps(keys));
+      state ??= m_syncEngineEntityStateService.CreateNewSyncEntityState();
       state.CurrentExternalHeader = header;
       Add(state);
     }

@@ -90,10 +90,11 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
 
     // An unlinked header pairs with a new header of the other side, else with a stored state that
     // holds only the other side, when their distinctions meet.
+    var externalKeys = unpairedExternal.ToDictionary(e => e, e => Keys(m_syncExternalHeaderService.GetDistinctions(e)), new SameInstance());
     foreach (var header in unpairedJalneLix)
     {
       var keys = Keys(m_syncJalneLixHeaderService.GetDistinctions(header));
-      var match = keys.Count == 0 ? null : unpairedExternal.FirstOrDefault(e => Keys(m_syncExternalHeaderService.GetDistinctions(e)).Overlaps(keys));
+      var match = keys.Count == 0 ? null : unpairedExternal.FirstOrDefault(e => externalKeys[e].Overlaps(keys));
       var state = match != null || keys.Count == 0 ? null : m_syncEngineEntityStateService.GetAll().FirstOrDefault(e => e.CurrentJalneLixHeader == null
         && e.CurrentExternalHeader?.IsRemoved == false && Keys(m_syncExternalHeaderService.GetDistinctions(e.CurrentExternalHeader)).Overlaps(keys));
       state ??= m_syncEngineEntityStateService.CreateNewSyncEntityState();

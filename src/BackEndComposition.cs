@@ -78,7 +78,6 @@ public class BackEndComposition
   public IContactSyncService Contacts { get; }
   public IGoogleContactSyncService ContactSync { get; }
   public IGoogleEmailSendService EmailSend { get; }
-  public IGoogleContactSyncService ContactSync { get; }
   public IGoogleCalendarSyncService CalendarSync { get; }
   public IGoogleEmailSyncService EmailSync { get; }
   public IGoogleJalneLixInfoService JalneLixInfo { get; }

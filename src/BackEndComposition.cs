@@ -1,5 +1,6 @@
 using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
+using PELDEBEX.ServerCluster.BinaryFile.Delegate;
 using PELDEBEX.ServerCluster.License;
 using PELDEBEX.ServerCluster.Server.Config;
 using PELDEBEX.ServerCluster.Sync.Google.Auth;
@@ -46,6 +47,17 @@ public class BackEndComposition
       new GoogleContactSyncJalneLixHeaderService(Contacts), new GoogleContactSyncJalneLixEntityService(Contacts),
       new GoogleContactSyncEntityStateService(new GoogleContactSyncEntityStateDao())), contactInfo, Store);
 
+    // Calendar: the product's calendar and stored files, and their sync with Google through the engine
+    Calendars = new CalendarSyncService();
+    Files = new FileTransferServer();
+    CalendarDeletedItems = new GoogleAccountCalendarDeleteItemService();
+    var calendarInfo = new GoogleCalendarSyncAccountInfoService();
+    var calendarStates = new GoogleCalendarSyncEntityStateService(new GoogleCalendarSyncEntityStateDao());
+    CalendarSync = new GoogleCalendarSyncService(new GoogleCalendarSyncEngineServiceFactory(calendarInfo,
+      new GoogleCalendarSyncExternalHeaderService(CalendarApi, calendarStates, Clock), new GoogleCalendarSyncExternalEntityService(CalendarApi, Calendars, calendarStates, Clock),
+      new GoogleCalendarSyncJalneLixHeaderService(Calendars), new GoogleCalendarSyncJalneLixEntityService(Calendars, calendarStates, Files),
+      calendarStates, CalendarDeletedItems, Files), calendarInfo, Store);
+
     // Push channels, the notification hub and the per-account components (the sync services above)
     JalneLixInfo = new GoogleJalneLixInfoService();
     Hub = new GoogleJalneLixSubscriptionService(JalneLixInfo, new LocalAppSettingsDao());
@@ -78,6 +90,9 @@ public class BackEndComposition
   public IContactSyncService Contacts { get; }
   public IGoogleContactSyncService ContactSync { get; }
   public IGoogleEmailSendService EmailSend { get; }
+  public ICalendarSyncService Calendars { get; }
+  public IFileTransferServer Files { get; }
+  public IGoogleAccountCalendarDeleteItemService CalendarDeletedItems { get; }
   public IGoogleCalendarSyncService CalendarSync { get; }
   public IGoogleEmailSyncService EmailSync { get; }
   public IGoogleJalneLixInfoService JalneLixInfo { get; }

@@ -6,7 +6,8 @@ using PELDEBEX.Utils.Common;
 namespace PELDEBEX.ServerCluster.Property;
 
 /// <summary>
-/// Finds the product's entities by email address: the contacts of the contact store.
+/// Finds the product's entities by email address: the contacts of the contact store (contacts.json,
+/// the records of Integration.ContactSyncService).
 /// </summary>
 public static class EmailAddressOps
 {
@@ -16,9 +17,9 @@ public static class EmailAddressOps
   public static IEnumerable<Object.Entity> LoadAllEntitiesByEmailAddress(Access access, Guid ownerId, string email)
   {
     return access.Load(ContactsFileName)
-      .Where(c => (Guid?)c.SelectToken("OwnerEntity.Id") == ownerId
-                  && c["EmailAddresses"]?.Any(e => ((string)e["Email"]).EqualsInvariant(email)) == true)
-      .Select(c => new Object.Entity(EntityType.Contact, (Guid)c.SelectToken("Contact.Id")))
+      .Where(c => (Guid?)c["OwnerId"] == ownerId && (bool?)c["IsRemoved"] != true
+                  && c.SelectToken("ContactLong.EmailAddresses")?.Any(e => ((string)e["Email"]).EqualsInvariant(email)) == true)
+      .Select(c => new Object.Entity(EntityType.Contact, (Guid)c.SelectToken("ContactLong.Contact.Id")))
       .ToList();
   }
 

@@ -42,16 +42,18 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 
-var builder = WebApplication.CreateBuilder(args);
+var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
+var builder = WebApplication.CreateBuilder(args.Where(a => a != seedFile).ToArray());
 S.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/');
 builder.WebHost.UseUrls(S.Base);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
 builder.Services.AddSignalR();
+builder.Services.AddRequestDecompression(); // the Google client gzips request bodies, as Google accepts
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull);
 var app = builder.Build();
 GmailHub.Hubs = app.Services.GetRequiredService<IHubContext<GmailHub>>();
+app.UseRequestDecompression();
 
-var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
 if (seedFile != null) S.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), S.Json));
 
 app.Use(async (c, next) =>
@@ -104,14 +106,6 @@ public static class Api
             lock (S.Lock) return f(Caller(c));
         }
         catch (ApiError e) { return e.Result(); }
-    }
-
-    public static async Task<IResult> Run(HttpContext c, Func<Account, JsonObject, IResult> f)
-    {
-        JsonObject body;
-        try { body = await c.Request.ReadFromJsonAsync<JsonObject>() ?? new JsonObject(); }
-        catch (JsonException) { return new ApiError(400, "Invalid JSON payload received.", "parseError", "INVALID_ARGUMENT").Result(); }
-        return Run(c, a => f(a, body));
     }
 
     static Account Caller(HttpContext c)

@@ -73,10 +73,11 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
         }
         /// <summary>
         /// All-day events carry only Start.Date and timed events only Start.DateTime, so the date
-        /// string is tried first and the timed value is the fallback.
+        /// string is tried first and the timed value is the fallback. A cancelled occurrence carries
+        /// only its original start.
         /// </summary>
         protected override string GetDisplayName(GoogleEvent externalEntity) {
-            var googleEventStart = externalEntity.Event.Start;
+            var googleEventStart = externalEntity.Event.Start ?? externalEntity.Event.OriginalStartTime;
             var googleEventStartTime = googleEventStart.Date;
             if (string.IsNullOrWhiteSpace(googleEventStartTime)) {
                 googleEventStartTime = $"{googleEventStart.DateTime}";

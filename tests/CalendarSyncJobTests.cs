@@ -43,7 +43,7 @@ public class CalendarSyncJobTests(StandIn standIn)
     """;
 
   [Fact]
-  public async Task RefreshSyncsBothWaysWithSeriesDeletionsQueuedItemsAndAddedFolders()
+  public async Task RefreshSyncsBothWaysWithSeriesDeletionsQueuedItemsAddedFoldersAndLostTokens()
   {
     await standIn.Seed(Seed);
     AppSettings.DataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
@@ -126,6 +126,11 @@ public class CalendarSyncJobTests(StandIn standIn)
     await Run(refresh);
     items = await Product(composition, account);
     Assert.True(items.ContainsKey("Offsite") && items.ContainsKey("Holiday"));
+
+    // Google forgets the sync tokens (410): the run reloads in full and takes the events as Google now has them.
+    await standIn.Seed(Seed);
+    await Run(refresh);
+    Assert.Equal(new DateTime(2030, 3, 5, 9, 0, 0), (await Product(composition, account))["Dentist"].Calendar.StartTime);
   }
 
   private static void SaveAccount(GoogleAccount account)

@@ -1,0 +1,6 @@
+namespace PELDEBEX.Utils.Mail;
+
+public static class MailSource
+{
+  public const string Google = "Google";
+}

@@ -62,6 +62,16 @@ public class BackEndComposition
     JalneLixInfo = new GoogleJalneLixInfoService();
     Hub = new GoogleJalneLixSubscriptionService(JalneLixInfo, new LocalAppSettingsDao());
     TempFolders = new GoogleSyncTempFolderService();
+
+    // Mail: Gmail imported into the product's pick-up folder through the engine, and sending through Gmail
+    Mail = new EmailSyncService();
+    var mailInfo = new GoogleEmailSyncAccountInfoService();
+    EmailSync = new GoogleEmailSyncService(new GoogleEmailSyncEngineServiceFactory(mailInfo,
+      new GoogleEmailSyncExternalHeaderService(EmailApi, Clock), new GoogleEmailSyncExternalEntityService(EmailApi, TempFolders, Clock),
+      new GoogleEmailSyncJalneLixHeaderService(), new GoogleEmailSyncJalneLixEntityService(),
+      new GoogleEmailSyncEntityStateService(new GoogleEmailSyncEntityStateDao()), Mail), mailInfo, Store);
+    EmailSend = new GoogleEmailSendService(EmailApi);
+
     ComponentFactory = new GoogleAccountComponentServiceFactory(Store, Subscriptions, Hub, ContactSync, CalendarSync, EmailSync, TempFolders, AccountEvents, JalneLixInfo);
 
     // Per account (the licence refuses every owner before the parts still missing here are used)
@@ -94,6 +104,7 @@ public class BackEndComposition
   public IFileTransferServer Files { get; }
   public IGoogleAccountCalendarDeleteItemService CalendarDeletedItems { get; }
   public IGoogleCalendarSyncService CalendarSync { get; }
+  public IEmailSyncService Mail { get; }
   public IGoogleEmailSyncService EmailSync { get; }
   public IGoogleJalneLixInfoService JalneLixInfo { get; }
   public IGoogleJalneLixSubscriptionService Hub { get; }

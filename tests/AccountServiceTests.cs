@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -35,6 +36,7 @@ public class AccountServiceTests : IDisposable
     AppSettings.DataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
     File.WriteAllText(Path.Combine(AppSettings.DataFolder, "accounts.json"), accountsJson);
     account = accountsJson.FromJson<List<GoogleAccount>>()[0];
+    PELDEBEX.Utils.Common.AppLogger.LoggerFactory = Microsoft.Extensions.Logging.LoggerFactory.Create(b => b.AddProvider(new DebugLog()));
     composition = new BackEndComposition();
     events.CalendarSyncEvent += () => Interlocked.Increment(ref calendarPushes);
   }
@@ -80,17 +82,17 @@ public class AccountServiceTests : IDisposable
     var renewed = channels.Single(c => c["calendarId"].ToString() == Work)["id"].ToString();
     Assert.Equal(new[] { "fresh", renewed }, channels.Select(c => c["id"].ToString()).OrderBy(id => id != "fresh"));
     Assert.NotEqual("old", renewed);
-    Assert.Equal(new[] { "INBOX", "Label_1" }, (await State())["gmailWatch"]["labelIds"].ToObject<string[]>());
+    Assert.Equal(new[] { "INBOX", "Label_1" }, (await GmailWatch())["labelIds"].ToObject<string[]>());
     var stored = (await composition.Store.GetPersistentData("SubscriptionData-Calendar-anna@example.com")).Data.FromJson<Dictionary<string, GoogleCalendarSubscriptionInfo>>();
     Assert.Equal(renewed, stored[Work].ChannelId);
     Assert.True((await composition.Store.GetPersistentData("SubscriptionData-Email-anna@example.com")).Data.FromJson<GoogleEmailSubscriptionInfo>().IsSuccess);
 
     composition.AccountEvents.OnAccountChanged(account, OperationType.Update);
-    await WaitUntil(async () => (await Channels()).Count == 0 && (await State())["gmailWatch"] == null);
+    await WaitUntil(async () => (await Channels()).Count == 0 && await GmailWatch() == null);
     Assert.Null((await composition.Store.GetPersistentData("SubscriptionData-Calendar-anna@example.com")).Data);
     await RunAll(components);
     Assert.Equal(2, (await Channels()).Select(c => c["id"].ToString()).Except(new[] { "fresh", renewed }).Count());
-    Assert.NotNull((await State())["gmailWatch"]);
+    Assert.NotNull(await GmailWatch());
     foreach (var component in components)
       await component.Dispose();
   }
@@ -170,6 +172,8 @@ public class AccountServiceTests : IDisposable
 
   private async Task<JObject> State() => (JObject)(await standIn.State())["accounts"][0];
 
+  private async Task<JToken> GmailWatch() => (await State())["gmailWatch"] is JObject watch ? watch : null;
+
   private async Task<List<JToken>> Channels() => (await State())["channels"].ToList();
 
   private static object Channel(string id, string calendarId) => new { id, resourceId = id + "-resource", calendarId, expiration = "9999999999999" };
@@ -199,4 +203,12 @@ public class AccountServiceTests : IDisposable
     for (var waited = Stopwatch.StartNew(); !await condition(); await Task.Delay(100))
       Assert.True(waited.Elapsed < TimeSpan.FromSeconds(seconds), "timed out");
   }
+}
+class DebugLog : Microsoft.Extensions.Logging.ILoggerProvider, Microsoft.Extensions.Logging.ILogger
+{
+  public Microsoft.Extensions.Logging.ILogger CreateLogger(string c) => this;
+  public void Log<TState>(Microsoft.Extensions.Logging.LogLevel l, Microsoft.Extensions.Logging.EventId e, TState s, Exception ex, Func<TState, Exception, string> f) { lock (this) File.AppendAllText("/tmp/dbg.log", $"{DateTime.Now:HH:mm:ss.fff} {l} {f(s, ex)} {ex}\n"); }
+  public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel l) => true;
+  public IDisposable BeginScope<TState>(TState s) => null;
+  public void Dispose() { }
 }

@@ -28,18 +28,21 @@ public class MailJobTests(StandIn standIn)
     {
       Message("Old mail", "bob@example.com", "2025-06-01T08:00:00Z", "INBOX"),
       Message("Inbox mail", "bob@example.com", "2026-12-10T08:00:00Z", "INBOX", "UNREAD"),
-      Message("Work mail sent", Anna, "2026-12-11T08:00:00Z", "Label_1", "SENT"),
+      Message("Work mail sent", Anna, "2026-12-11T08:00:00Z", "Label_1", "INBOX", "SENT"),
+      Message("Work mail received", "carol@client.example", "2026-12-11T09:00:00Z", "Label_1"),
       Message("Spam mail", "spam@example.com", "2026-12-12T08:00:00Z", "SPAM"),
       Message("Other label", "bob@example.com", "2026-12-12T09:00:00Z", "Label_2"),
     });
 
     await Run(app, account);
-    Assert.Equal(new[] { ("Inbox mail", "Incoming"), ("Work mail sent", "Outgoing") }, PickedUp(app));
+    // A mail under both folders gives one file per direction; under the outgoing label only the
+    // account's own mail is outgoing.
+    Assert.Equal(new[] { ("Inbox mail", "Incoming"), ("Work mail received", "Incoming"), ("Work mail sent", "Incoming"), ("Work mail sent", "Outgoing") }, PickedUp(app));
     Assert.Empty(Directory.GetFiles(app.TempFolders.GetTempFolderPath(Anna)));
 
     await standIn.AddMessage(Anna, Raw("Later mail", "bob@example.com"), "INBOX");
     await Run(app, account);
-    Assert.Equal(new[] { "Inbox mail", "Later mail", "Work mail sent" }, PickedUp(app).Select(e => e.Subject));
+    Assert.Equal(new[] { "Inbox mail", "Later mail", "Work mail received", "Work mail sent", "Work mail sent" }, PickedUp(app).Select(e => e.Subject));
     Assert.Contains(("Later mail", "Incoming"), PickedUp(app));
 
     // A stored history id that Gmail no longer knows (404): the same pass queries by date.
@@ -49,7 +52,7 @@ public class MailJobTests(StandIn standIn)
     await app.Store.UpdatePersistentData(key, info.ToJson());
     await standIn.AddMessage(Anna, Raw("After a lost history", "bob@example.com"), "INBOX");
     await Run(app, account);
-    Assert.Equal(new[] { "After a lost history", "Inbox mail", "Later mail", "Work mail sent" }, PickedUp(app).Select(e => e.Subject).OrderBy(e => e));
+    Assert.Equal(new[] { "After a lost history", "Inbox mail", "Later mail", "Work mail received", "Work mail sent", "Work mail sent" }, PickedUp(app).Select(e => e.Subject));
     Assert.NotEqual(1ul, (await app.Store.GetPersistentData(key)).Data.FromJson<GoogleEmailSyncInfo>().ExternalSyncHeaderInfo.HistoryId);
   }
 
@@ -94,10 +97,11 @@ public class MailJobTests(StandIn standIn)
     await component.Dispose();
   }
 
-  /// <summary>Subject and folder header of each .eml file in the pick-up folder.</summary>
+  /// <summary>Subject and folder header(s) of each .eml file in the pick-up folder.</summary>
   private static IEnumerable<(string Subject, string Folder)> PickedUp(BackEndComposition app) =>
     Directory.GetFiles(app.Mail.MailFolder).Select(e => MimeKit.MimeMessage.Load(e))
-      .Select(e => (e.Subject, e.Headers[InternalEmailHeaderType.GetHeaderName(EmailHeaderType.EmailFolder)])).OrderBy(e => e.Subject).ToList();
+      .Select(e => (e.Subject, string.Join(",", e.Headers.Where(h => h.Field == InternalEmailHeaderType.GetHeaderName(EmailHeaderType.EmailFolder)).Select(h => h.Value))))
+      .OrderBy(e => e.Subject).ThenBy(e => e.Item2).ToList();
 
   private static JObject Message(string subject, string from, string date, params string[] labels) =>
     new() { ["raw"] = Raw(subject, from), ["internalDate"] = date, ["labelIds"] = new JArray(labels) };

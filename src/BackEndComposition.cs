@@ -1,5 +1,6 @@
 using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
+using PELDEBEX.ServerCluster.BinaryFile.Delegate;
 using PELDEBEX.ServerCluster.License;
 using PELDEBEX.ServerCluster.Server.Config;
 using PELDEBEX.ServerCluster.Sync.Google.Auth;
@@ -46,10 +47,31 @@ public class BackEndComposition
       new GoogleContactSyncJalneLixHeaderService(Contacts), new GoogleContactSyncJalneLixEntityService(Contacts),
       new GoogleContactSyncEntityStateService(new GoogleContactSyncEntityStateDao())), contactInfo, Store);
 
+    // Calendar: the product's calendar and stored files, and their sync with Google through the engine
+    Calendars = new CalendarSyncService();
+    Files = new FileTransferServer();
+    CalendarDeletedItems = new GoogleAccountCalendarDeleteItemService();
+    var calendarInfo = new GoogleCalendarSyncAccountInfoService();
+    var calendarStates = new GoogleCalendarSyncEntityStateService(new GoogleCalendarSyncEntityStateDao());
+    CalendarSync = new GoogleCalendarSyncService(new GoogleCalendarSyncEngineServiceFactory(calendarInfo,
+      new GoogleCalendarSyncExternalHeaderService(CalendarApi, calendarStates, Clock), new GoogleCalendarSyncExternalEntityService(CalendarApi, Calendars, calendarStates, Clock),
+      new GoogleCalendarSyncJalneLixHeaderService(Calendars), new GoogleCalendarSyncJalneLixEntityService(Calendars, calendarStates, Files),
+      calendarStates, CalendarDeletedItems, Files), calendarInfo, Store);
+
     // Push channels, the notification hub and the per-account components (the sync services above)
     JalneLixInfo = new GoogleJalneLixInfoService();
     Hub = new GoogleJalneLixSubscriptionService(JalneLixInfo, new LocalAppSettingsDao());
     TempFolders = new GoogleSyncTempFolderService();
+
+    // Mail: Gmail imported into the product's pick-up folder through the engine, and sending through Gmail
+    Mail = new EmailSyncService();
+    var mailInfo = new GoogleEmailSyncAccountInfoService();
+    EmailSync = new GoogleEmailSyncService(new GoogleEmailSyncEngineServiceFactory(mailInfo,
+      new GoogleEmailSyncExternalHeaderService(EmailApi, Clock), new GoogleEmailSyncExternalEntityService(EmailApi, TempFolders, Clock),
+      new GoogleEmailSyncJalneLixHeaderService(), new GoogleEmailSyncJalneLixEntityService(),
+      new GoogleEmailSyncEntityStateService(new GoogleEmailSyncEntityStateDao()), Mail), mailInfo, Store);
+    EmailSend = new GoogleEmailSendService(EmailApi);
+
     ComponentFactory = new GoogleAccountComponentServiceFactory(Store, Subscriptions, Hub, ContactSync, CalendarSync, EmailSync, TempFolders, AccountEvents, JalneLixInfo);
 
     // Per account (the licence refuses every owner before the parts still missing here are used)
@@ -78,7 +100,11 @@ public class BackEndComposition
   public IContactSyncService Contacts { get; }
   public IGoogleContactSyncService ContactSync { get; }
   public IGoogleEmailSendService EmailSend { get; }
+  public ICalendarSyncService Calendars { get; }
+  public IFileTransferServer Files { get; }
+  public IGoogleAccountCalendarDeleteItemService CalendarDeletedItems { get; }
   public IGoogleCalendarSyncService CalendarSync { get; }
+  public IEmailSyncService Mail { get; }
   public IGoogleEmailSyncService EmailSync { get; }
   public IGoogleJalneLixInfoService JalneLixInfo { get; }
   public IGoogleJalneLixSubscriptionService Hub { get; }

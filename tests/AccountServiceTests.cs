@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -36,7 +35,6 @@ public class AccountServiceTests : IDisposable
     AppSettings.DataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
     File.WriteAllText(Path.Combine(AppSettings.DataFolder, "accounts.json"), accountsJson);
     account = accountsJson.FromJson<List<GoogleAccount>>()[0];
-    PELDEBEX.Utils.Common.AppLogger.LoggerFactory = Microsoft.Extensions.Logging.LoggerFactory.Create(b => b.AddProvider(new DebugLog()));
     composition = new BackEndComposition();
     events.CalendarSyncEvent += () => Interlocked.Increment(ref calendarPushes);
   }
@@ -203,12 +201,4 @@ public class AccountServiceTests : IDisposable
     for (var waited = Stopwatch.StartNew(); !await condition(); await Task.Delay(100))
       Assert.True(waited.Elapsed < TimeSpan.FromSeconds(seconds), "timed out");
   }
-}
-class DebugLog : Microsoft.Extensions.Logging.ILoggerProvider, Microsoft.Extensions.Logging.ILogger
-{
-  public Microsoft.Extensions.Logging.ILogger CreateLogger(string c) => this;
-  public void Log<TState>(Microsoft.Extensions.Logging.LogLevel l, Microsoft.Extensions.Logging.EventId e, TState s, Exception ex, Func<TState, Exception, string> f) { lock (this) File.AppendAllText("/tmp/dbg.log", $"{DateTime.Now:HH:mm:ss.fff} {l} {f(s, ex)} {ex}\n"); }
-  public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel l) => true;
-  public IDisposable BeginScope<TState>(TState s) => null;
-  public void Dispose() { }
 }

@@ -74,7 +74,7 @@ public class BackEndComposition
 
     ComponentFactory = new GoogleAccountComponentServiceFactory(Store, Subscriptions, Hub, ContactSync, CalendarSync, EmailSync, TempFolders, AccountEvents, JalneLixInfo);
 
-    // Per account (the licence refuses every owner before the parts still missing here are used)
+    // Per account: the licence decides whose accounts get their services
     PerAccount = new GoogleAccountSyncServiceFactory(ComponentFactory, Progress, AccountEvents, EmailSend, MailEvents, AccountInfo, Licences);
     Monitor = new GoogleAccountMonitor(Accounts, PerAccount);
   }

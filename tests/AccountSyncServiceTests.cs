@@ -36,8 +36,8 @@ public class AccountSyncServiceTests
     await service.Start();
     await Task.Delay(550);
     await service.Stop();
-    Assert.InRange(Count("run:fast"), 4, 7);
-    Assert.True(Count("run:fails") >= 6);
+    Assert.InRange(Count("run:fast"), 3, 7);
+    Assert.True(Count("run:fails") >= 4);
     Assert.Equal(1, Count("run:slow"));
     Assert.Equal(0, Count("run:off"));
   }

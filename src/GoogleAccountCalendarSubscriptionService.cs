@@ -124,7 +124,7 @@ public class GoogleAccountCalendarSubscriptionService
 
         string email = m_googleAccount.EmailAddress;
 
-        foreach (KeyValuePair<string, GoogleCalendarSubscriptionInfo> kvp in m_googleSubscriptionInfo)
+        foreach (KeyValuePair<string, GoogleCalendarSubscriptionInfo> kvp in m_googleSubscriptionInfo ?? new Dictionary<string, GoogleCalendarSubscriptionInfo>())
         {
             string? channelId = kvp.Value.ChannelId;
             string? resourceId = kvp.Value.ResourceId;

@@ -75,7 +75,7 @@ public class GoogleAccountEmailSubscriptionService : GoogleAccountSubscriptionBa
 	{
 		// Only a successful subscription is deleted and unsubscribed; the stored data is removed
 		// before the remote unsubscribe call.
-		if (m_googleSubscriptionInfo.IsSuccess)
+		if (m_googleSubscriptionInfo?.IsSuccess == true)
 		{
 			await m_syncPersistentService.DeletePersistentData(GetSubscriptionKey());
 			string emailAddress = m_googleAccount.EmailAddress;

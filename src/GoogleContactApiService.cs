@@ -115,8 +115,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     connectionsResponse = await listRequest.ExecuteAsync();
                     // Each page is added as it arrives, so a failure on a later page discards the
                     // pages already read and no new sync token is returned; a response with no
-                    // changes may carry a null Connections list.
-                    contactList.AddRange(connectionsResponse.Connections);
+                    // changes carries no Connections list.
+                    contactList.AddRange(connectionsResponse.Connections ?? new List<Person>());
                     pageToken = connectionsResponse.NextPageToken;
                 }
                 while (connectionsResponse.NextPageToken != null);

@@ -54,7 +54,7 @@ public class GoogleEmailApiService : GoogleApiService, IGoogleEmailApiService
             request.PageToken = pageToken;
             var messageListResponse = await request.ExecuteAsync();
 
-            foreach (var message in messageListResponse.Messages)
+            foreach (var message in messageListResponse.Messages ?? new List<Message>())
             {
                 messageIds.Add(message.Id);
             }

@@ -95,6 +95,30 @@ public class AccountServiceTests : IDisposable
       await component.Dispose();
   }
 
+  /// <summary>
+  /// An account change that finds no subscription (a second change before the next run, or no
+  /// record at start) has nothing to stop; its handler is async void, so a throw ends the process.
+  /// </summary>
+  [Fact]
+  public async Task Job7AnAccountChangeWithNoSubscriptionStopsNothing()
+  {
+    await new CalendarChannels(account, composition).Changed();
+    await new MailChannel(account, composition).Changed();
+    Assert.Empty(await Channels());
+  }
+
+  private class CalendarChannels(GoogleAccount account, BackEndComposition c)
+    : GoogleAccountCalendarSubscriptionService(account, c.Subscriptions, c.Store, c.AccountEvents)
+  {
+    public Task Changed() => OnAccountChanged(account.Token.RefreshToken);
+  }
+
+  private class MailChannel(GoogleAccount account, BackEndComposition c)
+    : GoogleAccountEmailSubscriptionService(account, c.Subscriptions, c.Store, c.AccountEvents, c.JalneLixInfo)
+  {
+    public Task Changed() => OnAccountChanged(account.Token.RefreshToken);
+  }
+
   [Fact]
   public async Task Job8HubPushesOfGoogleChangesStartTheSyncsWithinSeconds()
   {

@@ -62,6 +62,9 @@ public class ContactSyncJobTests(StandIn standIn)
     Assert.Equal("https://robert.example/", bobInProduct.Contact.Homepage);
     Assert.Equal(("49", "30", "7654321"), (bobPhone.CountryCode, bobPhone.AreaCode, bobPhone.LocalNumber));
     Assert.DoesNotContain(await People(), e => (string)e["emailAddresses"][0]["value"] == "dave@example.com");
+    // No change since a sync token: Google leaves the connections out of its answer.
+    var all = await app.ContactApi.LoadAllHeaders(account.Token.Id, null);
+    Assert.Empty((await app.ContactApi.LoadAllHeaders(account.Token.Id, all.NextSyncToken)).Data);
 
     var key = "GOOGLE_CONTACT_" + account.EmailAddress;
     var info = (await app.Store.GetPersistentData(key)).Data.FromJson<GoogleContactSyncInfo>();

@@ -34,6 +34,8 @@ public class MailJobTests(StandIn standIn)
       Message("Other label", "bob@example.com", "2026-12-12T09:00:00Z", "Label_2"),
     });
 
+    // Nothing after a date: Gmail leaves the message list out of its answer.
+    Assert.Empty((await app.EmailApi.LoadAllHeaders(account.Token.Id, new DateTime(2027, 1, 1))).Messages);
     await Run(app, account);
     // A mail under both folders gives one file per direction; under the outgoing label only the
     // account's own mail is outgoing.

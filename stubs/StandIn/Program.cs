@@ -38,6 +38,8 @@
 //   POST   _admin/seed                                        replaces the whole state (seed JSON)
 //   GET    _admin/state                                       the whole state
 //   POST   _admin/gmail/{email}/messages                      {raw (plain RFC 822), labelIds, internalDate?}
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Http.HttpResults;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;
 
@@ -105,9 +107,17 @@ public static class Api
     {
         try
         {
-            lock (S.Lock) return f(Caller(c));
+            lock (S.Lock) return OmitEmptyLists(c, f(Caller(c)));
         }
         catch (ApiError e) { return e.Result(); }
+    }
+
+    /// <summary>Gmail and People leave empty lists out of their answers (Calendar keeps "items": []).</summary>
+    static IResult OmitEmptyLists(HttpContext c, IResult r)
+    {
+        if (r is JsonHttpResult<JsonObject> { Value: { } o } && !c.Request.Path.StartsWithSegments("/calendar"))
+            foreach (var p in o.Where(p => p.Value is JsonArray { Count: 0 }).Select(p => p.Key).ToList()) o.Remove(p);
+        return r;
     }
 
     static Account Caller(HttpContext c)

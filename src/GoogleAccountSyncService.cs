@@ -1,6 +1,7 @@
 using PELDEBEX.ServerCluster.Module;
 using PELDEBEX.ServerCluster.Sync.Import;
 using PELDEBEX.ServerCluster.Sync.Integration;
+using PELDEBEX.ServerCluster.Sync.Google.Auth;
 
 namespace PELDEBEX.ServerCluster.Sync.Google
 {

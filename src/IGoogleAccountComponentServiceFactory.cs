@@ -1,3 +1,4 @@
+using Google.Apis.Gmail.v1.Data;
 using PELDEBEX.ServerCluster.Sync.Import;
 using PELDEBEX.ServerCluster.Module;
 using GoogleAccount = PELDEBEX.ServerCluster.Module.GoogleAccount;

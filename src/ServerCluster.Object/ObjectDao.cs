@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Reflection;
 using PELDEBEX.ServerCluster.Object.Interface;
@@ -9,13 +8,11 @@ using PELDEBEX.Utils.Json;
 namespace PELDEBEX.ServerCluster.Object;
 
 /// <summary>
-/// Keeps the table of T (named by its [Item]) as one JSON file in the data folder. Each call reads
-/// and writes the whole file under a lock per file.
+/// Keeps the table of T (named by its [Item]) as one JSON file in the data folder; each call reads
+/// and writes the whole file.
 /// </summary>
 public class ObjectDao<T> : IObjectDao<T> where T : class
 {
-  private static readonly ConcurrentDictionary<string, object> Locks = new ConcurrentDictionary<string, object>();
-
   private static string FilePath => Path.Combine(AppSettings.DataFolder,
     (typeof(T).GetCustomAttribute<ItemAttribute>()?.Name ?? typeof(T).Name) + ".json");
 
@@ -43,17 +40,6 @@ public class ObjectDao<T> : IObjectDao<T> where T : class
 
   private static IList<T> Change(Func<List<T>, IList<T>> action, bool write)
   {
-    var path = FilePath;
-    lock (Locks.GetOrAdd(path, _ => new object()))
-    {
-      var items = File.Exists(path) ? File.ReadAllText(path).FromJson<List<T>>() ?? new List<T>() : new List<T>();
-      var result = action(items);
-      if (write)
-      {
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, items.ToJson());
-      }
-      return result;
-    }
+    return JsonUtils.ChangeFile(FilePath, action, write);
   }
 }

@@ -35,10 +35,7 @@ public abstract class DefaultAccountAsyncComponentService : IDefaultAccountCompo
 
   public virtual bool AutoSync => true;
 
-  /// <summary>
-  /// The account's check interval (5 minutes for other accounts).
-  /// </summary>
-  public virtual TimeSpan Interval => TimeSpan.FromSeconds(Account is GoogleAccount account ? account.CheckIntervalBySeconds : 300);
+  public virtual TimeSpan Interval => TimeSpan.FromSeconds(((GoogleAccount)Account).CheckIntervalBySeconds);
 
   /// <summary>
   /// Components (by Name) that run before this one's sync when they have not run within the interval.

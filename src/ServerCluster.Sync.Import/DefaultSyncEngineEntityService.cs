@@ -65,8 +65,7 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
       m_logger.LogError(e, "{Source} sync of state {RealId} failed", ExternalSourceName, syncEntityState.RealId);
       syncEntityState.State = SyncEntityState.Error;
       syncEntityState.ErrorMessage = e.Message;
-      try { await m_syncEngineEntityStateService.Save(syncEntityState); }
-      catch (Exception saveError) { m_logger.LogWarning(saveError, "The failed state was not stored"); }
+      await m_syncEngineEntityStateService.Save(syncEntityState);
       throw;
     }
   }
@@ -114,7 +113,7 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     return AddToJalneLix(s, progress, token);
   }
 
-  protected virtual async Task AddToJalneLix(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  private async Task AddToJalneLix(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
     if (!m_accountInfoService.IsEntityAddFromExternalEnabled(Account))
     {
@@ -127,7 +126,7 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
       await DropSyncEntityState(syncEntityState);
       return;
     }
-    var jalneLixEntity = await SaveJalneLixEntity(syncEntityState, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity));
+    var jalneLixEntity = await m_syncJalneLixEntityService.Save(Account, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity));
     m_logger.LogInformation("Added {Name} from {Source}", GetDisplayName(externalEntity), ExternalSourceName);
     await UpdateSyncEntityStateSyncInfo(syncEntityState, jalneLixEntity, true, externalEntity, false, false);
   }
@@ -146,10 +145,10 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
       await DeleteFromJalneLix(syncEntityState, progress, token);
       return;
     }
-    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, progress, token);
+    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, token);
     jalneLixEntity = jalneLixEntity == null
-      ? await SaveJalneLixEntity(syncEntityState, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity))
-      : await UpdateJalneLixEntity(syncEntityState, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity, jalneLixEntity));
+      ? await m_syncJalneLixEntityService.Save(Account, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity))
+      : await m_syncJalneLixEntityService.Update(Account, await m_syncEngineConvertService.ConvertExternalToJalneLix(externalEntity, jalneLixEntity));
     m_logger.LogInformation("Updated {Name} from {Source}", GetDisplayName(externalEntity), ExternalSourceName);
     await UpdateSyncEntityStateSyncInfo(syncEntityState, jalneLixEntity, true, externalEntity, false, false);
   }
@@ -161,37 +160,37 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
       await MarkSyncEntityState(syncEntityState, true, SyncEntityState.CannotSync, true, false, false);
       return;
     }
-    await DeleteJalneLixEntity(syncEntityState, syncEntityState.CurrentJalneLixHeader.Id);
+    await m_syncJalneLixEntityService.Delete(Account, syncEntityState.CurrentJalneLixHeader.Id);
     m_logger.LogInformation("Deleted {Id} as in {Source}", syncEntityState.CurrentJalneLixHeader.Id, ExternalSourceName);
     await UpdateSyncEntityStateSyncInfo(syncEntityState, null, true, null, false, true);
   }
 
-  protected virtual async Task AddToExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  private async Task AddToExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
     if (!m_accountInfoService.IsEntityAddFromJalneLixEnabled(Account))
     {
       await MarkSyncEntityState(syncEntityState, false, SyncEntityState.CannotSync, true, false, false);
       return;
     }
-    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, progress, token);
+    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, token);
     if (jalneLixEntity == null)
     {
       await DropSyncEntityState(syncEntityState);
       return;
     }
-    var externalEntity = await SaveExternalEntity(syncEntityState, await m_syncEngineConvertService.ConvertJalneLixToExternal(jalneLixEntity));
+    var externalEntity = await m_syncExternalEntityService.Save(Account, await m_syncEngineConvertService.ConvertJalneLixToExternal(jalneLixEntity));
     m_logger.LogInformation("Added {Name} to {Source}", GetDisplayName(jalneLixEntity), ExternalSourceName);
     await UpdateSyncEntityStateSyncInfo(syncEntityState, jalneLixEntity, false, externalEntity, true, false);
   }
 
-  protected virtual async Task UpdateToExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  private async Task UpdateToExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
     if (!m_accountInfoService.IsEntityUpdateFromJalneLixEnabled(Account))
     {
       await MarkSyncEntityState(syncEntityState, false, SyncEntityState.CannotSync, true, false, false);
       return;
     }
-    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, progress, token);
+    var jalneLixEntity = await LoadJalneLixEntity(syncEntityState, token);
     if (jalneLixEntity == null)
     {
       syncEntityState.CurrentJalneLixHeader.IsRemoved = true;
@@ -200,13 +199,13 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     }
     var externalEntity = await LoadExternalEntity(syncEntityState, progress, token);
     externalEntity = externalEntity == null
-      ? await SaveExternalEntity(syncEntityState, await m_syncEngineConvertService.ConvertJalneLixToExternal(jalneLixEntity))
+      ? await m_syncExternalEntityService.Save(Account, await m_syncEngineConvertService.ConvertJalneLixToExternal(jalneLixEntity))
       : await UpdateExternalEntity(syncEntityState, await m_syncEngineConvertService.ConvertJalneLixToExternal(jalneLixEntity, externalEntity));
     m_logger.LogInformation("Updated {Name} in {Source}", GetDisplayName(jalneLixEntity), ExternalSourceName);
     await UpdateSyncEntityStateSyncInfo(syncEntityState, jalneLixEntity, false, externalEntity, true, false);
   }
 
-  protected virtual async Task DeleteFromExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  private async Task DeleteFromExternal(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
     if (!m_accountInfoService.IsEntityDeleteFromJalneLixEnabled(Account))
     {
@@ -229,11 +228,6 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     return LoadExternalEntity(syncEntityState);
   }
 
-  protected virtual Task<TExternalEntity> SaveExternalEntity(TSyncEntityState syncEntityState, TExternalEntity externalEntity)
-  {
-    return m_syncExternalEntityService.Save(Account, externalEntity);
-  }
-
   protected virtual Task<TExternalEntity> UpdateExternalEntity(TSyncEntityState syncEntityState, TExternalEntity externalEntity)
   {
     return m_syncExternalEntityService.Update(Account, externalEntity);
@@ -244,30 +238,10 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     return m_syncExternalEntityService.Delete(Account, externalId);
   }
 
-  protected virtual Task<TJalneLixEntity> LoadJalneLixEntity(TSyncEntityState syncEntityState)
-  {
-    return m_syncJalneLixEntityService.Get(Account, syncEntityState.CurrentJalneLixHeader.Id);
-  }
-
-  protected virtual Task<TJalneLixEntity> LoadJalneLixEntity(TSyncEntityState syncEntityState, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  private Task<TJalneLixEntity> LoadJalneLixEntity(TSyncEntityState syncEntityState, CancellationToken token)
   {
     token.ThrowIfCancellationRequested();
-    return LoadJalneLixEntity(syncEntityState);
-  }
-
-  protected virtual Task<TJalneLixEntity> SaveJalneLixEntity(TSyncEntityState syncEntityState, TJalneLixEntity jalneLixEntity)
-  {
-    return m_syncJalneLixEntityService.Save(Account, jalneLixEntity);
-  }
-
-  protected virtual Task<TJalneLixEntity> UpdateJalneLixEntity(TSyncEntityState syncEntityState, TJalneLixEntity jalneLixEntity)
-  {
-    return m_syncJalneLixEntityService.Update(Account, jalneLixEntity);
-  }
-
-  protected virtual Task DeleteJalneLixEntity(TSyncEntityState syncEntityState, TJalneLixId jalneLixId)
-  {
-    return m_syncJalneLixEntityService.Delete(Account, jalneLixId);
+    return m_syncJalneLixEntityService.Get(Account, syncEntityState.CurrentJalneLixHeader.Id);
   }
 
   protected virtual (TExternalHeader ExternalHeader, bool IsExternalChanged) GetExternalHeader(TSyncEntityState syncEntityState,
@@ -276,16 +250,6 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
     if (isExternalChanged && externalEntity != null)
       return (m_syncExternalEntityService.GetEntityHeader(Account, externalEntity, isDeleteOperation), true);
     var header = syncEntityState.CurrentExternalHeader;
-    header.IsRemoved |= isDeleteOperation;
-    return (header, false);
-  }
-
-  protected virtual (TJalneLixHeader JalneLixHeader, bool IsJalneLixChanged) GetJalneLixHeader(TSyncEntityState syncEntityState,
-    TJalneLixEntity jalneLixEntity, bool isJalneLixChanged, bool isDeleteOperation)
-  {
-    if (isJalneLixChanged && jalneLixEntity != null)
-      return (m_syncJalneLixEntityService.GetEntityHeader(Account, jalneLixEntity, isDeleteOperation), true);
-    var header = syncEntityState.CurrentJalneLixHeader;
     header.IsRemoved |= isDeleteOperation;
     return (header, false);
   }
@@ -302,7 +266,8 @@ public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeade
       await DropSyncEntityState(syncEntityState);
       return;
     }
-    var (jalneLixHeader, _) = GetJalneLixHeader(syncEntityState, jalneLixEntity, isJalneLixChanged, false);
+    var jalneLixHeader = isJalneLixChanged && jalneLixEntity != null
+      ? m_syncJalneLixEntityService.GetEntityHeader(Account, jalneLixEntity, false) : syncEntityState.CurrentJalneLixHeader;
     var (externalHeader, _) = GetExternalHeader(syncEntityState, externalEntity, isExternalChanged, false);
     syncEntityState.CurrentJalneLixHeader = jalneLixHeader;
     syncEntityState.CurrentExternalHeader = externalHeader;

@@ -25,7 +25,6 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
   protected readonly ISyncJalneLixHeaderService<TJalneLixId, TJalneLixHeader, TJalneLixSyncHeaderInfo> m_syncJalneLixHeaderService;
   protected readonly ISyncExternalHeaderService<TExternalId, TExternalHeader, TExternalSyncHeaderInfo> m_syncExternalHeaderService;
   protected readonly ISyncEngineEntityStateService<TJalneLixId, TExternalId, TSyncEntityState, TSyncInfo> m_syncEngineEntityStateService;
-  private bool m_isJalneLixLoadAll;
   private bool m_isExternalLoadAll;
 
   protected DefaultSyncEngineHeaderService(ISyncJalneLixHeaderService<TJalneLixId, TJalneLixHeader, TJalneLixSyncHeaderInfo> syncJalneLixHeaderService,
@@ -40,9 +39,9 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
 
   protected abstract string AccountType { get; }
   protected AccountBase Account { get; private set; }
-  protected TSyncInfo OriginalSyncInfo { get; private set; }
-  protected TJalneLixSyncHeaderInfo UpdatingJalneLixSyncHeaderInfo { get; private set; }
-  protected TExternalSyncHeaderInfo UpdatingExternalSyncHeaderInfo { get; private set; }
+  private TSyncInfo OriginalSyncInfo { get; set; }
+  private TJalneLixSyncHeaderInfo UpdatingJalneLixSyncHeaderInfo { get; set; }
+  private TExternalSyncHeaderInfo UpdatingExternalSyncHeaderInfo { get; set; }
 
   public Task Init(AccountBase account, TSyncInfo syncInfo)
   {
@@ -57,12 +56,11 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
 
   public async Task<IList<TSyncEntityState>> LoadChangedSyncEntityStates(IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
-    var jalneLixHeaders = await LoadAllJalneLixUpdatedHeaders();
+    var jalneLixHeaders = await m_syncJalneLixHeaderService.LoadAllJalneLixHeaders(Account, OriginalSyncInfo.JalneLixSyncHeaderInfo, UpdatingJalneLixSyncHeaderInfo);
     token.ThrowIfCancellationRequested();
     var externalHeaders = await LoadAllExternalUpdatedHeaders();
     token.ThrowIfCancellationRequested();
     // Read after the loads: a load that had to start from nothing clears the original position.
-    m_isJalneLixLoadAll = IsJalneLixLoadAll(OriginalSyncInfo.JalneLixSyncHeaderInfo);
     m_isExternalLoadAll = IsExternalLoadAll(OriginalSyncInfo.ExternalSyncHeaderInfo);
     await LoadAllUnPaired(jalneLixHeaders, externalHeaders);
 
@@ -77,7 +75,11 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
     foreach (var header in jalneLixHeaders.Values)
     {
       var state = m_syncEngineEntityStateService.GetByJalneLixId(header.Id);
-      if (state != null) Add(UpdateJalneLixHeader(state, header));
+      if (state != null)
+      {
+        state.CurrentJalneLixHeader = header;
+        Add(state);
+      }
       else if (!header.IsRemoved) unpairedJalneLix.Add(header);
     }
     var unpairedExternal = new List<TExternalHeader>();
@@ -119,19 +121,14 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
     // A full load returns every entity there is: a linked one it did not return was removed.
     foreach (var state in m_syncEngineEntityStateService.GetAll().ToList())
     {
-      if (m_isJalneLixLoadAll && state.CurrentJalneLixHeader != null && !jalneLixHeaders.ContainsKey(state.CurrentJalneLixHeader.Id))
-      {
-        state.CurrentJalneLixHeader.IsRemoved = true;
-        Add(state);
-      }
       if (m_isExternalLoadAll && state.CurrentExternalHeader != null && !externalHeaders.ContainsKey(state.CurrentExternalHeader.Id))
       {
         state.CurrentExternalHeader.IsRemoved = true;
         Add(state);
       }
     }
-    m_logger.LogInformation("{AccountType} account {AccountId}: {Count} changed (full load: product {JalneLixLoadAll}, outside {ExternalLoadAll})",
-      AccountType, Account.Id, result.Count, m_isJalneLixLoadAll, m_isExternalLoadAll);
+    m_logger.LogInformation("{AccountType} account {AccountId}: {Count} changed (full load of the outside side: {ExternalLoadAll})",
+      AccountType, Account.Id, result.Count, m_isExternalLoadAll);
     return result;
   }
 
@@ -139,11 +136,6 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
   {
     syncInfo.JalneLixSyncHeaderInfo = UpdatingJalneLixSyncHeaderInfo;
     syncInfo.ExternalSyncHeaderInfo = UpdatingExternalSyncHeaderInfo;
-  }
-
-  protected virtual Task<IDictionary<TJalneLixId, TJalneLixHeader>> LoadAllJalneLixUpdatedHeaders()
-  {
-    return m_syncJalneLixHeaderService.LoadAllJalneLixHeaders(Account, OriginalSyncInfo.JalneLixSyncHeaderInfo, UpdatingJalneLixSyncHeaderInfo);
   }
 
   protected virtual Task<IDictionary<TExternalId, TExternalHeader>> LoadAllExternalUpdatedHeaders()
@@ -165,7 +157,7 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
       foreach (var header in all.Values.Where(e => !e.IsRemoved && !externalUpdatedHeaders.ContainsKey(e.Id) && m_syncEngineEntityStateService.GetByExternalId(e.Id) == null))
         externalUpdatedHeaders.Add(header.Id, header);
     }
-    if (!m_isJalneLixLoadAll && externalUpdatedHeaders.Values.Any(e => !e.IsRemoved && m_syncEngineEntityStateService.GetByExternalId(e.Id) == null
+    if (externalUpdatedHeaders.Values.Any(e => !e.IsRemoved && m_syncEngineEntityStateService.GetByExternalId(e.Id) == null
           && Keys(m_syncExternalHeaderService.GetDistinctions(e)).Count > 0))
     {
       var all = await m_syncJalneLixHeaderService.LoadAllJalneLixHeaders(Account, new TJalneLixSyncHeaderInfo(), new TJalneLixSyncHeaderInfo());
@@ -174,21 +166,10 @@ public abstract class DefaultSyncEngineHeaderService<TJalneLixId, TJalneLixHeade
     }
   }
 
-  protected virtual TSyncEntityState UpdateJalneLixHeader(TSyncEntityState originalEntityState, TJalneLixHeader jalneLixHeader)
-  {
-    originalEntityState.CurrentJalneLixHeader = jalneLixHeader;
-    return originalEntityState;
-  }
-
   protected virtual TSyncEntityState UpdateExternalHeader(TSyncEntityState originalEntityState, TExternalHeader externalHeader)
   {
     originalEntityState.CurrentExternalHeader = externalHeader;
     return originalEntityState;
-  }
-
-  protected virtual bool IsJalneLixLoadAll(TJalneLixSyncHeaderInfo jalneLixSyncHeaderInfo)
-  {
-    return false;
   }
 
   protected abstract bool IsExternalLoadAll(TExternalSyncHeaderInfo externalSyncHeaderInfo);

@@ -32,12 +32,7 @@ public abstract class DefaultSyncService<TJalneLixSyncHeaderInfo, TExternalSyncH
   protected abstract Task UpdateSyncInfo(AccountBase account, TSyncInfo syncInfo);
   protected abstract string GetEntityTypeName();
 
-  Task ISyncService.Sync(AccountBase account, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
-  {
-    return RunSync(account, progress, token);
-  }
-
-  protected virtual async Task RunSync(AccountBase account, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
+  async Task ISyncService.Sync(AccountBase account, IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
   {
     if (!m_syncAccountInfoService.IsEntitySyncEnabled(account))
     {

@@ -11,8 +11,6 @@ namespace PELDEBEX.ServerCluster.Sync.Integration;
 /// </summary>
 public class CalendarSyncService : ICalendarSyncService
 {
-  private static readonly object Lock = new();
-
   private class Store
   {
     public List<CalendarLong> Items { get; set; } = new();
@@ -31,18 +29,7 @@ public class CalendarSyncService : ICalendarSyncService
 
   private static T Use<T>(Func<Store, T> action, bool write = false)
   {
-    lock (Lock)
-    {
-      var store = File.Exists(FilePath) ? File.ReadAllText(FilePath).FromJson<Store>() : new Store();
-      var result = action(store);
-      if (write)
-      {
-        Directory.CreateDirectory(AppSettings.DataFolder);
-        File.WriteAllText(FilePath, store.ToJson());
-      }
-      // Callers get copies, never the stored rows.
-      return result == null ? default : result.ToJson().FromJson<T>();
-    }
+    return JsonUtils.ChangeFile(FilePath, action, write);
   }
 
   private static IEnumerable<CalendarLong> Series(Store s, Guid recurrenceId) =>
@@ -81,8 +68,7 @@ public class CalendarSyncService : ICalendarSyncService
     // A series keeps its recurrence id; a new series gets one.
     if (calendar.RecurrenceType == RecurrenceType.RECURRING_SERIES && calendar.RecurrenceId == Guid.Empty)
       calendar.RecurrenceId = stored?.Calendar.RecurrenceId is Guid id && id != Guid.Empty ? id : Guid.NewGuid();
-    var last = s.Items.Select(c => c.Timestamp).Concat(s.Removed.Select(r => r.Timestamp)).DefaultIfEmpty().Max();
-    calendarLong.Timestamp = DateTime.UtcNow > last ? DateTime.UtcNow : last.AddTicks(1);
+    calendarLong.Timestamp = NextTimestamp(s);
     if (stored != null) s.Items.Remove(stored);
     s.Items.Add(calendarLong);
     return calendarLong;
@@ -95,9 +81,18 @@ public class CalendarSyncService : ICalendarSyncService
       var stored = s.Items.FirstOrDefault(c => c.Calendar.Id == id);
       if (stored == null) return false;
       s.Items.Remove(stored);
-      s.Removed.Add(new Removed { Id = id, OwnerId = stored.Calendar.OwnerId, UId = stored.Calendar.UID, Timestamp = DateTime.UtcNow });
+      s.Removed.Add(new Removed { Id = id, OwnerId = stored.Calendar.OwnerId, UId = stored.Calendar.UID, Timestamp = NextTimestamp(s) });
       return true;
     }, true));
+  }
+
+  /// <summary>
+  /// Change times rise strictly, so that a load of the changes since the last time seen misses none.
+  /// </summary>
+  private static DateTime NextTimestamp(Store s)
+  {
+    var last = s.Items.Select(c => c.Timestamp).Concat(s.Removed.Select(r => r.Timestamp)).DefaultIfEmpty().Max();
+    return DateTime.UtcNow > last ? DateTime.UtcNow : last.AddTicks(1);
   }
 
   public Task<Guid> GetRecurrenceId(Guid appointmentId)

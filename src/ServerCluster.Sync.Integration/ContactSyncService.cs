@@ -11,8 +11,6 @@ namespace PELDEBEX.ServerCluster.Sync.Integration;
 /// </summary>
 public class ContactSyncService : IContactSyncService
 {
-  private static readonly object Lock = new object();
-
   private class Record
   {
     public Guid OwnerId { get; set; }
@@ -72,7 +70,7 @@ public class ContactSyncService : IContactSyncService
         record.IsRemoved = true;
         record.CompanyNames = new List<string>();
         record.PhotoBytes = null;
-        record.ContactLong = new ContactLong { Contact = new Contact { Id = id }, OwnerEntity = record.ContactLong.OwnerEntity, Timestamp = DateTime.UtcNow };
+        record.ContactLong = new ContactLong { Contact = new Contact { Id = id }, OwnerEntity = record.ContactLong.OwnerEntity, Timestamp = NextTimestamp(records) };
       }
       return records;
     }, true);
@@ -87,9 +85,9 @@ public class ContactSyncService : IContactSyncService
   private static ContactLong Write(ContactLong contactLong, IList<string> companyNames, byte[] photoBytes)
   {
     var id = contactLong.Contact.Id;
-    contactLong.Timestamp = DateTime.UtcNow;
     Change(records =>
     {
+      contactLong.Timestamp = NextTimestamp(records);
       records.RemoveAll(e => e.ContactLong.Contact.Id == id);
       records.Add(new Record
       {
@@ -100,18 +98,17 @@ public class ContactSyncService : IContactSyncService
     return contactLong;
   }
 
-  private static T Change<T>(Func<List<Record>, T> action, bool write) where T : class
+  /// <summary>
+  /// Change times rise strictly, so that a load of the changes since the last time seen misses none.
+  /// </summary>
+  private static DateTime NextTimestamp(List<Record> records)
   {
-    lock (Lock)
-    {
-      var records = File.Exists(FilePath) ? File.ReadAllText(FilePath).FromJson<List<Record>>() : new List<Record>();
-      var result = action(records);
-      if (write)
-      {
-        Directory.CreateDirectory(AppSettings.DataFolder);
-        File.WriteAllText(FilePath, records.ToJson());
-      }
-      return result;
-    }
+    var last = records.Select(e => e.ContactLong.Timestamp).DefaultIfEmpty().Max();
+    return DateTime.UtcNow > last ? DateTime.UtcNow : last.AddTicks(1);
+  }
+
+  private static T Change<T>(Func<List<Record>, T> action, bool write)
+  {
+    return JsonUtils.ChangeFile(FilePath, action, write);
   }
 }

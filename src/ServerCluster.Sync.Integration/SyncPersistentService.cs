@@ -9,16 +9,11 @@ namespace PELDEBEX.ServerCluster.Sync.Integration;
 /// </summary>
 public class SyncPersistentService : ISyncPersistentService
 {
-  private static readonly object Gate = new object();
-
   private static string FilePath => Path.Combine(AppSettings.DataFolder, "persistent.json");
 
   public Task<(string Data, int Version)> GetPersistentData(string key)
   {
-    lock (Gate)
-    {
-      return Task.FromResult(Load().TryGetValue(key, out var entry) ? (entry.Data, entry.Version) : ((string)null, 0));
-    }
+    return Task.FromResult(Change(entries => entries.TryGetValue(key, out var entry) ? (entry.Data, entry.Version) : ((string)null, 0), false));
   }
 
   public Task UpdatePersistentData(string key, string data)
@@ -28,37 +23,23 @@ public class SyncPersistentService : ISyncPersistentService
 
   public Task UpdatePersistentData(string key, string data, int version, bool force)
   {
-    lock (Gate)
+    return Task.FromResult(Change(entries =>
     {
-      var entries = Load();
       var stored = entries.TryGetValue(key, out var entry) ? entry.Version : 0;
-      if (!force && version != stored)
-        return Task.FromException(new InvalidOperationException($"Stale version {version} of '{key}', stored is {stored}"));
+      if (!force && version != stored) throw new InvalidOperationException($"Stale version {version} of '{key}', stored is {stored}");
       entries[key] = new Entry { Data = data, Version = stored + 1 };
-      Save(entries);
-      return Task.CompletedTask;
-    }
+      return true;
+    }, true));
   }
 
   public Task DeletePersistentData(string key)
   {
-    lock (Gate)
-    {
-      var entries = Load();
-      if (entries.Remove(key)) Save(entries);
-      return Task.CompletedTask;
-    }
+    return Task.FromResult(Change(entries => entries.Remove(key), true));
   }
 
-  private static Dictionary<string, Entry> Load()
+  private static T Change<T>(Func<Dictionary<string, Entry>, T> action, bool write)
   {
-    return File.Exists(FilePath) ? File.ReadAllText(FilePath).FromJson<Dictionary<string, Entry>>() : new Dictionary<string, Entry>();
-  }
-
-  private static void Save(Dictionary<string, Entry> entries)
-  {
-    Directory.CreateDirectory(AppSettings.DataFolder);
-    File.WriteAllText(FilePath, entries.ToJson());
+    return JsonUtils.ChangeFile(FilePath, action, write);
   }
 
   private class Entry

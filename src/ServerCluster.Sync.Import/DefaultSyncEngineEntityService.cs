@@ -6,11 +6,9 @@ using PELDEBEX.Utils.Common;
 namespace PELDEBEX.ServerCluster.Sync.Import;
 
 /// <summary>
-/// Carries one state's change in the direction it came from: "ToJalneLix"/"FromJalneLix" operations
-/// write the product side (the change came from outside), "ToExternal"/"FromExternal" ones write the
-/// outside side. Each operation runs only when the account's switch allows it; otherwise the state
-/// is marked CannotSync and the change accepted. When both sides changed, the newer change wins
-/// (the product's on a tie). An error ends the pass.
+/// Carries a state's change to the other side ("...JalneLix" operations write the product) when the
+/// account's switch allows, else marks it CannotSync and accepts it. When both sides changed, the newer
+/// change wins (the product's on a tie). An error ends the pass.
 /// </summary>
 public abstract class DefaultSyncEngineEntityService<TJalneLixId, TJalneLixHeader, TJalneLixEntity, TExternalId, TExternalHeader,
     TExternalEntity, TSyncEntityState, TSyncInfo>

@@ -26,7 +26,7 @@ public abstract class DefaultSyncEntityStateService<TJalneLixId, TJalneLixHeader
   /// <summary>
   /// The states of the account that also match the given clause.
   /// </summary>
-  protected Expression<Func<TSyncEntityState, bool>> Where(AccountBase account, Expression<Func<TSyncEntityState, bool>> where)
+  private Expression<Func<TSyncEntityState, bool>> Where(AccountBase account, Expression<Func<TSyncEntityState, bool>> where)
   {
     var common = GetCommonWhereClause(account);
     var parameter = Expression.Parameter(typeof(TSyncEntityState));
@@ -34,12 +34,12 @@ public abstract class DefaultSyncEntityStateService<TJalneLixId, TJalneLixHeader
       Expression.AndAlso(Expression.Invoke(common, parameter), Expression.Invoke(where, parameter)), parameter);
   }
 
-  public virtual IList<TSyncEntityState> LoadAll(AccountBase account)
+  public IList<TSyncEntityState> LoadAll(AccountBase account)
   {
     return m_objectDao.Find(GetCommonWhereClause(account));
   }
 
-  public virtual TSyncEntityState SaveOrUpdate(AccountBase account, TSyncEntityState syncEntityState)
+  public TSyncEntityState SaveOrUpdate(AccountBase account, TSyncEntityState syncEntityState)
   {
     if (syncEntityState.RealId == Guid.Empty)
     {
@@ -54,7 +54,7 @@ public abstract class DefaultSyncEntityStateService<TJalneLixId, TJalneLixHeader
     return syncEntityState;
   }
 
-  public virtual void DeleteByRealId(AccountBase account, Guid realId)
+  public void DeleteByRealId(AccountBase account, Guid realId)
   {
     m_objectDao.Delete(Where(account, e => e.RealId == realId));
   }

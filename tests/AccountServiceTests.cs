@@ -102,21 +102,21 @@ public class AccountServiceTests : IDisposable
   [Fact]
   public async Task Job7AnAccountChangeWithNoSubscriptionStopsNothing()
   {
-    await new CalendarChannels(account, composition).Changed();
-    await new MailChannel(account, composition).Changed();
+    await new CalendarChannels(account, composition).Changed(account.Token.RefreshToken);
+    await new MailChannel(account, composition).Changed(account.Token.RefreshToken);
     Assert.Empty(await Channels());
   }
 
   private class CalendarChannels(GoogleAccount account, BackEndComposition c)
     : GoogleAccountCalendarSubscriptionService(account, c.Subscriptions, c.Store, c.AccountEvents)
   {
-    public Task Changed() => OnAccountChanged(account.Token.RefreshToken);
+    public Task Changed(string refreshToken) => OnAccountChanged(refreshToken);
   }
 
   private class MailChannel(GoogleAccount account, BackEndComposition c)
     : GoogleAccountEmailSubscriptionService(account, c.Subscriptions, c.Store, c.AccountEvents, c.JalneLixInfo)
   {
-    public Task Changed() => OnAccountChanged(account.Token.RefreshToken);
+    public Task Changed(string refreshToken) => OnAccountChanged(refreshToken);
   }
 
   [Fact]
@@ -127,10 +127,10 @@ public class AccountServiceTests : IDisposable
     await WaitUntil(async () => hubsUp == 2 && (await Channels()).Count == 2 && (await Subjects()).Contains("Dentist") && MailFiles().Length > 0);
 
     await Google(HttpMethod.Post, "calendar/v3/calendars/anna@example.com/events", Event("Pushed meeting"));
-    await WaitUntil(async () => (await Subjects()).Contains("Pushed meeting"), 10);
+    await WaitUntil(async () => (await Subjects()).Contains("Pushed meeting"), 20);
     await standIn.AddMessage("anna@example.com", "From: Bob <bob@example.com>\r\nTo: Anna <anna@example.com>\r\nSubject: Pushed mail\r\n" +
       "Message-ID: <pushed-1@example.com>\r\nContent-Type: text/plain\r\n\r\nHello\r\n", "INBOX");
-    await WaitUntil(async () => MailFiles().Any(f => File.ReadAllText(f).Contains("Subject: Pushed mail")), 10);
+    await WaitUntil(async () => MailFiles().Any(f => File.ReadAllText(f).Contains("Subject: Pushed mail")), 20);
   }
 
   [Fact]

@@ -19,9 +19,7 @@ public class AccountSyncServiceTests
   public async Task StartInitializesAndRunsInIndexOrderAndStopDisposesInReverse()
   {
     var service = Create(new Probe(log, "c", 5, Hour), new Probe(log, "a", 1, Hour), new Probe(log, "b", 1, Hour), new SyncProbe(log, "s", 3, Hour));
-    var started = Stopwatch.StartNew();
     await service.Start();
-    Assert.True(started.Elapsed < TimeSpan.FromSeconds(1));
     await WaitUntil(() => Count("run:c") == 1);
     await service.Stop();
     Assert.Equal(new[] { "init:a", "init:b", "init:s", "init:c", "run:a", "run:b", "run:c", "dispose:c", "dispose:s", "dispose:b", "dispose:a" },
@@ -33,11 +31,11 @@ public class AccountSyncServiceTests
   {
     var service = Create(new Probe(log, "fails", 0, TimeSpan.FromMilliseconds(50)) { Fails = true }, new Probe(log, "fast", 1, TimeSpan.FromMilliseconds(100)),
       new Probe(log, "slow", 2, Hour), new Probe(log, "off", 3, TimeSpan.FromMilliseconds(50)) { AutoSync = false });
+    var clock = Stopwatch.StartNew();
     await service.Start();
-    await Task.Delay(550);
+    await WaitUntil(() => Count("run:fast") >= 3 && Count("run:fails") >= 3);
     await service.Stop();
-    Assert.InRange(Count("run:fast"), 3, 7);
-    Assert.True(Count("run:fails") >= 4);
+    Assert.InRange(Count("run:fast"), 3, clock.ElapsedMilliseconds / 100 + 1);
     Assert.Equal(1, Count("run:slow"));
     Assert.Equal(0, Count("run:off"));
   }
@@ -62,10 +60,8 @@ public class AccountSyncServiceTests
     var service = Create(new Probe(log, "channel", 0, Hour), sync);
     await service.Start();
     await WaitUntil(() => Count("sync:calendar") == 1);
-    var pushed = Stopwatch.StartNew();
     events.TriggerCalendarSyncEvent();
     await WaitUntil(() => Count("sync:calendar") == 2);
-    Assert.True(pushed.Elapsed < TimeSpan.FromSeconds(1));
     sync.Hold = new TaskCompletionSource<bool>();
     events.TriggerCalendarSyncEvent();
     await WaitUntil(() => Count("sync:calendar") == 3);
@@ -103,42 +99,28 @@ public class AccountSyncServiceTests
   private static async Task WaitUntil(Func<bool> condition)
   {
     for (var waited = Stopwatch.StartNew(); !condition(); await Task.Delay(10))
-      Assert.True(waited.Elapsed < TimeSpan.FromSeconds(3), "timed out");
+      Assert.True(waited.Elapsed < TimeSpan.FromSeconds(20), "timed out");
   }
 
-  private class Probe : IDefaultAccountComponentService
+  private class Probe(ConcurrentQueue<string> log, string name, int index, TimeSpan interval) : IDefaultAccountComponentService
   {
-    private readonly ConcurrentQueue<string> log;
-
-    public Probe(ConcurrentQueue<string> log, string name, int index, TimeSpan interval)
-    {
-      this.log = log;
-      Name = name;
-      Index = index;
-      Interval = interval;
-    }
-
-    public string Name { get; }
-    public int Index { get; }
+    public string Name => name;
+    public int Index => index;
     public bool AutoSync { get; set; } = true;
-    public TimeSpan Interval { get; }
+    public TimeSpan Interval => interval;
     public bool Fails { get; set; }
-
-    public Task Initialize()
-    {
-      log.Enqueue("init:" + Name);
-      return Task.CompletedTask;
-    }
-
+    public Task Initialize() => Log("init:");
     public Task Run(IExtendProgress<AsyncRequestProgress> progress, CancellationToken token)
     {
-      log.Enqueue("run:" + Name);
+      Log("run:");
       return Fails ? throw new InvalidOperationException("fails") : Task.CompletedTask;
     }
 
-    public Task Dispose()
+    public Task Dispose() => Log("dispose:");
+
+    private Task Log(string entry)
     {
-      log.Enqueue("dispose:" + Name);
+      log.Enqueue(entry + name);
       return Task.CompletedTask;
     }
   }

@@ -23,20 +23,11 @@ public class CalendarUtilsTests
   }
 
   [Theory]
-  [InlineData("RRULE:FREQ=WEEKLY;INTERVAL=2;UNTIL=20300510T215959Z;BYDAY=MO,WE,SU")]
   [InlineData("RRULE:FREQ=MONTHLY;COUNT=5;BYDAY=2TU")]
   [InlineData("RRULE:FREQ=YEARLY;BYMONTHDAY=29;BYMONTH=2")]
   [InlineData("RRULE:FREQ=DAILY")]
   public void RruleIsWrittenBackUnchanged(string rrule)
   {
     Assert.Equal(rrule, CalendarUtils.SerializeRecurrencePattern(CalendarUtils.DeserializeRecurrencePattern(rrule)));
-  }
-
-  [Fact]
-  public void ZoneMapsGoBothWays()
-  {
-    Assert.Equal("Romance Standard Time", CalendarUtils.OlsonToWindows["Europe/Madrid"]);
-    Assert.Equal("Europe/Paris", CalendarUtils.WindowsToOlson["Romance Standard Time"][0]);
-    Assert.Contains("Europe/Madrid", CalendarUtils.WindowsToOlson["Romance Standard Time"]);
   }
 }

@@ -29,7 +29,6 @@ public static class Gmail
                 if (term.StartsWith("after:")) { var t = Epoch(term[6..]); ms = ms.Where(m => Ms(m) >= t); }
                 else if (term.StartsWith("before:")) { var t = Epoch(term[7..]); ms = ms.Where(m => Ms(m) < t); }
             }
-            foreach (var l in q["labelIds"]) ms = ms.Where(m => LabelsOf(m).Contains(l));
             if (!c.Request.Bool("includeSpamTrash")) ms = ms.Where(m => !LabelsOf(m).Any(l => l is "SPAM" or "TRASH"));
             var all = ms.OrderByDescending(Ms).ToList();
             var (page, next) = S.Page(all, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
@@ -73,10 +72,8 @@ public static class Gmail
             // An id from before the window (or from an earlier seed) or from the future is unknown.
             if (start < a.HistoryFloor || start > a.HistoryId) throw NotFound();
             var types = q["historyTypes"];
-            var label = q["labelId"].ToString();
             var recs = a.History.Where(h => ulong.Parse(h.Str("id")) > start
-                && (types.Count == 0 || types.Any(t => t.Equals("messageAdded", StringComparison.OrdinalIgnoreCase)))
-                && (label == "" || LabelsOf(h["messagesAdded"][0]["message"]).Contains(label))).ToList();
+                && (types.Count == 0 || types.Any(t => t.Equals("messageAdded", StringComparison.OrdinalIgnoreCase)))).ToList();
             var (page, next) = S.Page(recs, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
             var r = new JsonObject { ["historyId"] = a.HistoryId.ToString() };
             if (page.Count > 0) r["history"] = new JsonArray(page.Select(h => h.DeepClone()).ToArray());
@@ -89,7 +86,6 @@ public static class Gmail
             a.GmailWatch = new JsonObject
             {
                 ["topicName"] = b.Str("topicName"), ["labelIds"] = b["labelIds"]?.DeepClone() ?? new JsonArray(),
-                ["labelFilterAction"] = b.Str("labelFilterAction") ?? b.Str("labelFilterBehavior"),
                 ["historyId"] = a.HistoryId.ToString(), ["expiration"] = (S.NowMs + 7 * 86400000L).ToString(),
             };
             return Results.Json(new JsonObject { ["historyId"] = a.HistoryId.ToString(), ["expiration"] = a.GmailWatch.Str("expiration") });
@@ -97,7 +93,6 @@ public static class Gmail
 
         app.MapPost(P + "stop", (HttpContext c) => Run(c, a => { a.GmailWatch = null; return Results.NoContent(); }));
 
-        app.MapPost("/batch", (HttpRequest r) => Batch(r.HttpContext));
         app.MapPost("/batch/gmail/v1", (HttpRequest r) => Batch(r.HttpContext));
 
         app.MapPost("/_admin/gmail/{email}/messages", (string email, JsonObject b) =>

@@ -29,6 +29,9 @@ public static class GoogleCalendar
             var items = a.Events.Where(e => e.Str("calendarId") == calId).ToList();
             if (q["syncToken"].ToString() is { Length: > 0 } token)
             {
+                // Google refuses a sync token together with these parameters.
+                if (new[] { "iCalUID", "orderBy", "privateExtendedProperty", "q", "sharedExtendedProperty", "timeMin", "timeMax", "updatedMin" }.Any(q.ContainsKey))
+                    throw new ApiError(400, "Sync token cannot be used with the given query parameters.", "invalid");
                 var seq = S.ParseSyncToken("cal", token, a);
                 items = items.Where(e => (long)e["_seq"] > seq).ToList();
             }

@@ -47,7 +47,10 @@ public static class People
                 case "updateContact":
                     var fields = c.Request.Query["updatePersonFields"].SelectMany(f => f.Split(',')).Select(f => f.Trim()).Where(f => f != "").ToList();
                     if (fields.Count == 0) throw new ApiError(400, "updatePersonFields mask is required. Please specify one or more valid paths.", "badRequest", "INVALID_ARGUMENT");
-                    if (b.Str("etag") is { } etag && etag != p.Str("etag"))
+                    // Google needs the contact source read before, with its etag.
+                    var source = (b["metadata"]?["sources"] as JsonArray ?? []).FirstOrDefault()
+                        ?? throw new ApiError(400, "Request must set person.metadata.sources.", "badRequest", "INVALID_ARGUMENT");
+                    if (source.Str("etag") != p.Str("etag"))
                         throw new ApiError(400, "Request person.etag is different than the current person.etag. Clear local cache and get the latest person.", "failedPrecondition", "FAILED_PRECONDITION");
                     foreach (var f in fields)
                         if (b[f] != null) p[f] = b[f].DeepClone(); else p.Remove(f);
@@ -105,24 +108,6 @@ public static class People
             var g = Group(new JsonObject { ["name"] = name });
             a.ContactGroups.Add(g);
             return Results.Json(S.Out(g));
-        }));
-
-        app.MapPost("/v1/contactGroups/{gid}/members:modify", (HttpContext c, string gid, JsonObject b) => Api.Run(c, a =>
-        {
-            var g = a.ContactGroups.FirstOrDefault(x => x.Str("resourceName") == "contactGroups/" + gid) ?? throw new ApiError(404, "Requested entity was not found.", "notFound", "NOT_FOUND");
-            var notFound = new JsonArray();
-            foreach (var (key, add) in new[] { ("resourceNamesToAdd", true), ("resourceNamesToRemove", false) })
-                foreach (var rn in (b[key] as JsonArray ?? []).Select(n => n.ToString()))
-                {
-                    var p = a.People.FirstOrDefault(x => x.Str("resourceName") == rn && !Deleted(x));
-                    if (p == null) { notFound.Add(rn); continue; }
-                    var ms = (JsonArray)p["memberships"];
-                    var old = ms.FirstOrDefault(m => m["contactGroupMembership"].Str("contactGroupResourceName") == g.Str("resourceName"));
-                    if (add && old == null) ms.Add(Membership(g.Str("resourceName")));
-                    if (!add && old != null) ms.Remove(old);
-                    Changed(a, p, true);
-                }
-            return Results.Json(notFound.Count > 0 ? new JsonObject { ["notFoundResourceNames"] = notFound } : new JsonObject());
         }));
 
         app.MapGet("/_photos/{email}/{id}", (string email, string id) =>

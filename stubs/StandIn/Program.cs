@@ -16,20 +16,20 @@
 //   POST   calendar/v3/channels/stop
 //   GET    gmail/v1/users/{userId}/labels                     userId "me" or the account's email
 //   GET    gmail/v1/users/{userId}/labels/{id}                id matched regardless of case
-//   GET    gmail/v1/users/{userId}/messages                   q (after:/before:), labelIds, includeSpamTrash, pageToken, maxResults
+//   GET    gmail/v1/users/{userId}/messages                   q (after:/before:), includeSpamTrash, pageToken, maxResults
 //   GET    gmail/v1/users/{userId}/messages/{id}              format raw|full|metadata|minimal
 //   POST   gmail/v1/users/{userId}/messages/send              {raw}
-//   GET    gmail/v1/users/{userId}/history                    startHistoryId (404 unknown), historyTypes, labelId
+//   GET    gmail/v1/users/{userId}/history                    startHistoryId (404 unknown), historyTypes
 //   POST   gmail/v1/users/{userId}/watch, .../stop
-//   POST   batch, batch/gmail/v1                              multipart/mixed of application/http GETs
+//   POST   batch/gmail/v1                                     multipart/mixed of application/http GETs
 //   GET    v1/people/me/connections                           pageToken, pageSize, requestSyncToken, syncToken (410)
 //   GET    v1/people/{id}
 //   POST   v1/people:createContact
-//   PATCH  v1/people/{id}:updateContact                       updatePersonFields; etag checked when sent
+//   PATCH  v1/people/{id}:updateContact                       updatePersonFields; metadata.sources' etag checked
 //   DELETE v1/people/{id}:deleteContact
 //   PATCH  v1/people/{id}:updateContactPhoto                  {photoBytes}
 //   DELETE v1/people/{id}:deleteContactPhoto
-//   GET    v1/contactGroups, POST v1/contactGroups, POST v1/contactGroups/{id}/members:modify
+//   GET    v1/contactGroups, POST v1/contactGroups
 //   GET    _photos/{email}/{photoId}                          contact photo bytes (URLs handed out in photos[].url)
 // Hub (JalneLix address = the same server):
 //   POST   api/AuthToken                                      {accessKey, accessSecret, emailAddress} -> token text

@@ -24,10 +24,10 @@ public static class Gmail
         {
             var q = c.Request.Query;
             IEnumerable<JsonObject> ms = a.Messages;
-            foreach (var term in q["q"].ToString().Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var term in q["q"].ToString().Split(' ', StringSplitOptions.RemoveEmptyEntries).Where(t => t.StartsWith("after:")))
             {
-                if (term.StartsWith("after:")) { var t = Epoch(term[6..]); ms = ms.Where(m => Ms(m) >= t); }
-                else if (term.StartsWith("before:")) { var t = Epoch(term[7..]); ms = ms.Where(m => Ms(m) < t); }
+                var t = Epoch(term[6..]);
+                ms = ms.Where(m => Ms(m) >= t);
             }
             if (!c.Request.Bool("includeSpamTrash")) ms = ms.Where(m => !LabelsOf(m).Any(l => l is "SPAM" or "TRASH"));
             var all = ms.OrderByDescending(Ms).ToList();
@@ -113,7 +113,7 @@ public static class Gmail
     static long Ms(JsonObject m) => long.Parse(m.Str("internalDate"));
     static IEnumerable<string> LabelsOf(JsonNode m) => (m["labelIds"] as JsonArray ?? []).Select(l => l.ToString());
 
-    /// <summary>after:/before: take epoch seconds or yyyy/MM/dd (UTC); the result is in ms.</summary>
+    /// <summary>after: takes epoch seconds or yyyy/MM/dd (UTC); the result is in ms.</summary>
     static long Epoch(string s) => long.TryParse(s, out var sec) ? sec * 1000
         : new DateTimeOffset(DateTime.ParseExact(s, ["yyyy/M/d", "yyyy-M-d"], null, System.Globalization.DateTimeStyles.None), TimeSpan.Zero).ToUnixTimeMilliseconds();
 

@@ -16,7 +16,7 @@
 //   POST   calendar/v3/channels/stop
 //   GET    gmail/v1/users/{userId}/labels                     userId "me" or the account's email
 //   GET    gmail/v1/users/{userId}/labels/{id}                id matched regardless of case
-//   GET    gmail/v1/users/{userId}/messages                   q (after:/before:), includeSpamTrash, pageToken, maxResults
+//   GET    gmail/v1/users/{userId}/messages                   q (after:), includeSpamTrash, pageToken, maxResults
 //   GET    gmail/v1/users/{userId}/messages/{id}              format raw|full|metadata|minimal
 //   POST   gmail/v1/users/{userId}/messages/send              {raw}
 //   GET    gmail/v1/users/{userId}/history                    startHistoryId (404 unknown), historyTypes

@@ -88,7 +88,7 @@ public class MailJobTests(StandIn standIn)
     File.WriteAllText(Path.Combine(AppSettings.DataFolder, "accounts.json"), new[] { account }.ToJson());
     var seed = JObject.Parse(File.ReadAllText(standIn.SeedFile));
     seed["accounts"][0]["messages"] = new JArray(messages);
-    await standIn.Seed(seed.ToString());
+    await standIn.Seed(seed);
     return new BackEndComposition();
   }
 

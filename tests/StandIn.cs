@@ -2,9 +2,7 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
 
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
@@ -69,11 +67,10 @@ public class StandIn : IDisposable
     return true;
   }
 
-  /// <summary>Replaces the server's whole state (a JObject or an object written as camelCase JSON, shaped as stubs/seed.json).</summary>
+  /// <summary>Replaces the server's whole state (JSON text or a JObject, shaped as stubs/seed.json).</summary>
   public async Task Seed(object seed)
   {
-    var json = seed as string ?? JsonConvert.SerializeObject(seed, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-    (await http.PostAsync("_admin/seed", new StringContent(json, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+    (await http.PostAsync("_admin/seed", new StringContent(seed.ToString(), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
   }
 
   /// <summary>Puts back the example seed (stubs/seed.json).</summary>
@@ -83,12 +80,10 @@ public class StandIn : IDisposable
   public async Task<JObject> State() => JObject.Parse(await http.GetStringAsync("_admin/state"));
 
   /// <summary>A new Gmail message (plain RFC 822 text) in the account's mailbox, with a history record and a hub push when watched.</summary>
-  public async Task<JObject> AddMessage(string email, string raw, params string[] labelIds)
+  public async Task AddMessage(string email, string raw, params string[] labelIds)
   {
     var body = new JObject { ["raw"] = raw, ["labelIds"] = new JArray(labelIds) };
-    var response = await http.PostAsync($"_admin/gmail/{email}/messages", new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
-    response.EnsureSuccessStatusCode();
-    return JObject.Parse(await response.Content.ReadAsStringAsync());
+    (await http.PostAsync($"_admin/gmail/{email}/messages", new StringContent(body.ToString(), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
   }
 
   public void Dispose()

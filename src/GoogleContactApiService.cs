@@ -28,7 +28,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             ContactsApiFields.List.memberships,
             ContactsApiFields.List.nicknames,
             ContactsApiFields.List.photos,
-            ContactsApiFields.List.phoneNumberValues
+            ContactsApiFields.List.phoneNumberValues,
+            ContactsApiFields.List.urls,
+            ContactsApiFields.List.birthdays
         };
 
         public GoogleContactApiService(IGoogleAccountTokenProviderFactory googleAccountTokenProviderFactory,
@@ -86,11 +88,13 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
         public async Task<SyncApiResult<Person>> LoadAllHeaders(Guid googleTokenId, string syncToken)
         {
-            // Only names and phone numbers are requested here, so these headers are lighter than
-            // the Person objects returned by Get.
+            // Only the metadata, names, email addresses and phone numbers are requested here, so
+            // these headers are lighter than the Person objects returned by Get.
             var fields = new List<string>
             {
+                ContactsApiFields.List.metadata,
                 ContactsApiFields.List.names,
+                ContactsApiFields.List.emailAddresses,
                 ContactsApiFields.List.phoneNumberValues
             };
 

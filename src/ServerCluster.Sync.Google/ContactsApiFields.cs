@@ -19,6 +19,8 @@ public static class ContactsApiFields
     public const string nicknames = "nicknames";
     public const string photos = "photos";
     public const string phoneNumberValues = "phoneNumbers";
+    public const string urls = "urls";
+    public const string birthdays = "birthdays";
   }
 
   public static class ContactGroup

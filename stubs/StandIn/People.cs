@@ -23,7 +23,7 @@ public static class People
             var (page, next) = S.Page(items, q["pageToken"], c.Request.Int("pageSize"), 100);
             var r = new JsonObject
             {
-                ["connections"] = new JsonArray(page.Select(p => (JsonNode)S.Out(p)).ToArray()),
+                ["connections"] = new JsonArray(page.Select(p => (JsonNode)Masked(c.Request, p)).ToArray()),
                 ["totalPeople"] = items.Count, ["totalItems"] = items.Count,
             };
             if (next != null) r["nextPageToken"] = next;
@@ -37,7 +37,7 @@ public static class People
             return Results.Json(S.Out(Create(a, b, true)));
         }));
 
-        app.MapGet("/v1/people/{rid}", (HttpContext c, string rid) => Api.Run(c, a => Results.Json(S.Out(Person(a, rid)))));
+        app.MapGet("/v1/people/{rid}", (HttpContext c, string rid) => Api.Run(c, a => Results.Json(Masked(c.Request, Person(a, rid)))));
 
         app.MapMethods("/v1/people/{rid}", ["PATCH"], (HttpContext c, string rid, JsonObject b) => Api.Run(c, a =>
         {
@@ -126,6 +126,17 @@ public static class People
         var people = a.People;
         a.People = new();
         foreach (var p in people) Create(a, p, false);
+    }
+
+    /// <summary>A read answers only the fields its mask names (personFields or requestMask.includeField,
+    /// required) with resourceName and etag; a deleted contact keeps its metadata.</summary>
+    static JsonObject Masked(HttpRequest r, JsonObject p)
+    {
+        var fields = r.Query["personFields"].Concat(r.Query["requestMask.includeField"]).SelectMany(f => f.Split(',')).Select(f => f.Trim().Replace("person.", "")).ToList();
+        if (fields.Count == 0) throw new ApiError(400, "personFields mask is required. Please specify one or more valid paths.", "badRequest", "INVALID_ARGUMENT");
+        var o = S.Out(p);
+        foreach (var k in o.Select(x => x.Key).Where(k => k is not ("resourceName" or "etag") && !fields.Contains(k) && !(k == "metadata" && Deleted(p))).ToList()) o.Remove(k);
+        return o;
     }
 
     static bool Deleted(JsonObject p) => p["metadata"]?["deleted"]?.ToString() == "true";

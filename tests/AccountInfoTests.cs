@@ -59,5 +59,7 @@ public class AccountInfoTests
         "Label_1|Work|Work||True", "Label_2|Clients|Work/Clients|Label_1|False"
       },
       folders.Select(f => $"{f.Id}|{f.Name}|{f.Path}|{f.ParentId}|{f.HasChildren}"));
+    // Only the virtual parent cannot be selected.
+    Assert.Equal(new[] { "virtual_parent" }, folders.Where(f => !f.CanSelect).Select(f => f.Id));
   }
 }

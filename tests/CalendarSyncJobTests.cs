@@ -112,7 +112,8 @@ public class CalendarSyncJobTests(StandIn standIn)
     await composition.CalendarApi.Update(account.Token.Id, Ana, dentistEvent);
     await composition.Calendars.Delete(appointment.Calendar.Id);
     await Run(refresh);
-    Assert.Equal(new DateTime(2030, 3, 7, 12, 0, 0), (await Product(composition, account))["Dentist"].Calendar.StartTime);
+    var movedDentist = (await Product(composition, account))["Dentist"];
+    Assert.Equal((new DateTime(2030, 3, 7, 12, 0, 0), 1), (movedDentist.Calendar.StartTime, movedDentist.ItemRelations.Count));
     Assert.Equal("cancelled", (string)(await Events(Ana)).Single(e => (string)e["id"] == (string)budget["id"])["status"]);
 
     // A queued deleted event id is removed from the product on the next run.

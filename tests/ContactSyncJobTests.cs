@@ -74,7 +74,10 @@ public class ContactSyncJobTests(StandIn standIn)
     carolPerson.Names[0].GivenName = "Caroline";
     await app.ContactApi.Update(account.Token.Id, carolPerson);
     await Run(app, account);
-    Assert.Equal(new[] { "Caroline", "Robert" }, (await ProductContacts(app, account)).Select(e => e.Contact.FirstName).OrderBy(e => e));
+    product = await ProductContacts(app, account);
+    Assert.Equal(new[] { "Caroline", "Robert" }, product.Select(e => e.Contact.FirstName).OrderBy(e => e));
+    // Carol's organization, taken in once and edited at Google since, stays one company name.
+    Assert.Equal(new[] { "Kaisha KK" }, await app.Contacts.GetCompanyNames(product.Single(e => e.Contact.FirstName == "Caroline").Contact.Id));
     Assert.Equal(2, (await People()).Count);
     Assert.NotEqual("ppl-bad-token", (await app.Store.GetPersistentData(key)).Data.FromJson<GoogleContactSyncInfo>().ExternalSyncHeaderInfo.NextSyncToken);
   }
@@ -117,7 +120,7 @@ public class ContactSyncJobTests(StandIn standIn)
           "emailAddresses": [ { "value": "bob@example.com", "type": "work" } ],
           "phoneNumbers": [ { "value": "+49 30 1234567", "type": "mobile" } ] },
         { "resourceName": "people/c1002", "names": [ { "givenName": "Carol", "familyName": "Client" } ],
-          "emailAddresses": [ { "value": "carol@client.example", "type": "work" } ], "photoBytes": "{{Photo}}",
+          "emailAddresses": [ { "value": "carol@client.example", "type": "work" } ], "photoBytes": "{{Photo}}", "organizations": [ { "name": "Kaisha KK" } ],
           "addresses": [ { "streetAddress": "1 Main St", "city": "Springfield", "region": "IL", "country": "United States", "countryCode": "US" } ] } ] } ]
     }
     """);

@@ -6,6 +6,6 @@ public class GoogleEmailFolder : GoogleFolder
 {
   public string Name { get; set; }
   public string ParentId { get; set; }
-  public bool CanSelect { get; set; }
+  public bool CanSelect { get; set; } = true;
   public bool HasChildren { get; set; }
 }

@@ -68,6 +68,9 @@ public class CalendarSyncService : ICalendarSyncService
     // A series keeps its recurrence id; a new series gets one.
     if (calendar.RecurrenceType == RecurrenceType.RECURRING_SERIES && calendar.RecurrenceId == Guid.Empty)
       calendar.RecurrenceId = stored?.Calendar.RecurrenceId is Guid id && id != Guid.Empty ? id : Guid.NewGuid();
+    // The store keeps each relation once.
+    calendarLong.ItemRelations = calendarLong.ItemRelations?
+      .GroupBy(r => (r.RightType, r.LeftType, r.LeftId, r.Direction)).Select(g => g.First()).ToList();
     calendarLong.Timestamp = NextTimestamp(s);
     if (stored != null) s.Items.Remove(stored);
     s.Items.Add(calendarLong);

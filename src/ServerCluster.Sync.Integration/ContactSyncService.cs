@@ -7,7 +7,7 @@ namespace PELDEBEX.ServerCluster.Sync.Integration;
 
 /// <summary>
 /// The product's contacts in contacts.json of the data folder: one record per contact, with its
-/// company names and photo; a deleted contact keeps only its id, owner and deletion time.
+/// company names (each once, ignoring case) and photo; a deleted contact keeps only its id, owner and deletion time.
 /// </summary>
 public class ContactSyncService : IContactSyncService
 {
@@ -91,7 +91,7 @@ public class ContactSyncService : IContactSyncService
       records.RemoveAll(e => e.ContactLong.Contact.Id == id);
       records.Add(new Record
       {
-        OwnerId = contactLong.OwnerEntity.Id, ContactLong = contactLong, CompanyNames = companyNames ?? new List<string>(), PhotoBytes = photoBytes
+        OwnerId = contactLong.OwnerEntity.Id, ContactLong = contactLong, CompanyNames = (companyNames ?? new List<string>()).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), PhotoBytes = photoBytes
       });
       return records;
     }, true);

@@ -89,14 +89,7 @@ public class CalendarSyncService : ICalendarSyncService
     }, true));
   }
 
-  /// <summary>
-  /// Change times rise strictly, so that a load of the changes since the last time seen misses none.
-  /// </summary>
-  private static DateTime NextTimestamp(Store s)
-  {
-    var last = s.Items.Select(c => c.Timestamp).Concat(s.Removed.Select(r => r.Timestamp)).DefaultIfEmpty().Max();
-    return DateTime.UtcNow > last ? DateTime.UtcNow : last.AddTicks(1);
-  }
+  private static DateTime NextTimestamp(Store s) => ChangeTime.After(s.Items.Select(c => c.Timestamp).Concat(s.Removed.Select(r => r.Timestamp)));
 
   public Task<Guid> GetRecurrenceId(Guid appointmentId)
   {

@@ -98,14 +98,7 @@ public class ContactSyncService : IContactSyncService
     return contactLong;
   }
 
-  /// <summary>
-  /// Change times rise strictly, so that a load of the changes since the last time seen misses none.
-  /// </summary>
-  private static DateTime NextTimestamp(List<Record> records)
-  {
-    var last = records.Select(e => e.ContactLong.Timestamp).DefaultIfEmpty().Max();
-    return DateTime.UtcNow > last ? DateTime.UtcNow : last.AddTicks(1);
-  }
+  private static DateTime NextTimestamp(List<Record> records) => ChangeTime.After(records.Select(e => e.ContactLong.Timestamp));
 
   private static T Change<T>(Func<List<Record>, T> action, bool write)
   {

@@ -81,11 +81,13 @@ public class GoogleEmailApiService : GoogleApiService, IGoogleEmailApiService
     {
         var (messages, failedMessageIds) = await LoadHeaders(gmailService, messageIds);
 
-        // Retries repeat until every non-404 failure succeeds, with no attempt limit, so an id
-        // that keeps failing keeps this loop running.
+        // Retries repeat while each one gets further with the non-404 failures; one that gets
+        // none further throws, so the sync pass fails and the next pass tries again.
         while (failedMessageIds.Count > 0)
         {
             var (retriedMessages, stillFailedMessageIds) = await LoadHeaders(gmailService, failedMessageIds);
+            if (stillFailedMessageIds.Count == failedMessageIds.Count)
+                throw new ApplicationException("unable to load messages " + string.Join(", ", stillFailedMessageIds));
             messages.AddRange(retriedMessages);
             failedMessageIds = stillFailedMessageIds;
         }

@@ -43,9 +43,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
             catch (Exception e)
             {
-                // Send failures are logged and swallowed, so callers never see an exception from
-                // the API call itself.
+                // Send failures are logged and passed on, so the caller learns that the email was
+                // not sent.
                 _logger.LogError(e, "Gửi email lỗi");
+                throw;
             }
             finally
             {

@@ -56,7 +56,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
 
 				// An outgoing label alone does not make a message outgoing: only a sender equal to
 				// the account address does, otherwise it counts as incoming.
-				var mailMessage = new MailMessage(externalEntity.EmlFilePath);
+				using var mailMessage = new MailMessage(externalEntity.EmlFilePath);
 				var emailDirection = mailMessage.FromAddress.EqualsInvariant(Account.EmailAddress) ?
 					EmailDirection.Outgoing : EmailDirection.Incoming;
 				externalEntity.EmailDirections.Add(emailDirection);

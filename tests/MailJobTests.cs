@@ -74,6 +74,12 @@ public class MailJobTests(StandIn standIn)
     var sent = (await standIn.State())["accounts"][0]["messages"].Single();
     Assert.Equal(new[] { "SENT" }, sent["labelIds"].Select(e => (string)e));
     Assert.Contains("Subject: Sent from the product", (string)sent["raw"]);
+
+    // A refresh token that Google refuses: the send fails, and the event says so.
+    account.Token.RefreshToken = "refresh-revoked";
+    File.WriteAllText(Path.Combine(AppSettings.DataFolder, "accounts.json"), new[] { account }.ToJson());
+    await Assert.ThrowsAnyAsync<Exception>(() => app.MailEvents.Send(account.Id, eml));
+    Assert.Single((await standIn.State())["accounts"][0]["messages"]);
   }
 
   private static GoogleAccount Account() => new()

@@ -95,7 +95,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
         /// <summary>
         /// async void because it is an event handler; an exception thrown by OnAccountChanged is
-        /// not caught here and is not logged.
+        /// caught and logged here, since none may leave it.
         /// </summary>
         private async void OnAccountChangedEvent(object? s, AccountChangedEventArgs e)
         {
@@ -106,13 +106,16 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 {
                     var refreshToken = account.Token.RefreshToken;
                     await OnAccountChanged(refreshToken);
-
-                    // Clearing the record makes the next Run subscribe from scratch with the new
-                    // token.
-                    m_googleSubscriptionInfo = default;
+                }
+                catch (Exception ex)
+                {
+                    m_logger.LogError(ex, "Unsubscribe from Google Events error");
                 }
                 finally
                 {
+                    // Clearing the record makes the next Run subscribe from scratch with the new
+                    // token, also after a failed unsubscribe.
+                    m_googleSubscriptionInfo = default;
                     _semaphore.Release();
                 }
             }

@@ -123,9 +123,17 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
           GoogleAccountSyncServiceFactory.ServicesContainer newContainer = new GoogleAccountSyncServiceFactory.ServicesContainer();
           newContainer.Version = account.Version;
           // CreateSyncService already starts the service. If building the mail sender then throws,
-          // the started sync service is not stored.
+          // the started sync service is stopped, as it is not stored.
           newContainer.SyncService = this.CreateSyncService(account);
-          newContainer.MailSendService = this.CreateMailSendService(account);
+          try
+          {
+            newContainer.MailSendService = this.CreateMailSendService(account);
+          }
+          catch
+          {
+            newContainer.SyncService.Stop().Wait();
+            throw;
+          }
           servicesContainer = newContainer;
           this._servicesContainers[(Guid) account.Id] = servicesContainer;
         }

@@ -29,6 +29,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         private readonly IDictionary<Guid, ContactSync> contactRunning;
         private readonly IDictionary<Guid, DateTime> contactSyncTime;
         private readonly IDictionary<Guid, CalendarSync> calendarRunning;
+        private readonly IDictionary<Guid, Account> calendarAccountsMap;
         private readonly IDictionary<Guid, DateTime> calendarSyncTime;
         private Thread thread;
         private readonly TimeSpan interval;
@@ -39,6 +40,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             contactRunning = new Dictionary<Guid, ContactSync>();
             contactSyncTime = new Dictionary<Guid, DateTime>();
             calendarRunning = new Dictionary<Guid, CalendarSync>();
+            calendarAccountsMap = new Dictionary<Guid, Account>();
             calendarSyncTime = new Dictionary<Guid, DateTime>();
             interval = TimeSpan.FromMinutes(1);
         }
@@ -78,8 +80,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     var userSettingDao = (IUserSettingDao)context.GetObject("UserSettingDao");
                     var accounts = accountService.LoadAllGoogleSyncAccount();
                     // Accounts that were tracked but are no longer returned count as removed.
-                    // Their running contact sync is asked to stop and they are dropped from the
-                    // tracking maps.
+                    // Their running contact and calendar syncs are asked to stop and they are
+                    // dropped from the tracking maps.
                     var removed = this.accountsMap.Keys.Where(old => accounts.All(e => e.Id != old)).ToList();
                     foreach (var old in removed)
                     {
@@ -89,6 +91,11 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                             if (this.contactRunning.TryGetValue(old, out sync))
                                 sync.StopSync();
                             this.contactRunning.Remove(old);
+                            CalendarSync calendarSync;
+                            if (this.calendarRunning.TryGetValue(old, out calendarSync))
+                                calendarSync.StopSync();
+                            this.calendarRunning.Remove(old);
+                            this.calendarAccountsMap.Remove(old);
                             this.accountsMap.Remove(old);
                         }
                     }
@@ -140,21 +147,22 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         var accessToken = account.AccessToken;
                         var refreshToken = account.RefreshToken;
                         var userId = account.UserId;
+                        var emailAddress = account.EmailAddress;
                         IGoogleContactService google = new GoogleContactService(appSettingDao, accessToken, refreshToken);
                         var gdao = context.GetObject<IGoogleContactDao>();
 
                         // store with the oldest modified time
-                        var since = gdao.LoadLastUpdateTime(accessToken);
+                        var since = gdao.LoadLastUpdateTime(emailAddress);
                         var contacts = google.LoadAll(since);
                         foreach (var c in contacts)
                         {
                             var gc = GoogleContactSyncUtils.ContactToGoogleContact(c, null);
-                            gc.EmailAddress = accessToken;
+                            gc.EmailAddress = emailAddress;
                             gdao.SaveOrUpdate(gc);
                         }
 
                         var csync = new ContactSync(gdao, google);
-                        csync.LoadConfig(account.ContactSyncConfig, userId, accessToken);
+                        csync.LoadConfig(account.ContactSyncConfig, userId, emailAddress);
                         using (TimedLock.Lock(lockObject))
                         {
                             this.accountsMap[accountId] = account;
@@ -173,9 +181,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
                                 // The finish time is recorded whether or not the job faulted, so a
                                 // failed account also waits a full interval before it is retried.
-                                this.contactSyncTime[accountId] = DateTime.UtcNow;
                                 using (TimedLock.Lock(lockObject))
                                 {
+                                    this.contactSyncTime[accountId] = DateTime.UtcNow;
                                     this.contactRunning.Remove(accountId);
                                 }
                             });
@@ -198,10 +206,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                             CalendarSync sync;
                             if (this.calendarRunning.TryGetValue(accountId, out sync))
                             {
-                                if (this.accountsMap[accountId].Timestamp != account.Timestamp)
+                                if (this.calendarAccountsMap[accountId].Timestamp != account.Timestamp)
                                 {
                                     sync.StopSync();
-                                    this.accountsMap[accountId] = account;
+                                    this.calendarAccountsMap[accountId] = account;
                                 }
                                 continue;
                             }
@@ -315,6 +323,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         using (TimedLock.Lock(lockObject))
                         {
                             this.accountsMap[accountId] = account;
+                            this.calendarAccountsMap[accountId] = account;
                             this.calendarRunning.Add(account.Id, csync);
                             var task = new Task(csync.Sync, TaskCreationOptions.LongRunning);
                             task.ContinueWith(e =>
@@ -324,9 +333,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                                 else
                                     GoogleSyncService.Logger.DebugFormat("Calendar synchronization finished for {0}.", emailAddress);
 
-                                this.calendarSyncTime[accountId] = DateTime.UtcNow;
                                 using (TimedLock.Lock(lockObject))
                                 {
+                                    this.calendarSyncTime[accountId] = DateTime.UtcNow;
                                     this.calendarRunning.Remove(accountId);
                                 }
                             });

@@ -475,9 +475,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             if (!StringUtils.EqualsInvariant(x.Street1, gPostalAddress.StreetAddress)) return false;
             if (!StringUtils.EqualsInvariant(x.Street2, gPostalAddress.ExtendedAddress)) return false;
             if (!StringUtils.EqualsInvariant(x.Street3, gPostalAddress.PoBox)) return false;
-            // The comparison is against the raw external postal code, so a hyphenated code does
-            // not match its stored stripped form.
-            if (!StringUtils.EqualsInvariant(x.Zip, gPostalAddress.PostalCode)) return false;
+            // Both postal codes are compared with their hyphens stripped, so a hyphenated code
+            // matches its stored stripped form.
+            if (!StringUtils.EqualsInvariant(x.Zip?.Replace("-", ""), gPostalAddress.PostalCode?.Replace("-", ""))) return false;
 
             return true;
         }

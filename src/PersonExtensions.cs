@@ -76,7 +76,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// Only a primary photo that is not the default placeholder counts.
         /// </summary>
         public static bool HasPhoto(this Person person)
-            => person.Photos.Any(e => e.Default__ != true && e.Metadata.Primary == true);
+            => person.Photos?.Any(e => e.Default__ != true && e.Metadata.Primary == true) == true;
 
         public static GoogleContactHeader ToGoogleContactHeader(this Person person, IDateTime dateTime)
         {

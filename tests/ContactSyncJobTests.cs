@@ -36,6 +36,7 @@ public class ContactSyncJobTests(StandIn standIn)
     var app = new BackEndComposition();
     var robert = Contact(account, "Robert", "Builder", "bob@example.com");
     robert.Contact.Homepage = "https://robert.example/";
+    robert.PostAddresses.Add(new PostAddress { Street1 = "5 Hill Rd", Street4 = "Building 4", City = "Berlin", Zip = "123456", Country = "Germany", IsDefault = true });
     await app.Contacts.Save(robert, null, null);
     var dave = await app.Contacts.Save(Contact(account, "Dave", "Product", "dave@example.com"), null, Convert.FromBase64String(Photo));
 
@@ -51,6 +52,7 @@ public class ContactSyncJobTests(StandIn standIn)
     var davePerson = people.Single(e => (string)e["emailAddresses"][0]["value"] == "dave@example.com");
     Assert.Equal("CONTACT", (string)davePerson["photos"][0]["metadata"]["source"]["type"]);
     Assert.Contains(group, davePerson["memberships"].Select(e => (string)e["contactGroupMembership"]["contactGroupResourceName"]));
+    Assert.Equal("123-456", (string)people.Single(e => (string)e["emailAddresses"][0]["value"] == "bob@example.com")["addresses"][0]["postalCode"]);
 
     var bob = await app.ContactApi.Get(account.Token.Id, "people/c1001");
     bob.PhoneNumbers = new List<global::Google.Apis.PeopleService.v1.Data.PhoneNumber> { new() { Value = "+49 30 7654321", Type = "mobile" } };
@@ -60,6 +62,8 @@ public class ContactSyncJobTests(StandIn standIn)
     var bobInProduct = (await ProductContacts(app, account)).Single(e => e.EmailAddresses[0].Email == "bob@example.com");
     var bobPhone = bobInProduct.PhoneNumbers.Single();
     Assert.Equal("https://robert.example/", bobInProduct.Contact.Homepage);
+    // The address went out with its postal code as "123-456" and keeps its Street4 on the way back.
+    Assert.Equal(("123456", "Building 4"), (bobInProduct.PostAddresses.Single().Zip, bobInProduct.PostAddresses.Single().Street4));
     Assert.Equal(("49", "30", "7654321"), (bobPhone.CountryCode, bobPhone.AreaCode, bobPhone.LocalNumber));
     Assert.DoesNotContain(await People(), e => (string)e["emailAddresses"][0]["value"] == "dave@example.com");
     // No change since a sync token: Google leaves the connections out of its answer.

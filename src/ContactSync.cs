@@ -379,7 +379,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 bool hasValidContact = !(string.IsNullOrWhiteSpace(contactGoogle.ContactLong.Contact.FirstName) && string.IsNullOrWhiteSpace(contactGoogle.ContactLong.Contact.LastName)) ||
                     contactGoogle.ContactLong.EmailAddresses.Count > 0;
 
-                bool hasCompany = contactGoogle.Companies.Count > 0;
+                bool hasCompany = contactGoogle.Companies != null && contactGoogle.Companies.Count > 0;
                 //first insert contact into jalnelix
                 using (var dataAccess = Access.NewAccess(Schema.SCHEMA_JALNELIX))
                 {
@@ -390,6 +390,11 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         IList<String> companyNames = contactGoogle.Companies;
                         foreach (String companyName in companyNames)
                         {
+                            // Blank company names are skipped, as on the update path.
+                            if (String.IsNullOrWhiteSpace(companyName))
+                            {
+                                continue;
+                            }
                             // Companies are matched by name within this user's companies.
                             // Guid.Empty means no match, so a new company owned by this user is
                             // created and announced.
@@ -629,7 +634,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         {
                             // Blank company names are skipped here, so they never create a company
                             // or a relation.
-                            if (String.IsNullOrEmpty(companyName))
+                            if (String.IsNullOrWhiteSpace(companyName))
                             {
                                 continue;
                             }
@@ -851,12 +856,16 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 otherContact.IMAccount.EntityId = otherContact.Contact.Id;
                 otherContact.IMAccount.EntityType = EntityType.Contact;
             }
-            // The source contact's IMAccount is read without a null check, so it must exist here.
-            otherContact.IMAccount.Facebook = sourceContact.IMAccount.Facebook;
-            otherContact.IMAccount.GooglePlus = sourceContact.IMAccount.GooglePlus;
-            otherContact.IMAccount.LinkedIn = sourceContact.IMAccount.LinkedIn;
-            otherContact.IMAccount.Skype = sourceContact.IMAccount.Skype;
-            otherContact.IMAccount.Twitter = sourceContact.IMAccount.Twitter;
+            // A source contact without an IM account has no IM values to copy, so the linked
+            // contact keeps its own, as with the extension values below.
+            if (sourceContact.IMAccount != null)
+            {
+                otherContact.IMAccount.Facebook = sourceContact.IMAccount.Facebook;
+                otherContact.IMAccount.GooglePlus = sourceContact.IMAccount.GooglePlus;
+                otherContact.IMAccount.LinkedIn = sourceContact.IMAccount.LinkedIn;
+                otherContact.IMAccount.Skype = sourceContact.IMAccount.Skype;
+                otherContact.IMAccount.Twitter = sourceContact.IMAccount.Twitter;
+            }
 
             // New PhoneNumber and PostAddress objects are built instead of reusing the source's,
             // so the linked contact never shares entries with the source. The lists are replaced

@@ -110,6 +110,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
 			};
 
 			Feed<Contact> feed = _contactsRequest.Get<Contact>(query);
+			// Paging is switched on so that every page of 50 is fetched, not only the first.
+			feed.AutoPaging = true;
 			// Enumerating the entries may issue more requests, so network failures can surface
 			// here and not at the Get call.
 			return feed.Entries.ToList();

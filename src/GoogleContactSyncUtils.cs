@@ -636,7 +636,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
 
             // flag starts true if a surviving destination e-mail is already primary. In that case
-            // no source entry is made primary here.
+            // that e-mail stays primary and no other entry is made primary here.
             bool flag = destContact.Emails.Any(x => x.Primary);
             bool other = srcContact.ContactLong.EmailAddresses.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.Address));
             foreach (EmailAddress emailAddress in srcContact.ContactLong.EmailAddresses)
@@ -677,7 +677,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 else
                 {
                     email.Address = emailAddress.Address;
-                    email.Primary = !(other || flag) || (!flag && emailAddress.IsDefault);
+                    email.Primary = (flag && email.Primary) || !(other || flag) || (!flag && emailAddress.IsDefault);
                     // For an unrecognized label, Rel is cleared only when the entry had no custom
                     // label. The custom label then replaces any existing one.
                     if (string.IsNullOrEmpty(relValue))
@@ -777,7 +777,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 else
                 {
                     czdh.Value = phoneNumber.FormatedFullNumber;
-                    czdh.Primary = !(other || flag) || (!flag && phoneNumber.IsDefault);
+                    czdh.Primary = (flag && czdh.Primary) || !(other || flag) || (!flag && phoneNumber.IsDefault);
                     if (string.IsNullOrEmpty(relvalue))
                     {
                         if (czdh.Label == null)
@@ -868,7 +868,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     structuredPostalAddress.Street = postAddress.Street;
                     structuredPostalAddress.Postcode = postcode;
                     structuredPostalAddress.Pobox = postAddress.Additional;
-                    structuredPostalAddress.Primary = !(other || flag) || (!flag && postAddress.IsDefault);
+                    structuredPostalAddress.Primary = (flag && structuredPostalAddress.Primary) || !(other || flag) || (!flag && postAddress.IsDefault);
                     if (string.IsNullOrEmpty(relValue))
                     {
                         if (structuredPostalAddress.Label == null)

@@ -648,9 +648,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 				var googleExceptions = new List<Event>();
 				foreach (Event e in googleEvent.Exceptions)
 				{
-					// This is the same lone-organizer removal as for updates. Exceptions here are
-					// assumed to have a non-null Attendees list.
-					EventAttendee organizer = e.Attendees.SingleOrDefault(ea => ea.Organizer ?? false);
+					// This is the same lone-organizer removal as for updates. An exception with
+					// no Attendees list (a cancelled occurrence has none) is sent as it is.
+					EventAttendee organizer = e.Attendees?.SingleOrDefault(ea => ea.Organizer ?? false);
 					if (organizer != null && e.Attendees.Count == 1)
 					{
 						e.Attendees.Remove(organizer);

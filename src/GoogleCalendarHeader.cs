@@ -26,10 +26,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             var keys = new List<string>();
 
             // Blank identifiers add no key; an empty list results when both are missing.
-            if (!string.IsNullOrEmpty(GlobalAppointmentId))
+            if (!string.IsNullOrWhiteSpace(GlobalAppointmentId))
                 keys.Add(GlobalAppointmentId.Trim());
 
-            if (!string.IsNullOrEmpty(Subject))
+            if (!string.IsNullOrWhiteSpace(Subject))
                 keys.Add($"{Subject.Trim()}{StartDate.Ticks:0}");
 
             return keys;

@@ -51,8 +51,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             IList<Reminder> updatedReminders = srcCalendar.CalendarLong.Reminders;
             foreach (Reminder reminder in updatedReminders) {
                 // SingleOrDefault throws if destCalendar already holds two reminders with the same
-                // TimeBeforeStart, so dest reminder times must be unique.
-                Reminder currentReminder = destCalendar.Reminders.SingleOrDefault(m => m.TimeBeforeStart == reminder.TimeBeforeStart);
+                // TimeBeforeStart and ReminderType, so dest reminder time and type pairs must be unique.
+                Reminder currentReminder = destCalendar.Reminders.SingleOrDefault(m => m.TimeBeforeStart == reminder.TimeBeforeStart && m.ReminderType == reminder.ReminderType);
                 if (currentReminder != null) {
                     currentReminder.TimeBeforeStart = reminder.TimeBeforeStart; //this code if required when updating the reminder times
                 } else {
@@ -63,11 +63,11 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 }
             }
 
-            // Pruning is keyed on ReminderType, not on time. A dest reminder survives if any
-            // source reminder shares its type, even when its time no longer appears in the source.
+            // Pruning is keyed on ReminderType and time. A dest reminder survives only if a
+            // source reminder has both its type and its TimeBeforeStart.
             // An empty source list removes every dest reminder.
-            var newReminderTypes = srcCalendar.CalendarLong.Reminders.Select(m => m.ReminderType).ToList();
-            destCalendar.Reminders = destCalendar.Reminders.Where(m => newReminderTypes.Contains(m.ReminderType)).ToList();
+            var newReminderKeys = srcCalendar.CalendarLong.Reminders.Select(m => new { m.ReminderType, m.TimeBeforeStart }).ToList();
+            destCalendar.Reminders = destCalendar.Reminders.Where(m => newReminderKeys.Contains(new { m.ReminderType, m.TimeBeforeStart })).ToList();
 
             // A null source recurrence turns dest into a single event by clearing its recurrence
             // below.
@@ -172,7 +172,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         }
                         else {
                             DateTime convertedStartTime = TimeZoneInfo.ConvertTime(new DateTime(originalDate.Year, originalDate.Month, originalDate.Day, startTime.Hour, startTime.Minute, startTime.Second), timeZoneInfo, TimeZoneInfo.Local);
-                            DateTime convertedEndTime = TimeZoneInfo.ConvertTime(new DateTime(originalDate.Year, originalDate.Month, originalDate.Day, endTime.Hour, endTime.Minute, endTime.Second), timeZoneInfo, TimeZoneInfo.Local);
+                            DateTime convertedEndTime = TimeZoneInfo.ConvertTime(new DateTime(originalDate.Year, originalDate.Month, originalDate.Day, endTime.Hour, endTime.Minute, endTime.Second).AddDays((endTime.Date - startTime.Date).Days), timeZoneInfo, TimeZoneInfo.Local);
                             exception.Start = new EventDateTime {
                                 DateTime = convertedStartTime,
                                 TimeZone = exceptionTimeZone
@@ -314,8 +314,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
 
             if (recurrencerule.Frequency == FrequencyType.Yearly) {
-                // MonthOfYear is passed through as-is and only when within 0..11.
-                if (recurrence.MonthOfYear >= 0 && recurrence.MonthOfYear <= 11) recurrencerule.ByMonth.Add(recurrence.MonthOfYear);
+                // MonthOfYear is passed through as-is (1 = January) and only when within 1..12.
+                if (recurrence.MonthOfYear >= 1 && recurrence.MonthOfYear <= 12) recurrencerule.ByMonth.Add(recurrence.MonthOfYear);
             }
 
             if (recurrencerule.Frequency == FrequencyType.Monthly || recurrencerule.Frequency == FrequencyType.Yearly) {

@@ -150,7 +150,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                             if(w.Offset > 0)
                             //The week of recurrence month.
                                 eventRecurrence.WeekOfMonth = Utilities.ParseEnum<WeekOfMonth>(w.Offset.ToString(CultureInfo.InvariantCulture));
-                            else if(w.Offset == Int32.MinValue)
+                            else if(w.Offset == Int32.MinValue || w.Offset == -1)
                                 eventRecurrence.WeekOfMonth = WeekOfMonth.Last_Weekday;
                             else
                                 eventRecurrence.WeekOfMonth = WeekOfMonth.First_Weekday;
@@ -200,7 +200,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                             // later. This keeps edits to single occurrences from being skipped by
                             // the modified-time comparison.
                             if (exModified > googleCalendar.Modified)
-                                googleCalendar.Modified = exModified;
+                                googleCalendar.Modified = exModified - TimeSpan.FromMilliseconds(exModified.Millisecond);
 
                             // Strip time
                             DateTime originalDateUtc = e.OriginalStartTime.DateTime != null
@@ -210,8 +210,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                             // Exceptions are keyed by their original calendar date in the series
                             // time zone, not by the time of day. An occurrence at 23:30 in that
                             // zone keeps its own date even when the UTC value falls on the next
-                            // day.
-                            DateTime date = TimeZoneInfo.ConvertTime(originalDateUtc, TimeZoneInfo.Local, timeZone).Date;
+                            // day. An all-day occurrence's date is taken as it is.
+                            DateTime date = e.OriginalStartTime.DateTime != null ? TimeZoneInfo.ConvertTime(originalDateUtc, TimeZoneInfo.Local, timeZone).Date : originalDateUtc.Date;
 
                             if (e.Status == "cancelled")
                             {
@@ -382,7 +382,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     // If we're attendee, the status depends on my own response
                     var me = attendeeList.SingleOrDefault(x => x.Email == e);
 
-                    if ((me != null) && (me.Status == ParticipantStatus.Tentative))
+                    if ((me != null) && (me.Status == ParticipantStatus.Accepted || me.Status == ParticipantStatus.Tentative))
                         calendarLong.Calendar.MeetingStatus = MeetingStatus.Transmitted;
                     else
                         calendarLong.Calendar.MeetingStatus = MeetingStatus.Requested;
@@ -540,7 +540,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             switch (cal.MeetingStatus)
             {
                 case MeetingStatus.Transmitted:
-                    e.Status = "cancelled";
+                    e.Status = "confirmed";
                     break;
 
                 default:

@@ -48,14 +48,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
             //In case timestamp is empty, go set it up from current sync info.
             if (googleEventHeader.Timestamp == DateTime.MinValue) {
                 // Fallback order is the last synced external timestamp, then the current external
-                // header's timestamp, then the local clock; each is skipped while it is
+                // header's timestamp, then the current UTC time; each is skipped while it is
                 // DateTime.MinValue.
                 if (syncEntityState.LastSyncExternalTimestamp != DateTime.MinValue)
                     googleEventHeader.Timestamp = syncEntityState.LastSyncExternalTimestamp;
                 else if (syncEntityState.CurrentExternalHeader.Timestamp != DateTime.MinValue)
                     googleEventHeader.Timestamp = syncEntityState.CurrentExternalHeader.Timestamp;
                 else
-                    googleEventHeader.Timestamp = DateTime.Now;
+                    googleEventHeader.Timestamp = DateTime.UtcNow;
             }
 
             return (googleEventHeader, isChanged);

@@ -51,7 +51,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
 
         /// <summary>
         /// An empty timestamp is filled before the base update, using the same fallback order as
-        /// the entity service: last sync, current header, then the local clock.
+        /// the entity service: last sync, current header, then the current UTC time.
         /// </summary>
         protected override GoogleCalendarSyncEntityState UpdateExternalHeader(GoogleCalendarSyncEntityState originalEntityState, GoogleEventHeader externalHeader) {
             //In case timestamp is empty, go set it up from current sync info.
@@ -61,7 +61,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
                 else if (originalEntityState.CurrentExternalHeader.Timestamp != DateTime.MinValue)
                     externalHeader.Timestamp = originalEntityState.CurrentExternalHeader.Timestamp;
                 else
-                    externalHeader.Timestamp = DateTime.Now;
+                    externalHeader.Timestamp = dateTime.UtcNow;
             }
             
             return base.UpdateExternalHeader(originalEntityState, externalHeader);

@@ -29,9 +29,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
             else
             {
-                // When the zone is missing or not mapped, only the date part is kept and the time
-                // is dropped.
-                return eventDateTime.DateTime.Value.Date;
+                // When the zone is missing or not mapped, the date and time are returned as the
+                // event carries them.
+                return eventDateTime.DateTime.Value;
             }
         }
     }

@@ -39,7 +39,12 @@ public class CalendarSyncJobTests(StandIn standIn)
           { "calendarId": "ana@example.com", "recurringEventId": "series1", "status": "cancelled",
             "originalStartTime": { "dateTime": "2030-03-18T09:00:00+01:00", "timeZone": "Europe/Madrid" } },
           { "calendarId": "extra-ana@group.calendar.google.com", "id": "extra1", "summary": "Offsite",
-            "start": { "dateTime": "2030-04-01T08:00:00Z" }, "end": { "dateTime": "2030-04-01T16:00:00Z" } } ] } ] }
+            "start": { "dateTime": "2030-04-01T08:00:00Z" }, "end": { "dateTime": "2030-04-01T16:00:00Z" } },
+          { "calendarId": "extra-ana@group.calendar.google.com", "id": "series2", "summary": "Yoga", "recurrence": [ "RRULE:FREQ=DAILY;COUNT=3" ],
+            "start": { "dateTime": "2030-04-02T07:30:00Z" }, "end": { "dateTime": "2030-04-02T08:30:00Z" } },
+          { "calendarId": "extra-ana@group.calendar.google.com", "recurringEventId": "series2", "summary": "Yoga (late)",
+            "originalStartTime": { "dateTime": "2030-04-03T07:30:00Z" },
+            "start": { "dateTime": "2030-04-03T18:30:00Z" }, "end": { "dateTime": "2030-04-03T19:30:00Z" } } ] } ] }
     """;
 
   [Fact]
@@ -127,6 +132,9 @@ public class CalendarSyncJobTests(StandIn standIn)
     await Run(refresh);
     items = await Product(composition, account);
     Assert.True(items.ContainsKey("Offsite") && items.ContainsKey("Holiday"));
+    // An instance whose original start has no zone keeps that start's time of day in its UId.
+    var states = File.ReadAllText(Path.Combine(AppSettings.DataFolder, "GoogleCalendarSyncEntityState.json"));
+    Assert.Contains("series2@google.com_20300403T073000000Z", states);
 
     // Google forgets the sync tokens (410): the run reloads in full and takes the events as Google now has them.
     await standIn.Seed(Seed);

@@ -1,7 +1,7 @@
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
 /// <summary>
-/// Job 9 (account info) through the composition against the stand-in Google.
+/// Account info through the composition against the stand-in Google.
 /// </summary>
 [Collection("StandIn")]
 public class AccountInfoTests

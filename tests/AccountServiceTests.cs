@@ -11,7 +11,7 @@ using PELDEBEX.Utils.Json;
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
 /// <summary>
-/// Jobs 2, 7 and 8 behind the licence: the seven components of the example account (data.example),
+/// The per-account sync service behind the licence: the seven components of the example account (data.example),
 /// created by the composition's component factory as GoogleAccountSyncServiceFactory creates them,
 /// against the stand-in seeded with stubs/seed.json.
 /// </summary>
@@ -40,7 +40,7 @@ public class AccountServiceTests : IDisposable
   }
 
   [Fact]
-  public async Task Job2StartRunsTheComponentsTheRefreshesSyncOnTheirIntervalAndStopClosesAndDisposesThem()
+  public async Task StartRunsTheComponentsTheRefreshesSyncOnTheirIntervalAndStopClosesAndDisposesThem()
   {
     account.CheckIntervalBySeconds = 1;
     await StartService();
@@ -59,7 +59,7 @@ public class AccountServiceTests : IDisposable
   }
 
   [Fact]
-  public async Task Job7ChannelsAreKeptUnderTheAccountsKeysRenewedAfterADayAndStoppedOnAnAccountChange()
+  public async Task ChannelsAreKeptUnderTheAccountsKeysRenewedAfterADayAndStoppedOnAnAccountChange()
   {
     var seed = JObject.Parse(File.ReadAllText(standIn.SeedFile));
     seed["accounts"][0]["channels"] = JArray.FromObject(new[] { Channel("fresh", "anna@example.com"), Channel("old", Work) });
@@ -100,7 +100,7 @@ public class AccountServiceTests : IDisposable
   /// record at start) has nothing to stop; its handler is async void, so a throw ends the process.
   /// </summary>
   [Fact]
-  public async Task Job7AnAccountChangeWithNoSubscriptionStopsNothing()
+  public async Task AnAccountChangeWithNoSubscriptionStopsNothing()
   {
     await new CalendarChannels(account, composition).Changed(account.Token.RefreshToken);
     await new MailChannel(account, composition).Changed(account.Token.RefreshToken);
@@ -120,7 +120,7 @@ public class AccountServiceTests : IDisposable
   }
 
   [Fact]
-  public async Task Job8HubPushesOfGoogleChangesStartTheSyncsWithinSeconds()
+  public async Task HubPushesOfGoogleChangesStartTheSyncsWithinSeconds()
   {
     account.CheckIntervalBySeconds = 3600;
     await StartService();
@@ -134,7 +134,7 @@ public class AccountServiceTests : IDisposable
   }
 
   [Fact]
-  public async Task Job8ARefusedHubTokenIsRetriedOnTheNextRun()
+  public async Task ARefusedHubTokenIsRetriedOnTheNextRun()
   {
     var seed = JObject.Parse(File.ReadAllText(standIn.SeedFile));
     seed["hub"]["accessSecret"] = "another-secret";

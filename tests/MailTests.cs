@@ -7,11 +7,11 @@ using PELDEBEX.Utils.Mail;
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
 /// <summary>
-/// Job 5 (the mail refresh component, as the composition's component factory makes it) and job 6
-/// (the per-account send service) against the stand-in's Gmail.
+/// The mail refresh component (as the composition's component factory makes it) and the
+/// per-account send service, against the stand-in's Gmail.
 /// </summary>
 [Collection("StandIn")]
-public class MailJobTests(StandIn standIn)
+public class MailTests(StandIn standIn)
 {
   private const string Anna = "anna@example.com";
 

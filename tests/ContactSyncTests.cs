@@ -8,12 +8,12 @@ using PELDEBEX.Utils.Json;
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
 /// <summary>
-/// Job 4: the contact refresh component of an account, as the composition's component factory
+/// The contact refresh component of an account, as the composition's component factory
 /// makes it, against the stand-in: contacts both ways, the matching pair linked, the product's
 /// group, a Google edit and a product delete, and a full load after a bad sync token.
 /// </summary>
 [Collection("StandIn")]
-public class ContactSyncJobTests(StandIn standIn)
+public class ContactSyncTests(StandIn standIn)
 {
   private const string Photo = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==";
 

@@ -11,9 +11,9 @@ using EntityType = PELDEBEX.ServerCluster.Object.EntityType;
 
 namespace PELDEBEX.ServerCluster.Sync.Google.Tests;
 
-/// <summary>Job 3: the calendar refresh component of an account with two calendar folders, against the stand-in.</summary>
+/// <summary>The calendar refresh component of an account with two calendar folders, against the stand-in.</summary>
 [Collection("StandIn")]
-public class CalendarSyncJobTests(StandIn standIn)
+public class CalendarSyncTests(StandIn standIn)
 {
   private const string Ana = "ana@example.com", Team = "team-ana@group.calendar.google.com", Extra = "extra-ana@group.calendar.google.com";
 
@@ -87,7 +87,7 @@ public class CalendarSyncJobTests(StandIn standIn)
         StartTime = new DateTime(2030, 3, 6, 15, 0, 0, DateTimeKind.Utc), EndTime = new DateTime(2030, 3, 6, 16, 0, 0, DateTimeKind.Utc),
       },
     });
-    var refresh = (GoogleAccountCalendarRefreshService)composition.ComponentFactory.CreateGoogleAccountCalendarRefreshService(account);
+    var refresh = composition.ComponentFactory.CreateGoogleAccountCalendarRefreshService(account);
 
     // First run: Google's events come in, the product's appointment goes out.
     await Run(refresh);
@@ -147,7 +147,7 @@ public class CalendarSyncJobTests(StandIn standIn)
     File.WriteAllText(Path.Combine(AppSettings.DataFolder, "accounts.json"), new[] { account }.ToJson());
   }
 
-  private static async Task Run(GoogleAccountCalendarRefreshService refresh)
+  private static async Task Run(IGoogleAccountCalendarRefreshService refresh)
   {
     await refresh.Run(null, CancellationToken.None);
     await refresh.Dispose();

@@ -63,8 +63,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 		{
             // The calendar subscription gets the persistence and account-event services so it can
             // store subscription state and report account events.
-            IGoogleAccountCalendarSubscriptionService createGoogleAccountCalendarSubscriptionService = new GoogleAccountCalendarSubscriptionService(googleAccount, this.googleSubscriptionService, this.syncPersistentService, this.syncAccountEventService);
-            return createGoogleAccountCalendarSubscriptionService;
+            return new GoogleAccountCalendarSubscriptionService(googleAccount, this.googleSubscriptionService, this.syncPersistentService, this.syncAccountEventService);
 		}
 
 		/// <summary>
@@ -76,8 +75,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             GoogleAccount googleAccount
         )
 		{
-            IGoogleAccountEmailSubscriptionService createGoogleAccountEmailSubscriptionService = new GoogleAccountEmailSubscriptionService(googleAccount, this.googleSubscriptionService, this.syncPersistentService, this.syncAccountEventService, this.googleJalneLixInfoService);
-            return createGoogleAccountEmailSubscriptionService;
+            return new GoogleAccountEmailSubscriptionService(googleAccount, this.googleSubscriptionService, this.syncPersistentService, this.syncAccountEventService, this.googleJalneLixInfoService);
 		}
 
 		/// <summary>
@@ -93,8 +91,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 		{
             // The event service comes from the caller, not from this factory, so every component
             // of one account can share a single per-account event channel.
-            IGoogleAccountCalendarJalneLixSubscriptionService createGoogleAccountCalendarJalneLixSubscriptionService = new GoogleAccountCalendarJalneLixSubscriptionService(googleAccount, this.googleJalneLixSubscriptionService, googleAccountCalendarSubscriptionService, googleAccountEventService);
-            return createGoogleAccountCalendarJalneLixSubscriptionService;
+            return new GoogleAccountCalendarJalneLixSubscriptionService(googleAccount, this.googleJalneLixSubscriptionService, googleAccountCalendarSubscriptionService, googleAccountEventService);
 		}
 
 		/// <summary>
@@ -108,8 +105,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             IGoogleAccountEventService googleAccountEventService
         )
 		{
-			IGoogleAccountEmailJalneLixSubscriptionService createGoogleAccountEmailJalneLixSubscriptionService = new GoogleAccountEmailJalneLixSubscriptionService(googleAccount, this.googleJalneLixSubscriptionService, googleAccountEmailSubscriptionService, googleAccountEventService);
-            return createGoogleAccountEmailJalneLixSubscriptionService;
+			return new GoogleAccountEmailJalneLixSubscriptionService(googleAccount, this.googleJalneLixSubscriptionService, googleAccountEmailSubscriptionService, googleAccountEventService);
 		}
 
 		/// <summary>
@@ -121,8 +117,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             GoogleAccount googleAccount
         )
 		{
-            IGoogleAccountContactRefreshService createGoogleAccountContactRefreshService = new GoogleAccountContactRefreshService(googleAccount, this.googleContactSyncService);
-            return createGoogleAccountContactRefreshService;
+            return new GoogleAccountContactRefreshService(googleAccount, this.googleContactSyncService);
 		}
 
 		public IGoogleAccountCalendarRefreshService CreateGoogleAccountCalendarRefreshService
@@ -130,8 +125,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             GoogleAccount googleAccount
         )
 		{
-            IGoogleAccountCalendarRefreshService createGoogleAccountCalendarRefreshService = new GoogleAccountCalendarRefreshService(googleAccount, this.googleCalendarSyncService);
-            return createGoogleAccountCalendarRefreshService;
+            return new GoogleAccountCalendarRefreshService(googleAccount, this.googleCalendarSyncService);
 		}
 
 		/// <summary>
@@ -143,8 +137,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             GoogleAccount googleAccount
         )
 		{
-            IGoogleAccountEmailRefreshService createGoogleAccountEmailRefreshService = new GoogleAccountEmailRefreshService(googleAccount, this.googleEmailSyncService, this.googleSyncTempFolderService);
-            return createGoogleAccountEmailRefreshService;
+            return new GoogleAccountEmailRefreshService(googleAccount, this.googleEmailSyncService, this.googleSyncTempFolderService);
 		}
 	}
 }

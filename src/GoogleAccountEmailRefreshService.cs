@@ -26,7 +26,7 @@ public class GoogleAccountEmailRefreshService : DefaultAccountAsyncComponentServ
 
     public GoogleAccountEmailRefreshService(GoogleAccount googleAccount, IGoogleEmailSyncService googleEmailSyncService,
         IGoogleSyncTempFolderService googleSyncTempFolderService) :
-        base((googleAccount))
+        base(googleAccount)
     {
         m_googleAccount = googleAccount;
         m_googleEmailSyncService = googleEmailSyncService;

@@ -46,11 +46,10 @@ public class GoogleAccountEmailSubscriptionService : GoogleAccountSubscriptionBa
 			googleEmailSubscriptionInfo.IsSuccess = true;
 			googleEmailSubscriptionInfo.LabelIds = labelIds;
 			googleEmailSubscriptionInfo.LastCallDateTime = DateTime.UtcNow;
-			GoogleEmailSubscriptionInfo googleEmailSubscriptionInfo2 = googleEmailSubscriptionInfo;
 			// Only a successful subscribe is persisted; a failure returns an unsaved result, so
 			// the next call retries.
-			await SaveOrUpdateSubscription(googleEmailSubscriptionInfo2);
-			return googleEmailSubscriptionInfo2;
+			await SaveOrUpdateSubscription(googleEmailSubscriptionInfo);
+			return googleEmailSubscriptionInfo;
 		}
 		catch (Exception exception)
 		{

@@ -78,11 +78,11 @@ public class GoogleAccountMonitor : IGoogleAccountMonitor, IMonitor, IBufferedEv
     }
     catch (ThreadAbortException ex)
     {
-      GoogleAccountMonitor.Logger.LogDebug((Exception) ex, "ThreadAbortException", Array.Empty<object>());
+      GoogleAccountMonitor.Logger.LogDebug(ex, "ThreadAbortException");
     }
     catch (Exception ex)
     {
-      GoogleAccountMonitor.Logger.LogError(ex, "Error google account monitor execution", Array.Empty<object>());
+      GoogleAccountMonitor.Logger.LogError(ex, "Error google account monitor execution");
     }
   }
 
@@ -100,12 +100,12 @@ public class GoogleAccountMonitor : IGoogleAccountMonitor, IMonitor, IBufferedEv
         // ResetAbort cancels the automatic rethrow of the abort, and the break then ends the loop
         // normally.
         Thread.ResetAbort();
-        GoogleAccountMonitor.Logger.LogDebug((Exception) ex, "ThreadAbortException", Array.Empty<object>());
+        GoogleAccountMonitor.Logger.LogDebug(ex, "ThreadAbortException");
         break;
       }
       catch (Exception ex)
       {
-        GoogleAccountMonitor.Logger.LogError(ex, "Error google account monitor execution", Array.Empty<object>());
+        GoogleAccountMonitor.Logger.LogError(ex, "Error google account monitor execution");
         Thread.Sleep(this.errorsleep);
       }
     }

@@ -54,16 +54,16 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
     this._emailSyncEventService = emailSyncEventService;
     this._googleAccountInfoService = googleAccountInfoService;
     this._userLicenseService = userLicenseService;
-    this._servicesContainers = (IDictionary<Guid, GoogleAccountSyncServiceFactory.ServicesContainer>) new Dictionary<Guid, GoogleAccountSyncServiceFactory.ServicesContainer>();
+    this._servicesContainers = new Dictionary<Guid, GoogleAccountSyncServiceFactory.ServicesContainer>();
   }
 
   public async Task RefreshGoogleAccount(IList<GoogleAccount> accounts)
   {
     // A null list is treated as empty, so every running account service is stopped.
     if (accounts == null)
-      accounts = (IList<GoogleAccount>) new List<GoogleAccount>();
-    IDictionary<Guid, GoogleAccount> accountById = (IDictionary<Guid, GoogleAccount>) new Dictionary<Guid, GoogleAccount>();
-    foreach (GoogleAccount account in (IEnumerable<GoogleAccount>) accounts)
+      accounts = new List<GoogleAccount>();
+    IDictionary<Guid, GoogleAccount> accountById = new Dictionary<Guid, GoogleAccount>();
+    foreach (GoogleAccount account in accounts)
     {
       // Accounts whose owner lacks the notification feature are left out. Any services already
       // running for them are then stopped below, as if the account were gone.
@@ -91,7 +91,7 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
         }
       }
       // An error in one account is logged and skipped, so the other accounts still get processed.
-      foreach (GoogleAccount account in (IEnumerable<GoogleAccount>) accountById.Values)
+      foreach (GoogleAccount account in accountById.Values)
       {
         try
         {
@@ -99,7 +99,7 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
           // configured sync folders. Configured folders that are not in the live list keep their
           // stored values. ToDictionary throws on duplicate folder ids, and that aborts this
           // account only.
-          Dictionary<string, GoogleCalendarFolder> googleCalendarFolders = (await this._googleAccountInfoService.LoadAllCalendarFolders(account.Token.RefreshToken)).ToDictionary<GoogleCalendarFolder, string, GoogleCalendarFolder>((Func<GoogleCalendarFolder, string>) (_ => ((GoogleFolder)_).Id), (Func<GoogleCalendarFolder, GoogleCalendarFolder>) (_ => _));
+          Dictionary<string, GoogleCalendarFolder> googleCalendarFolders = (await this._googleAccountInfoService.LoadAllCalendarFolders(account.Token.RefreshToken)).ToDictionary<GoogleCalendarFolder, string, GoogleCalendarFolder>(_ => _.Id, _ => _);
           foreach (GoogleCalendarFolder calendarSyncFolder in account.Config.CalendarSyncFolders)
           {
             GoogleCalendarFolder googleCalendarFolder;
@@ -110,7 +110,7 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
             }
           }
           GoogleAccountSyncServiceFactory.ServicesContainer servicesContainer;
-          if (this._servicesContainers.TryGetValue((Guid) account.Id, out servicesContainer))
+          if (this._servicesContainers.TryGetValue(account.Id, out servicesContainer))
           {
             // If the stored version matches, the running services are kept as they are. Any other
             // version tears them down and rebuilds them.
@@ -118,7 +118,7 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
               continue;
             servicesContainer.SyncService.Stop().Wait();
             servicesContainer.MailSendService.Dispose();
-            this._servicesContainers.Remove((Guid) account.Id);
+            this._servicesContainers.Remove(account.Id);
           }
           GoogleAccountSyncServiceFactory.ServicesContainer newContainer = new GoogleAccountSyncServiceFactory.ServicesContainer();
           newContainer.Version = account.Version;
@@ -135,11 +135,11 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
             throw;
           }
           servicesContainer = newContainer;
-          this._servicesContainers[(Guid) account.Id] = servicesContainer;
+          this._servicesContainers[account.Id] = servicesContainer;
         }
         catch (Exception ex)
         {
-          GoogleAccountSyncServiceFactory.Logger.LogError(ex, "Error monitoring google account. email={email}, id={id}", (object) account.EmailAddress, (object) account.Id);
+          GoogleAccountSyncServiceFactory.Logger.LogError(ex, "Error monitoring google account. email={email}, id={id}", account.EmailAddress, account.Id);
         }
       }
     }
@@ -158,31 +158,30 @@ public class GoogleAccountSyncServiceFactory : IGoogleAccountSyncServiceFactory
     GoogleAccountEventService accountEventService = new GoogleAccountEventService();
     IGoogleAccountCalendarSubscriptionService calendarSubscriptionService = this._googleAccountComponentServiceFactory.CreateGoogleAccountCalendarSubscriptionService(googleAccount);
     IGoogleAccountEmailSubscriptionService emailSubscriptionService = this._googleAccountComponentServiceFactory.CreateGoogleAccountEmailSubscriptionService(googleAccount);
-    IGoogleAccountCalendarJalneLixSubscriptionService googleService = this._googleAccountComponentServiceFactory.CreateGoogleAccountCalendarJalneLixSubscriptionService(googleAccount, calendarSubscriptionService, (IGoogleAccountEventService) accountEventService);
-    IGoogleAccountEmailJalneLixSubscriptionService emailService = this._googleAccountComponentServiceFactory.CreateGoogleAccountEmailJalneLixSubscriptionService(googleAccount, emailSubscriptionService, (IGoogleAccountEventService) accountEventService);
-    IGoogleAccountContactRefreshService refreshService = this._googleAccountComponentServiceFactory.CreateGoogleAccountContactRefreshService(googleAccount);
+    IGoogleAccountCalendarJalneLixSubscriptionService calendarJalneLixSubscriptionService = this._googleAccountComponentServiceFactory.CreateGoogleAccountCalendarJalneLixSubscriptionService(googleAccount, calendarSubscriptionService, accountEventService);
+    IGoogleAccountEmailJalneLixSubscriptionService emailJalneLixSubscriptionService = this._googleAccountComponentServiceFactory.CreateGoogleAccountEmailJalneLixSubscriptionService(googleAccount, emailSubscriptionService, accountEventService);
+    IGoogleAccountContactRefreshService contactRefreshService = this._googleAccountComponentServiceFactory.CreateGoogleAccountContactRefreshService(googleAccount);
     IGoogleAccountCalendarRefreshService calendarRefreshService = this._googleAccountComponentServiceFactory.CreateGoogleAccountCalendarRefreshService(googleAccount);
     IGoogleAccountEmailRefreshService emailRefreshService = this._googleAccountComponentServiceFactory.CreateGoogleAccountEmailRefreshService(googleAccount);
     Integration.ISyncAccountProgressService accountProgressService = this._syncAccountProgressServiceFactory.Get(googleAccount.Id);
     List<IDefaultAccountComponentService> componentServiceList = new List<IDefaultAccountComponentService>();
-    componentServiceList.Add((IDefaultAccountComponentService) calendarSubscriptionService);
-    componentServiceList.Add((IDefaultAccountComponentService) emailSubscriptionService);
-    componentServiceList.Add((IDefaultAccountComponentService) googleService);
-    componentServiceList.Add((IDefaultAccountComponentService) emailService);
-    componentServiceList.Add((IDefaultAccountComponentService) refreshService);
-    componentServiceList.Add((IDefaultAccountComponentService) calendarRefreshService);
-    componentServiceList.Add((IDefaultAccountComponentService) emailRefreshService);
-    List<IDefaultAccountComponentService> accountComponentServices = componentServiceList;
-    GoogleAccountSyncService syncService = new GoogleAccountSyncService(googleAccount, accountComponentServices, accountProgressService, this._syncAccountEventService, (IGoogleAccountEventService) accountEventService);
-    ((IDefaultAccountSyncService) syncService).Start().Wait();
-    return (IGoogleAccountSyncService) syncService;
+    componentServiceList.Add(calendarSubscriptionService);
+    componentServiceList.Add(emailSubscriptionService);
+    componentServiceList.Add(calendarJalneLixSubscriptionService);
+    componentServiceList.Add(emailJalneLixSubscriptionService);
+    componentServiceList.Add(contactRefreshService);
+    componentServiceList.Add(calendarRefreshService);
+    componentServiceList.Add(emailRefreshService);
+    GoogleAccountSyncService syncService = new GoogleAccountSyncService(googleAccount, componentServiceList, accountProgressService, this._syncAccountEventService, accountEventService);
+    syncService.Start().Wait();
+    return syncService;
   }
 
   private IGoogleAccountEmailSendService CreateMailSendService(GoogleAccount googleAccount)
   {
     GoogleAccountEmailSendService emailSendService = new GoogleAccountEmailSendService(googleAccount, this._emailSyncEventService, this._googleEmailSendService);
     emailSendService.Init();
-    return (IGoogleAccountEmailSendService) emailSendService;
+    return emailSendService;
   }
 
   private bool IsNotificationFeatureEnabled(Guid userId)

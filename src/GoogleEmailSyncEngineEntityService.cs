@@ -99,8 +99,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google {
 			IExtendProgress<AsyncRequestProgress> progress, CancellationToken token) {
 			// A local delete only drops the sync state for this message; the copy in Gmail stays
 			// untouched.
-			await ((ISyncEngineEntityStateService<Guid, string, GoogleEmailSyncEntityState, GoogleEmailSyncInfo>)
-				m_syncEngineEntityStateService).DeleteByRealId(syncEntityState.RealId);
+			await m_syncEngineEntityStateService.DeleteByRealId(syncEntityState.RealId);
 		}
 
 		protected override string GetDisplayName(JalneLixEmail jalneLixEntity) {

@@ -54,7 +54,7 @@ public static class CalendarUtils
           break;
       }
     }
-    if (ordinal != 0) pattern.WeekOfMonth = ordinal < 0 ? WeekOfMonth.Last : (WeekOfMonth)Math.Min(ordinal, 4);
+    if (ordinal != 0) pattern.WeekOfMonth = ordinal < 0 ? WeekOfMonth.Last : (WeekOfMonth)Math.Min(ordinal, (int)WeekOfMonth.Fourth);
     return pattern;
   }
 

@@ -31,7 +31,7 @@ public static class Gmail
             }
             if (!c.Request.Bool("includeSpamTrash")) ms = ms.Where(m => !LabelsOf(m).Any(l => l is "SPAM" or "TRASH"));
             var all = ms.OrderByDescending(Ms).ToList();
-            var (page, next) = S.Page(all, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
+            var (page, next) = Server.Page(all, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
             var r = new JsonObject
             {
                 ["messages"] = new JsonArray(page.Select(m => (JsonNode)new JsonObject { ["id"] = m.Str("id"), ["threadId"] = m.Str("threadId") }).ToArray()),
@@ -44,10 +44,10 @@ public static class Gmail
         app.MapGet(P + "messages/{id}", (HttpContext c, string id) => Run(c, a =>
         {
             var m = a.Messages.FirstOrDefault(x => x.Str("id") == id) ?? throw NotFound();
-            var o = S.Out(m);
+            var o = Server.Out(m);
             var raw = m.Str("raw") ?? "";
             var format = c.Request.Query["format"].ToString().ToLowerInvariant();
-            if (format == "raw") o["raw"] = S.B64Url(raw);
+            if (format == "raw") o["raw"] = Server.B64Url(raw);
             else
             {
                 o.Remove("raw");
@@ -59,7 +59,7 @@ public static class Gmail
         app.MapPost(P + "messages/send", (HttpContext c, JsonObject b) => Run(c, a =>
         {
             string raw;
-            try { raw = S.FromB64Url(b.Str("raw") ?? throw new FormatException()); }
+            try { raw = Server.FromB64Url(b.Str("raw") ?? throw new FormatException()); }
             catch (FormatException) { throw new ApiError(400, "Invalid value for ByteString", "invalidArgument"); }
             var m = Add(a, new JsonObject { ["raw"] = raw, ["threadId"] = b.Str("threadId"), ["labelIds"] = new JsonArray("SENT") }, true);
             return Results.Json(new JsonObject { ["id"] = m.Str("id"), ["threadId"] = m.Str("threadId"), ["labelIds"] = m["labelIds"].DeepClone() });
@@ -74,7 +74,7 @@ public static class Gmail
             var types = q["historyTypes"];
             var recs = a.History.Where(h => ulong.Parse(h.Str("id")) > start
                 && (types.Count == 0 || types.Any(t => t.Equals("messageAdded", StringComparison.OrdinalIgnoreCase)))).ToList();
-            var (page, next) = S.Page(recs, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
+            var (page, next) = Server.Page(recs, q["pageToken"], Math.Min(c.Request.Int("maxResults") ?? 100, 500), 100);
             var r = new JsonObject { ["historyId"] = a.HistoryId.ToString() };
             if (page.Count > 0) r["history"] = new JsonArray(page.Select(h => h.DeepClone()).ToArray());
             if (next != null) r["nextPageToken"] = next;
@@ -86,7 +86,7 @@ public static class Gmail
             a.GmailWatch = new JsonObject
             {
                 ["topicName"] = b.Str("topicName"), ["labelIds"] = b["labelIds"]?.DeepClone() ?? new JsonArray(),
-                ["historyId"] = a.HistoryId.ToString(), ["expiration"] = (S.NowMs + 7 * 86400000L).ToString(),
+                ["historyId"] = a.HistoryId.ToString(), ["expiration"] = (Server.NowMs + 7 * 86400000L).ToString(),
             };
             return Results.Json(new JsonObject { ["historyId"] = a.HistoryId.ToString(), ["expiration"] = a.GmailWatch.Str("expiration") });
         }));
@@ -97,7 +97,7 @@ public static class Gmail
 
         app.MapPost("/_admin/gmail/{email}/messages", (string email, JsonObject b) =>
         {
-            lock (S.Lock) return Results.Json(Add(S.Find(email) ?? throw new BadHttpRequestException("unknown account"), b, true));
+            lock (Server.Lock) return Results.Json(Add(Server.Find(email) ?? throw new BadHttpRequestException("unknown account"), b, true));
         });
     }
 
@@ -134,16 +134,16 @@ public static class Gmail
     public static JsonObject Add(Account a, JsonObject body, bool api)
     {
         var m = body.Obj();
-        m["id"] ??= S.NewId()[..16];
+        m["id"] ??= Server.NewId()[..16];
         m["threadId"] ??= m.Str("id");
         m["labelIds"] ??= new JsonArray();
         var raw = m.Str("raw") ?? "";
         var date = m.Str("internalDate");
-        m["internalDate"] = (date == null ? S.NowMs : long.TryParse(date, out var ms) ? ms : DateTimeOffset.Parse(date).ToUnixTimeMilliseconds()).ToString();
+        m["internalDate"] = (date == null ? Server.NowMs : long.TryParse(date, out var ms) ? ms : DateTimeOffset.Parse(date).ToUnixTimeMilliseconds()).ToString();
         m["sizeEstimate"] = Encoding.UTF8.GetByteCount(raw);
         var text = raw.Replace("\r\n", "\n");
-        var body0 = text.Contains("\n\n") ? text[(text.IndexOf("\n\n") + 2)..] : "";
-        m["snippet"] = string.Join(' ', body0.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)) is var sn && sn.Length > 100 ? sn[..100] : sn;
+        var bodyText = text.Contains("\n\n") ? text[(text.IndexOf("\n\n") + 2)..] : "";
+        m["snippet"] = string.Join(' ', bodyText.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)) is var sn && sn.Length > 100 ? sn[..100] : sn;
         m["historyId"] = (++a.HistoryId).ToString();
         a.Messages.Add(m);
         var added = new JsonObject { ["id"] = m.Str("id"), ["threadId"] = m.Str("threadId"), ["labelIds"] = m["labelIds"].DeepClone() };
@@ -153,7 +153,7 @@ public static class Gmail
             ["messages"] = new JsonArray(new JsonObject { ["id"] = m.Str("id"), ["threadId"] = m.Str("threadId") }),
             ["messagesAdded"] = new JsonArray(new JsonObject { ["message"] = added }),
         });
-        if (api && a.GmailWatch is { } w && long.Parse(w.Str("expiration")) > S.NowMs
+        if (api && a.GmailWatch is { } w && long.Parse(w.Str("expiration")) > Server.NowMs
             && (w["labelIds"] is not JsonArray { Count: > 0 } wl || wl.Any(l => LabelsOf(m).Contains(l.ToString()))))
             GmailHub.Push(a.Email, GmailHub.MailMethod, GmailHub.MailSetEntry);
         return m;
@@ -181,7 +181,7 @@ public static class Gmail
         var boundary = MediaTypeHeaderValue.Parse(c.Request.ContentType).Parameters.First(p => p.Name == "boundary").Value.Trim('"');
         var text = await new StreamReader(c.Request.Body).ReadToEndAsync();
         var self = $"{c.Request.Scheme}://{c.Request.Host}";
-        var outer = "batch_" + S.NewId();
+        var outer = "batch_" + Server.NewId();
         var sb = new StringBuilder();
         foreach (var part in text.Split("--" + boundary).Skip(1).Where(p => !p.StartsWith("--")))
         {

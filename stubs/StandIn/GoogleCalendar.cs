@@ -14,7 +14,7 @@ public static class GoogleCalendar
             ["kind"] = "calendar#calendarList",
             ["items"] = new JsonArray(a.Calendars.Select(cal =>
             {
-                var o = S.Out(cal);
+                var o = Server.Out(cal);
                 o["kind"] = "calendar#calendarListEntry";
                 o["defaultReminders"] ??= new JsonArray();
                 return (JsonNode)o;
@@ -32,31 +32,31 @@ public static class GoogleCalendar
                 // Google refuses a sync token together with these parameters.
                 if (new[] { "iCalUID", "orderBy", "privateExtendedProperty", "q", "sharedExtendedProperty", "timeMin", "timeMax", "updatedMin" }.Any(q.ContainsKey))
                     throw new ApiError(400, "Sync token cannot be used with the given query parameters.", "invalid");
-                var seq = S.ParseSyncToken("cal", token, a);
+                var seq = Server.ParseSyncToken("cal", token, a);
                 items = items.Where(e => (long)e["_seq"] > seq).ToList();
             }
             // Deleted single events are left out unless showDeleted; cancelled instances of a series stay.
             else if (!c.Request.Bool("showDeleted"))
                 items = items.Where(e => e.Str("status") != "cancelled" || e["recurringEventId"] != null).ToList();
             if (q["orderBy"] == "updated") items = items.OrderBy(e => e.Str("updated")).ToList();
-            var (page, next) = S.Page(items, q["pageToken"], c.Request.Int("maxResults"), 250);
+            var (page, next) = Server.Page(items, q["pageToken"], c.Request.Int("maxResults"), 250);
             var r = new JsonObject
             {
                 ["kind"] = "calendar#events", ["summary"] = cal.Str("summary"), ["timeZone"] = cal.Str("timeZone"),
-                ["accessRole"] = cal.Str("accessRole"), ["updated"] = S.Now,
+                ["accessRole"] = cal.Str("accessRole"), ["updated"] = Server.Now,
                 ["defaultReminders"] = cal["defaultReminders"]?.DeepClone() ?? new JsonArray(),
-                ["items"] = new JsonArray(page.Select(e => (JsonNode)S.Out(e, "calendarId")).ToArray()),
+                ["items"] = new JsonArray(page.Select(e => (JsonNode)Server.Out(e, "calendarId")).ToArray()),
             };
             if (next != null) r["nextPageToken"] = next;
-            else r["nextSyncToken"] = S.SyncToken("cal", a);
+            else r["nextSyncToken"] = Server.SyncToken("cal", a);
             return Results.Json(r);
         }));
 
         app.MapPost(P + "calendars/{calId}/events", (HttpContext c, string calId, JsonObject body) => Api.Run(c, a =>
-            Results.Json(S.Out(Store(a, Calendar(a, calId, true).Str("id"), body, true), "calendarId"))));
+            Results.Json(Server.Out(Store(a, Calendar(a, calId, true).Str("id"), body, true), "calendarId"))));
 
         app.MapGet(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, a =>
-            Results.Json(S.Out(Event(a, Calendar(a, calId, false).Str("id"), id), "calendarId"))));
+            Results.Json(Server.Out(Event(a, Calendar(a, calId, false).Str("id"), id), "calendarId"))));
 
         app.MapPut(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id, JsonObject body) => Api.Run(c, a =>
         {
@@ -65,9 +65,9 @@ public static class GoogleCalendar
             if (Find(a, calId, id) == null && body.Str("recurringEventId") != null)
             {
                 body["id"] = id;
-                return Results.Json(S.Out(Store(a, calId, body, true), "calendarId"));
+                return Results.Json(Server.Out(Store(a, calId, body, true), "calendarId"));
             }
-            return Results.Json(S.Out(Replace(a, Event(a, calId, id), body, true), "calendarId"));
+            return Results.Json(Server.Out(Replace(a, Event(a, calId, id), body, true), "calendarId"));
         }));
 
         app.MapDelete(P + "calendars/{calId}/events/{id}", (HttpContext c, string calId, string id) => Api.Run(c, a =>
@@ -89,13 +89,13 @@ public static class GoogleCalendar
             calId = Calendar(a, calId, false).Str("id");
             var ch = new JsonObject
             {
-                ["kind"] = "api#channel", ["id"] = b.Str("id") ?? S.NewId(), ["resourceId"] = S.NewId(),
-                ["resourceUri"] = $"{S.Base}{P}calendars/{Uri.EscapeDataString(calId)}/events?alt=json",
-                ["token"] = b.Str("token"), ["expiration"] = b.Str("expiration") ?? (S.NowMs + 7 * 86400000L).ToString(),
+                ["kind"] = "api#channel", ["id"] = b.Str("id") ?? Server.NewId(), ["resourceId"] = Server.NewId(),
+                ["resourceUri"] = $"{Server.Base}{P}calendars/{Uri.EscapeDataString(calId)}/events?alt=json",
+                ["token"] = b.Str("token"), ["expiration"] = b.Str("expiration") ?? (Server.NowMs + 7 * 86400000L).ToString(),
                 ["type"] = b.Str("type"), ["address"] = b.Str("address"), ["calendarId"] = calId,
             };
             a.Channels.Add(ch);
-            return Results.Json(S.Out(ch, "type", "address", "calendarId"));
+            return Results.Json(Server.Out(ch, "type", "address", "calendarId"));
         }));
 
         app.MapPost(P + "channels/stop", (HttpContext c, JsonObject b) => Api.Run(c, a =>
@@ -145,9 +145,9 @@ public static class GoogleCalendar
             e["iCalUID"] ??= master.Str("iCalUID");
         }
         if (e.Str("id") is { } id && Find(a, calId, id) != null) throw new ApiError(409, "The requested identifier already exists.", "duplicate");
-        e["id"] ??= S.NewId();
+        e["id"] ??= Server.NewId();
         e["iCalUID"] ??= e.Str("id") + "@google.com";
-        e["created"] ??= S.Now;
+        e["created"] ??= Server.Now;
         Fill(a, calId, e);
         a.Events.Add(e);
         Changed(a, calId, e, api);
@@ -189,8 +189,8 @@ public static class GoogleCalendar
     {
         e["_seq"] = ++a.Seq;
         e["etag"] = $"\"{a.Seq}\"";
-        if (api || e["updated"] == null) e["updated"] = S.Now;
-        if (api && a.Channels.Any(ch => ch.Str("calendarId") == calId && long.Parse(ch.Str("expiration")) > S.NowMs))
+        if (api || e["updated"] == null) e["updated"] = Server.Now;
+        if (api && a.Channels.Any(ch => ch.Str("calendarId") == calId && long.Parse(ch.Str("expiration")) > Server.NowMs))
             GmailHub.Push(a.Email, GmailHub.CalendarMethod, GmailHub.CalendarSetEntry);
     }
 }

@@ -18,11 +18,11 @@ public class GmailHub : Hub
         app.MapPost("/api/AuthToken", (Dictionary<string, string> b) =>
         {
             var get = (string k) => b.FirstOrDefault(p => p.Key.Equals(k, StringComparison.OrdinalIgnoreCase)).Value;
-            lock (S.Lock)
+            lock (Server.Lock)
             {
-                if (get("accessKey") != S.State.Hub.AccessKey || get("accessSecret") != S.State.Hub.AccessSecret || string.IsNullOrEmpty(get("emailAddress")))
+                if (get("accessKey") != Server.State.Hub.AccessKey || get("accessSecret") != Server.State.Hub.AccessSecret || string.IsNullOrEmpty(get("emailAddress")))
                     return Results.Unauthorized();
-                var token = "hub." + S.NewId();
+                var token = "hub." + Server.NewId();
                 Tokens[token] = get("emailAddress").ToLowerInvariant();
                 return Results.Text(token);
             }
@@ -40,7 +40,7 @@ public class GmailHub : Hub
     {
         var t = c.Request.Query["access_token"].ToString();
         if (t == "" && c.Request.Headers.Authorization.ToString() is { } h && h.StartsWith("Bearer ")) t = h[7..].Trim();
-        lock (S.Lock) return Tokens.GetValueOrDefault(t);
+        lock (Server.Lock) return Tokens.GetValueOrDefault(t);
     }
 
     public override async Task OnConnectedAsync()

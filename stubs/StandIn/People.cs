@@ -16,25 +16,25 @@ public static class People
             var items = a.People.ToList();
             if (q["syncToken"].ToString() is { Length: > 0 } token)
             {
-                var seq = S.ParseSyncToken("ppl", token, a);
+                var seq = Server.ParseSyncToken("ppl", token, a);
                 items = items.Where(p => (long)p["_seq"] > seq).ToList();
             }
             else items = items.Where(p => !Deleted(p)).ToList();
-            var (page, next) = S.Page(items, q["pageToken"], c.Request.Int("pageSize"), 100);
+            var (page, next) = Server.Page(items, q["pageToken"], c.Request.Int("pageSize"), 100);
             var r = new JsonObject
             {
                 ["connections"] = new JsonArray(page.Select(p => (JsonNode)Masked(c.Request, p)).ToArray()),
                 ["totalPeople"] = items.Count, ["totalItems"] = items.Count,
             };
             if (next != null) r["nextPageToken"] = next;
-            else if (c.Request.Bool("requestSyncToken")) r["nextSyncToken"] = S.SyncToken("ppl", a);
+            else if (c.Request.Bool("requestSyncToken")) r["nextSyncToken"] = Server.SyncToken("ppl", a);
             return Results.Json(r);
         }));
 
         app.MapPost("/v1/people:createContact", (HttpContext c, JsonObject b) => Api.Run(c, a =>
         {
             b.Remove("resourceName");
-            return Results.Json(S.Out(Create(a, b, true)));
+            return Results.Json(Server.Out(Create(a, b, true)));
         }));
 
         app.MapGet("/v1/people/{rid}", (HttpContext c, string rid) => Api.Run(c, a => Results.Json(Masked(c.Request, Person(a, rid)))));
@@ -56,11 +56,11 @@ public static class People
                         if (b[f] != null) p[f] = b[f].DeepClone(); else p.Remove(f);
                     Fill(p);
                     Changed(a, p, true);
-                    return Results.Json(S.Out(p));
+                    return Results.Json(Server.Out(p));
                 case "updateContactPhoto":
                     SetPhoto(a, p, b.Str("photoBytes"));
                     Changed(a, p, true);
-                    return Results.Json(new JsonObject { ["person"] = S.Out(p) });
+                    return Results.Json(new JsonObject { ["person"] = Server.Out(p) });
                 default: throw new ApiError(404, "Not Found", "notFound");
             }
         }));
@@ -77,19 +77,19 @@ public static class People
                 case "deleteContactPhoto":
                     SetPhoto(a, p, null);
                     Changed(a, p, true);
-                    return Results.Json(new JsonObject { ["person"] = S.Out(p) });
+                    return Results.Json(new JsonObject { ["person"] = Server.Out(p) });
                 default: throw new ApiError(404, "Not Found", "notFound");
             }
         }));
 
         app.MapGet("/v1/contactGroups", (HttpContext c) => Api.Run(c, a =>
         {
-            var (page, next) = S.Page(a.ContactGroups, c.Request.Query["pageToken"], c.Request.Int("pageSize"), 30);
+            var (page, next) = Server.Page(a.ContactGroups, c.Request.Query["pageToken"], c.Request.Int("pageSize"), 30);
             var r = new JsonObject
             {
                 ["contactGroups"] = new JsonArray(page.Select(g =>
                 {
-                    var o = S.Out(g);
+                    var o = Server.Out(g);
                     o["memberCount"] = a.People.Count(p => !Deleted(p) && Groups(p).Contains(g.Str("resourceName")));
                     return (JsonNode)o;
                 }).ToArray()),
@@ -107,13 +107,13 @@ public static class People
                 throw new ApiError(409, "Contact group name already exists.", "alreadyExists", "ALREADY_EXISTS");
             var g = Group(new JsonObject { ["name"] = name });
             a.ContactGroups.Add(g);
-            return Results.Json(S.Out(g));
+            return Results.Json(Server.Out(g));
         }));
 
         app.MapGet("/_photos/{email}/{id}", (string email, string id) =>
         {
-            lock (S.Lock)
-                return S.Find(email)?.Photos.GetValueOrDefault(id) is { } b64 ? Results.Bytes(Convert.FromBase64String(b64), "image/jpeg") : Results.NotFound();
+            lock (Server.Lock)
+                return Server.Find(email)?.Photos.GetValueOrDefault(id) is { } b64 ? Results.Bytes(Convert.FromBase64String(b64), "image/jpeg") : Results.NotFound();
         });
         app.MapGet("/_photos/default", () => Results.Bytes(Convert.FromBase64String(DefaultPhotoBytes), "image/png"));
     }
@@ -134,7 +134,7 @@ public static class People
     {
         var fields = r.Query["personFields"].Concat(r.Query["requestMask.includeField"]).SelectMany(f => f.Split(',')).Select(f => f.Trim().Replace("person.", "")).ToList();
         if (fields.Count == 0) throw new ApiError(400, "personFields mask is required. Please specify one or more valid paths.", "badRequest", "INVALID_ARGUMENT");
-        var o = S.Out(p);
+        var o = Server.Out(p);
         foreach (var k in o.Select(x => x.Key).Where(k => k is not ("resourceName" or "etag") && !fields.Contains(k) && !(k == "metadata" && Deleted(p))).ToList()) o.Remove(k);
         return o;
     }
@@ -153,10 +153,10 @@ public static class People
     static JsonObject Group(JsonObject g)
     {
         g = g.Obj();
-        g["resourceName"] ??= "contactGroups/" + S.NewId()[..12];
+        g["resourceName"] ??= "contactGroups/" + Server.NewId()[..12];
         g["groupType"] ??= "USER_CONTACT_GROUP";
         g["formattedName"] ??= g.Str("name");
-        g["etag"] = "%" + S.NewId()[..12];
+        g["etag"] = "%" + Server.NewId()[..12];
         return g;
     }
 
@@ -194,7 +194,7 @@ public static class People
     static void SetPhoto(Account a, JsonObject p, string b64)
     {
         if (p["photos"]?[0]?.Str("url") is { } oldUrl) a.Photos.Remove(oldUrl.Split('/')[^1]);
-        var id = b64 == null ? null : S.NewId()[..12];
+        var id = b64 == null ? null : Server.NewId()[..12];
         if (b64 != null)
         {
             try { Convert.FromBase64String(b64); }
@@ -204,7 +204,7 @@ public static class People
         var photo = new JsonObject
         {
             ["metadata"] = new JsonObject { ["primary"] = true, ["source"] = new JsonObject { ["type"] = b64 == null ? "PROFILE" : "CONTACT", ["id"] = p.Str("resourceName").Split('/')[^1] } },
-            ["url"] = b64 == null ? $"{S.Base}/_photos/default" : $"{S.Base}/_photos/{Uri.EscapeDataString(a.Email)}/{id}",
+            ["url"] = b64 == null ? $"{Server.Base}/_photos/default" : $"{Server.Base}/_photos/{Uri.EscapeDataString(a.Email)}/{id}",
         };
         if (b64 == null) photo["default"] = true;
         p["photos"] = new JsonArray(photo);
@@ -214,11 +214,11 @@ public static class People
     static void Changed(Account a, JsonObject p, bool api)
     {
         p["_seq"] = ++a.Seq;
-        var etag = $"%{S.Gen}x{a.Seq}";
+        var etag = $"%{Server.Gen}x{a.Seq}";
         p["etag"] = etag;
         var meta = p["metadata"] as JsonObject ?? new JsonObject();
         p["metadata"] = meta;
-        var time = !api && meta["sources"]?[0]?.Str("updateTime") is { } t ? t : S.Now;
+        var time = !api && meta["sources"]?[0]?.Str("updateTime") is { } t ? t : Server.Now;
         meta["sources"] = new JsonArray(new JsonObject { ["type"] = "CONTACT", ["id"] = p.Str("resourceName").Split('/')[^1], ["etag"] = etag, ["updateTime"] = time });
         meta["objectType"] = "PERSON";
     }

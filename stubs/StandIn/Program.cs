@@ -45,8 +45,8 @@ using Microsoft.AspNetCore.SignalR;
 
 var seedFile = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
 var builder = WebApplication.CreateBuilder(args.Where(a => a != seedFile).ToArray());
-S.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/');
-builder.WebHost.UseUrls(S.Base);
+Server.Base = (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/');
+builder.WebHost.UseUrls(Server.Base);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
 builder.Services.AddSignalR();
 builder.Services.AddRequestDecompression(); // the Google client gzips request bodies, as Google accepts
@@ -55,7 +55,7 @@ var app = builder.Build();
 GmailHub.Hubs = app.Services.GetRequiredService<IHubContext<GmailHub>>();
 app.UseRequestDecompression();
 
-if (seedFile != null) S.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), S.Json));
+if (seedFile != null) Server.Seed(JsonSerializer.Deserialize<State>(File.ReadAllText(seedFile), Server.Json));
 
 app.Use(async (c, next) =>
 {
@@ -66,14 +66,14 @@ app.Use(async (c, next) =>
 app.MapPost("/token", async (HttpRequest r) =>
 {
     var f = await r.ReadFormAsync();
-    lock (S.Lock)
+    lock (Server.Lock)
     {
-        var client = S.State.Clients.FirstOrDefault(c => c.ClientId == f["client_id"] && c.ClientSecret == f["client_secret"]);
-        var account = S.State.Accounts.FirstOrDefault(a => a.RefreshToken == f["refresh_token"]);
+        var client = Server.State.Clients.FirstOrDefault(c => c.ClientId == f["client_id"] && c.ClientSecret == f["client_secret"]);
+        var account = Server.State.Accounts.FirstOrDefault(a => a.RefreshToken == f["refresh_token"]);
         if (f["grant_type"] != "refresh_token" || client == null || account == null)
             return Results.Json(new { error = "invalid_grant", error_description = "Bad Request" }, statusCode: 400);
-        var token = "ya29." + S.NewId();
-        S.Tokens[token] = account.Email;
+        var token = "ya29." + Server.NewId();
+        Server.Tokens[token] = account.Email;
         return Results.Json(new { access_token = token, expires_in = 3599, token_type = "Bearer", scope = "" });
     }
 });
@@ -88,13 +88,13 @@ GmailHub.Map(app);
 
 app.MapPost("/_admin/seed", (JsonElement seed) =>
 {
-    lock (S.Lock) S.Seed(seed.Deserialize<State>(S.Json));
+    lock (Server.Lock) Server.Seed(seed.Deserialize<State>(Server.Json));
     return Results.Ok();
 });
-app.MapGet("/_admin/state", () => { lock (S.Lock) return Results.Text(JsonSerializer.Serialize(S.State, S.Json), "application/json"); });
+app.MapGet("/_admin/state", () => { lock (Server.Lock) return Results.Text(JsonSerializer.Serialize(Server.State, Server.Json), "application/json"); });
 
 app.Start();
-Console.WriteLine($"StandIn listening on {S.Base}");
+Console.WriteLine($"StandIn listening on {Server.Base}");
 // --parent <pid>: stop when that process (a test run) ends, so no stand-in outlives it.
 if (int.TryParse(app.Configuration["parent"], out var parent))
     _ = System.Diagnostics.Process.GetProcessById(parent).WaitForExitAsync().ContinueWith(_ => app.StopAsync());
@@ -107,7 +107,7 @@ public static class Api
     {
         try
         {
-            lock (S.Lock) return OmitEmptyLists(c, f(Caller(c)));
+            lock (Server.Lock) return OmitEmptyLists(c, f(Caller(c)));
         }
         catch (ApiError e) { return e.Result(); }
     }
@@ -124,7 +124,7 @@ public static class Api
     {
         var h = c.Request.Headers.Authorization.ToString();
         if (!h.StartsWith("Bearer ")) throw new ApiError(401, "Request is missing required authentication credential.", "required", "UNAUTHENTICATED");
-        if (!S.Tokens.TryGetValue(h[7..].Trim(), out var email) || S.Find(email) is not { } a)
+        if (!Server.Tokens.TryGetValue(h[7..].Trim(), out var email) || Server.Find(email) is not { } a)
             throw new ApiError(401, "Request had invalid authentication credentials.", "authError", "UNAUTHENTICATED");
         return a;
     }

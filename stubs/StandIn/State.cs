@@ -59,7 +59,7 @@ public class ApiError(int code, string text, string reason, string status = null
     }
 }
 
-public static class S
+public static class Server
 {
     public static readonly object Lock = new();
     public static State State = new();

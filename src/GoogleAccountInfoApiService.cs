@@ -42,7 +42,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             return new GmailService(CreateServiceInitializer(refreshToken));
         }
 
-        private Oauth2Service CreateUserInfoSevice(string refreshToken)
+        private Oauth2Service CreateUserInfoService(string refreshToken)
         {
             return new Oauth2Service(CreateServiceInitializer(refreshToken));
         }
@@ -68,7 +68,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             {
                 // The service is disposed when the method returns, so it is never reused across
                 // calls.
-                using var userInfoService = CreateUserInfoSevice(refreshToken);
+                using var userInfoService = CreateUserInfoService(refreshToken);
                 var userInfo = await userInfoService.Userinfo.Get().ExecuteAsync();
                 return userInfo.Name;
             }

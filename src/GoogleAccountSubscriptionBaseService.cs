@@ -130,10 +130,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         private async Task<T?> GetPersistentInfo()
         {
             var key = GetSubscriptionKey();
-            var (json, result) = await m_syncPersistentService.GetPersistentData(key);
-            // A result of 0 is treated as no stored data, giving default (null) and forcing a
+            var (json, version) = await m_syncPersistentService.GetPersistentData(key);
+            // A version of 0 is treated as no stored data, giving default (null) and forcing a
             // fresh subscription.
-            var payload = result == 0 ? default : JsonUtils.FromJson<T>(json);
+            var payload = version == 0 ? default : JsonUtils.FromJson<T>(json);
             return payload;
         }
 
@@ -153,14 +153,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             return false;
         }
       
-        protected async Task SaveOrUpdateSubscription(T googleEmailSubscriptionInfo)
+        protected async Task SaveOrUpdateSubscription(T subscriptionInfo)
         {
             var key = GetSubscriptionKey();
             var (json, version) = await m_syncPersistentService.GetPersistentData(key);
             // Writes only when the serialized form differs, passing the version just read so the
             // store can reject a write that raced another update.
-            if (googleEmailSubscriptionInfo.ToJson() != json)
-                await m_syncPersistentService.UpdatePersistentData(key, googleEmailSubscriptionInfo.ToJson(), version, false);
+            if (subscriptionInfo.ToJson() != json)
+                await m_syncPersistentService.UpdatePersistentData(key, subscriptionInfo.ToJson(), version, false);
         }
     }
 }

@@ -62,9 +62,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             this.googleAccount = (GoogleAccount)account;
 
-            var primaryFolder = this.googleAccount.Config.CalendarSyncFolders.First(x => x.IsDefault);
-            this.googleCalendarId = primaryFolder.Id;
-            this.googleTimeZoneId = primaryFolder.DefaultTimeZoneId;
+            var defaultFolder = this.googleAccount.Config.CalendarSyncFolders.First(x => x.IsDefault);
+            this.googleCalendarId = defaultFolder.Id;
+            this.googleTimeZoneId = defaultFolder.DefaultTimeZoneId;
         }
 
         /// <summary>
@@ -247,12 +247,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             var calendarLongReminders = new List<Reminder>();
             foreach (var reminder in reminders)
             {
-                var remmind = new Reminder
+                var calendarLongReminder = new Reminder
                                   {
                                       ReminderType = StringToEReminderType(reminder.Method),
                                       TimeBeforeStart = reminder.Minutes ?? 0
                                   };
-                calendarLongReminders.Add(remmind);
+                calendarLongReminders.Add(calendarLongReminder);
             }
 
             // Existing reminder rows are updated in place by position rather than recreated, so
@@ -563,13 +563,13 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 reminders.Add(remind);
             }
 
-            var primaryFolder = this.googleAccount.Config.CalendarSyncFolders.FirstOrDefault(x => x.Id == externalEntity.CalendarId);
+            var eventFolder = this.googleAccount.Config.CalendarSyncFolders.FirstOrDefault(x => x.Id == externalEntity.CalendarId);
             // Reminders are compared with the target folder's defaults; an exact match, order
             // ignored, is sent as UseDefault so the event keeps following the calendar default.
             // When there is no match and the list is empty, UseDefault stays false with no
             // overrides, which means no reminders at all.
             event0.Reminders = new Event.RemindersData { UseDefault = false };
-            if (this.AreEqual(reminders, primaryFolder?.Reminders))
+            if (this.AreEqual(reminders, eventFolder?.Reminders))
             {
                 event0.Reminders.UseDefault = true;
                 event0.Reminders.Overrides = null;
@@ -612,22 +612,22 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 case RecurrenceType.RECURRING_EXCEPTION:
                 case RecurrenceType.RECURRING_EXCEPTION_DELETED:
                     // Serialize Extra Params to Open it in correct Timezone and resolve the id
-                    var wtziId = recurrence?.TimeZoneInfoId;
+                    var windowsTimeZoneId = recurrence?.TimeZoneInfoId;
                     if (string.IsNullOrWhiteSpace(recurrence?.TimeZoneInfoId))
                     {
                         timezoneId = this.googleTimeZoneId;
-                        CalendarUtils.OlsonToWindows.TryGetValue(timezoneId, out wtziId);
+                        CalendarUtils.OlsonToWindows.TryGetValue(timezoneId, out windowsTimeZoneId);
                     }
                     else
                     {
                         // When a Windows zone maps to several Olson zones, the first one is used.
-                        if (CalendarUtils.WindowsToOlson.TryGetValue(wtziId, out var olsonTzs))
+                        if (CalendarUtils.WindowsToOlson.TryGetValue(windowsTimeZoneId, out var olsonTzs))
                         {
                             timezoneId = olsonTzs[0];
                         }
                     }
 
-                    externalEntity.TimeZoneInfoId = wtziId;
+                    externalEntity.TimeZoneInfoId = windowsTimeZoneId;
                     // The service identifies the instance to change by its original start. That
                     // original start is only a date, at midnight for timed events.
                     event0.OriginalStartTime = new EventDateTime

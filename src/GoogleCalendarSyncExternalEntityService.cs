@@ -159,9 +159,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 if (entity.Event.OriginalStartTime?.DateTime != null)
                 {
                     var myTimeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo(entity.TimeZoneInfoId);
-                    var originaltTimeZone = TimeZoneInfo.ConvertTimeFromUtc(originalStartTime, myTimeZone);
+                    var originalStartInEventZone = TimeZoneInfo.ConvertTimeFromUtc(originalStartTime, myTimeZone);
                     var oldStartTime = entity.Event.OriginalStartTime.DateTime.Value;
-                    var newStartTime = new DateTime(oldStartTime.Year, oldStartTime.Month, oldStartTime.Day, originaltTimeZone.Hour, originaltTimeZone.Minute, originaltTimeZone.Second);
+                    var newStartTime = new DateTime(oldStartTime.Year, oldStartTime.Month, oldStartTime.Day, originalStartInEventZone.Hour, originalStartInEventZone.Minute, originalStartInEventZone.Second);
                     entity.Event.OriginalStartTime.DateTime = TimeZoneInfo.ConvertTime(newStartTime, myTimeZone, TimeZoneInfo.Local);
                 }
 

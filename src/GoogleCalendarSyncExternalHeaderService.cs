@@ -189,9 +189,9 @@ public class GoogleCalendarSyncExternalHeaderService : DefaultSyncExternalHeader
                         {
                             // If this lookup fails the error is logged and the header is still
                             // added, carrying whatever ICalUID the event already had.
-                            var addedEBuged = await _googleCalendarApiService.GetICalUID(googleAccountTokenId, calendarId, @event.RecurringEventId);
+                            var icalUID = await _googleCalendarApiService.GetICalUID(googleAccountTokenId, calendarId, @event.RecurringEventId);
 
-                            @event.ICalUID = addedEBuged;
+                            @event.ICalUID = icalUID;
                         }
                         catch (Exception ex)
                         {

@@ -52,13 +52,13 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 var htmlDoc = new HtmlDocument();
                 htmlDoc.LoadHtml(htmlBodyFromMhtFile);
 
-                var bodyNod = htmlDoc.DocumentNode.Descendants("body").FirstOrDefault();
+                var bodyNode = htmlDoc.DocumentNode.Descendants("body").FirstOrDefault();
 
                 // A body that is a single <p> element is returned as plain text with the paragraph
                 // markup dropped; any other body keeps its inner HTML, and a document with no
                 // <body> element is returned as the whole extracted string.
-                var body = bodyNod == null ? htmlBodyFromMhtFile :
-                    bodyNod.ChildNodes.Count == 1 && bodyNod.FirstChild.Name.EqualsInvariant("p") ? bodyNod.FirstChild.InnerText : bodyNod.InnerHtml;
+                var body = bodyNode == null ? htmlBodyFromMhtFile :
+                    bodyNode.ChildNodes.Count == 1 && bodyNode.FirstChild.Name.EqualsInvariant("p") ? bodyNode.FirstChild.InnerText : bodyNode.InnerHtml;
 
                 calendarLong.BodyText = body;
             }
@@ -87,14 +87,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
                 // The stored appointment id is mapped to its series id, which is what RecurrenceId
                 // holds.
-                var task = await this.calendarSyncService.GetRecurrenceId(appointmentId);
+                var recurrenceId = await this.calendarSyncService.GetRecurrenceId(appointmentId);
 
-                if (task == Guid.Empty)
+                if (recurrenceId == Guid.Empty)
                     throw new ApplicationException("No se ha encontrado en JalneLix la tarea recurrente con el GoogleGlobalId: " + googleRecurringEventId.ToJson() + "." +
                         " Probablemente no se ha sincronizado correctamente con JalneLix." +
                         " Se interrumpe la sincronización hasta que se pueda sincronizar correctamente con JalneLix.");
 
-                calendar.RecurrenceId = task;
+                calendar.RecurrenceId = recurrenceId;
             }
 
             // Save replaces any incoming relations with the ones derived from organizer and

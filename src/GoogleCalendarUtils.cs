@@ -21,9 +21,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             // The Olson zone name is mapped to a Windows time zone id so TimeZoneInfo can look it
             // up.
             if (!string.IsNullOrWhiteSpace(original) &&
-                CalendarUtils.OlsonToWindows.TryGetValue(original, out var window))
+                CalendarUtils.OlsonToWindows.TryGetValue(original, out var windowsTimeZoneId))
             {
-                var timeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo(window);
+                var timeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo(windowsTimeZoneId);
                 var utc = eventDateTime.DateTime.Value.ToUniversalTime();
                 return TimeZoneInfo.ConvertTimeFromUtc(utc, timeZone);
             }

@@ -133,7 +133,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
         public async Task<IList<ContactGroup>> LoadAllGroups(Guid googleTokenId)
         {
-            var contacts = new List<ContactGroup>();
+            var contactGroups = new List<ContactGroup>();
             string pageToken = null;
 
             using (var peopleListService = await CreatePeopleServiceService(googleTokenId))
@@ -147,13 +147,13 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     groupListRequest.GroupFields = new List<string> { ContactsApiFields.ContactGroup.name, ContactsApiFields.ContactGroup.groupType };
 
                     groupsResponse = await groupListRequest.ExecuteAsync();
-                    contacts.AddRange(groupsResponse.ContactGroups);
+                    contactGroups.AddRange(groupsResponse.ContactGroups);
                     pageToken = groupsResponse.NextPageToken;
                 }
                 while (groupsResponse.NextPageToken != null);
             }
 
-            return contacts;
+            return contactGroups;
         }
 
         public async Task<ContactGroup> GetOrCreateJalneLixGroup(Guid googleTokenId)
@@ -201,11 +201,11 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         {
             // The photo-update request takes the image as a Base64 string, so the raw bytes are
             // encoded before sending.
-            var photoBitmap = System.Convert.ToBase64String(photoBytes, 0, photoBytes.Length);
+            var photoBase64 = System.Convert.ToBase64String(photoBytes, 0, photoBytes.Length);
 
             var request = new UpdateContactPhotoRequest
             {
-                PhotoBytes = photoBitmap
+                PhotoBytes = photoBase64
             };
 
             using (var peopleListService = await CreatePeopleServiceService(googleTokenId))

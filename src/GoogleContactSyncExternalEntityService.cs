@@ -39,10 +39,10 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             // Every newly created contact is tagged with the product's own contact group before it
             // is saved.
-            var jalneLixContact = await _googleContactApiService.GetOrCreateJalneLixGroup(googleTokenId);
+            var jalneLixGroup = await _googleContactApiService.GetOrCreateJalneLixGroup(googleTokenId);
             // Adds to the caller's Memberships list in place, so the passed entity is changed; the
             // list must already exist.
-            entity.Contact.Memberships.Add(BuildMembershipWithJalneLixContactGroup(jalneLixContact));
+            entity.Contact.Memberships.Add(BuildMembershipWithJalneLixContactGroup(jalneLixGroup));
 
             var googleEntity = await _googleContactApiService.Save(googleTokenId, entity.Contact);
             try

@@ -33,9 +33,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             string emailAddress,
             IDictionary<string, Action<ISet<string>>> listenerDic)
         {
-            var newConnection = googleJalneLixSubscriptionInfo.HubConnection;
+            var hubConnection = googleJalneLixSubscriptionInfo.HubConnection;
 
-            if (newConnection == null)
+            if (hubConnection == null)
             {
                 // The first call builds, registers and starts the connection and stores it on the
                 // subscription info.
@@ -45,9 +45,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             // Any state other than Connected, including Connecting or Reconnecting, leads to a
             // fresh StartAsync call.
-            if (IsConnected(newConnection) == false)
+            if (IsConnected(hubConnection) == false)
             {
-                await StartConnection(newConnection);
+                await StartConnection(hubConnection);
                 return true;
             }
 
@@ -130,9 +130,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
         }
 
-        private bool IsConnected(HubConnection googleConnection)
+        private bool IsConnected(HubConnection hubConnection)
         {
-            return googleConnection.State == HubConnectionState.Connected;
+            return hubConnection.State == HubConnectionState.Connected;
         }
 
         private Task StartConnection(HubConnection hubConnection)

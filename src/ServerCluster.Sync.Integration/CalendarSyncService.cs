@@ -102,9 +102,9 @@ public class CalendarSyncService : ICalendarSyncService
       .Where(c => c.Calendar.RecurrenceType != RecurrenceType.RECURRING_SERIES).Select(c => c.Calendar.Id).ToList()));
   }
 
-  public Task<Guid> GetAppointmentId(Guid appointmentId)
+  public Task<Guid> GetAppointmentId(Guid recurrenceId)
   {
-    return Task.FromResult(Use(s => Series(s, appointmentId)
+    return Task.FromResult(Use(s => Series(s, recurrenceId)
       .FirstOrDefault(c => c.Calendar.RecurrenceType == RecurrenceType.RECURRING_SERIES)?.Calendar.Id ?? Guid.Empty));
   }
 

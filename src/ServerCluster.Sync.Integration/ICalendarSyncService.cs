@@ -24,7 +24,7 @@ public interface ICalendarSyncService
   Task<IList<Guid>> GetRecurrenceExceptionIds(Guid recurrenceId);
 
   /// <summary>The id of the series entry of a recurrence id; Guid.Empty when not found.</summary>
-  Task<Guid> GetAppointmentId(Guid appointmentId);
+  Task<Guid> GetAppointmentId(Guid recurrenceId);
 
   /// <summary>The start (UTC) of a series entry; MinValue when unknown.</summary>
   Task<DateTime> GetOriginalStartTime(Guid appointmentId);

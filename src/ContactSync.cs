@@ -508,14 +508,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         {
             try
             {
-                var contactLong = new GoogleContact
+                var googleContact = new GoogleContact
                 {
                     ContactLong = entityDest.ContactLong,
                     Companies = entityDest.CompanyNames
                 };
                 // The new Google contact joins the "My Contacts" group and the JalneLix group when
                 // those groups can be loaded. A missing group is simply not added.
-                global::Google.Contacts.Contact contact = GoogleContactSyncUtils.GoogleContactToContact(contactLong);
+                global::Google.Contacts.Contact contact = GoogleContactSyncUtils.GoogleContactToContact(googleContact);
                 var myContactsGroup = _googleContactService.LoadMyContactsGroup();
 
                 if (myContactsGroup != null)
@@ -535,8 +535,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     {
                         HRef = appInfoGroup.Id
                     };
-                    GroupMembership appinfoGroupMemberShip = groupMemberShip;
-                    contact.GroupMembership.Add(appinfoGroupMemberShip);
+                    contact.GroupMembership.Add(groupMemberShip);
                 }
 
                 contact = _googleContactService.Save(contact);
@@ -686,7 +685,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                                 // The contact just updated also appears among the linked ids, so
                                 // it is skipped to avoid copying it onto itself.
                                 if (id == contactJalneLix.Contact.Id) continue;
-                                _updateCompanyBetweenContactSystem(dataAccess, id, contactJalneLix);
+                                _updateContactBetweenContactSystem(dataAccess, id, contactJalneLix);
                             }
                         }
 
@@ -696,9 +695,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         // These are the company ids currently related to the contact that Google
                         // no longer lists. Each of their Business relations is deleted and the
                         // deletion is broadcast.
-                        var newIds = existingIds.Except(googleCompanyIds);
+                        var removedCompanyIds = existingIds.Except(googleCompanyIds);
                         // remove deleted ones
-                        foreach (Guid companyId in newIds)
+                        foreach (Guid companyId in removedCompanyIds)
                         {
                             EntityRelationOps.Delete(dataAccess, EntityType.Company, companyId, EntityType.Contact, contactJalneLix.Contact.Id, EntityRelationType.Business);
                             broadcastDeletingRelation(dataAccess, new EntityRelation(EntityType.Company, companyId, EntityType.Contact, contactJalneLix.Contact.Id, EntityRelationType.Business));
@@ -733,7 +732,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             var ownerEntity = Entity.ContactOps.ContactFromContactId(dataAccess, contactJalneLix.Contact.Id);
             // Users are only notified, and the event log only written, when the contact has no
             // ContactSystemId. Linked contacts notify their owners one by one in
-            // _updateCompanyBetweenContactSystem instead.
+            // _updateContactBetweenContactSystem instead.
             if (ownerEntity.ContactSystemId == Guid.Empty)
             {
                 var contactClient = new ContactClientRecord(ownerEntity, ContactMessageType.Update);
@@ -838,7 +837,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 Logger.DebugFormat("Broadcast Delete Entity Relation Message for {0}", companyId);
             }
         }        
-        private void _updateCompanyBetweenContactSystem(Database.Access dataAccess, Guid otherContactId, ContactLong sourceContact)
+        private void _updateContactBetweenContactSystem(Database.Access dataAccess, Guid otherContactId, ContactLong sourceContact)
         {
             //the other id
             var otherContact = Client.ContactOps.Read(dataAccess, otherContactId);

@@ -109,7 +109,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             // DateTime.MinValue is kept as is, because converting it to local time could shift it
             // below the minimum and throw; any other start time is converted to local time before
             // being sent as the updated-since filter.
-            var timenow = (startTime==DateTime.MinValue)? DateTime.MinValue : startTime.ToLocalTime();
+            var localStartTime = (startTime==DateTime.MinValue)? DateTime.MinValue : startTime.ToLocalTime();
  
             
                 // For incremental syncs from a recent date, only ask for events
@@ -117,7 +117,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
                 if (startTime > DateTime.Now.AddDays(-20))
                 {
-                    request.UpdatedMin = timenow;
+                    request.UpdatedMin = localStartTime;
                     request.ShowDeleted = true;
                 }
             

@@ -214,31 +214,31 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             IList<RecurrenceException> calendarRecurrenceExceptions = srcCalendar.CalendarLong.Recurrence.RecurrenceExceptions;
 
             foreach (Event googleEvent in recurrenceExceptions) {              
-                DateTime orignalDate;
+                DateTime originalDate;
                 if (googleEvent.OriginalStartTime.DateTime.HasValue) {
                     DateTime dateTimeOriginalStart = googleEvent.OriginalStartTime.DateTime.Value;
                     // Timed original starts are moved from server local time into the recurrence
                     // zone before the date is taken. This matches how OriginalDate keys are
                     // stored, and skipping it can shift the date across midnight.
-                    orignalDate = TimeZoneInfo.ConvertTime(dateTimeOriginalStart, TimeZoneInfo.Local, tzi).Date;
+                    originalDate = TimeZoneInfo.ConvertTime(dateTimeOriginalStart, TimeZoneInfo.Local, tzi).Date;
                 }
                 else {
                     // All-day occurrences carry only a date string, which is used as the key
                     // directly.
-                    orignalDate = DateTime.Parse(googleEvent.OriginalStartTime.Date);
+                    originalDate = DateTime.Parse(googleEvent.OriginalStartTime.Date);
                 }
 
                 // SingleOrDefault throws if two stored exceptions share an OriginalDate. Removing
                 // a null match does nothing, so each incoming event replaces at most one stored
                 // entry.
-                RecurrenceException existingRecurrenceException = calendarRecurrenceExceptions.SingleOrDefault(m => m.OriginalDate == orignalDate);
+                RecurrenceException existingRecurrenceException = calendarRecurrenceExceptions.SingleOrDefault(m => m.OriginalDate == originalDate);
                 calendarRecurrenceExceptions.Remove(existingRecurrenceException);
                 // A cancellation replaces any earlier modification for the same date with a bare
                 // deleted marker.
                 if (googleEvent.Status == "cancelled") {
                     RecurrenceException recurrence = new RecurrenceException {
                         Deleted = true,
-                        OriginalDate = orignalDate
+                        OriginalDate = originalDate
                     };
                     calendarRecurrenceExceptions.Add(recurrence);
                     continue;
@@ -249,12 +249,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 // original date.
                 exceptionCalendar.Calendar.RecurrenceType = RecurrenceType.RecurrenceInstance;
 
-                exceptionCalendar.Calendar.OriginalDate = orignalDate;
+                exceptionCalendar.Calendar.OriginalDate = originalDate;
 
                 RecurrenceException calendarRecurrenceException = new RecurrenceException {
                     Deleted = false,
                     CalendarLong = exceptionCalendar,
-                    OriginalDate = orignalDate
+                    OriginalDate = originalDate
                 };
 
                 calendarRecurrenceExceptions.Add(calendarRecurrenceException);

@@ -258,7 +258,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// <param name="c">
         ///     The Google Calendar event.
         /// </param>
-        /// <param name="e">
+        /// <param name="emailAddress">
         ///     The email address of the calendar owner.
         /// </param>
         /// <param name="defaultReminders">
@@ -267,7 +267,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// <returns>
         ///  The PELDEBEX calendar.
         /// </returns>
-        private static CalendarLong CalendarToGoogleCalendar(global::Google.Apis.Calendar.v3.Data.Event c, string e, IList<EventReminder> defaultReminders)
+        private static CalendarLong CalendarToGoogleCalendar(global::Google.Apis.Calendar.v3.Data.Event c, string emailAddress, IList<EventReminder> defaultReminders)
         {
             DateTime modified = c.Updated ?? DateTime.MinValue;
             // Keep Modified in UTC
@@ -370,7 +370,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             // The organizer is compared with the owner address ignoring case. The attendee lookup
             // below compares exactly, and it throws if the same address appears twice.
             if (attendeeList.Count > 0)
-                if (CommonLibrary.StringUtils.EqualsIgnoreCase(calendarLong.Calendar.Organizer, e))
+                if (CommonLibrary.StringUtils.EqualsIgnoreCase(calendarLong.Calendar.Organizer, emailAddress))
                 {
                     // If we're organizer, status OK if all are accepted
                     bool allAccepted = attendeeList.All(x => x.Status == ParticipantStatus.Accepted);
@@ -380,7 +380,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 else
                 {
                     // If we're attendee, the status depends on my own response
-                    var me = attendeeList.SingleOrDefault(x => x.Email == e);
+                    var me = attendeeList.SingleOrDefault(x => x.Email == emailAddress);
 
                     if ((me != null) && (me.Status == ParticipantStatus.Accepted || me.Status == ParticipantStatus.Tentative))
                         calendarLong.Calendar.MeetingStatus = MeetingStatus.Transmitted;
@@ -490,12 +490,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             return UpdateGoogleCalendar(googleCalendar, result, calendarTimeZoneInfoId, defaultReminders);
         }
 
-        private static global::Google.Apis.Calendar.v3.Data.Event CalendarToGoogleCalendar(CalendarLong c, IList<EventReminder> defaultReminders)
+        private static global::Google.Apis.Calendar.v3.Data.Event UpdateGoogleEvent(CalendarLong c, IList<EventReminder> defaultReminders)
         {
-            return CalendarToGoogleCalendar(c, new global::Google.Apis.Calendar.v3.Data.Event(), defaultReminders);
+            return UpdateGoogleEvent(c, new global::Google.Apis.Calendar.v3.Data.Event(), defaultReminders);
         }
 
-        private static global::Google.Apis.Calendar.v3.Data.Event CalendarToGoogleCalendar(CalendarLong c, global::Google.Apis.Calendar.v3.Data.Event e, IList<EventReminder> defaultReminders)
+        private static global::Google.Apis.Calendar.v3.Data.Event UpdateGoogleEvent(CalendarLong c, global::Google.Apis.Calendar.v3.Data.Event e, IList<EventReminder> defaultReminders)
         {
             var cal = c.Calendar;
 
@@ -645,7 +645,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             // When the reminders match the account defaults, the event is sent with UseDefault and
             // no overrides. This way a later change to the defaults also reaches the event.
-            if (!WeAreInSyncWithDefaultReminders(c.Reminders, defaultReminders))
+            if (!AreDefaultReminders(c.Reminders, defaultReminders))
             {
                 e.Reminders.UseDefault = false;
 

@@ -150,12 +150,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     rel = ContactsRelationships.IsOther;
 
                 // Same single-primary rule as for e-mails, applied to phone numbers.
-                var czdh = new PhoneNumber {Value = phoneNumber.FormatedFullNumber, Primary = !(hasDefault || flag) || (!flag && phoneNumber.IsDefault), Rel = rel};
+                var googlePhoneNumber = new PhoneNumber {Value = phoneNumber.FormatedFullNumber, Primary = !(hasDefault || flag) || (!flag && phoneNumber.IsDefault), Rel = rel};
                 if (string.IsNullOrEmpty(rel))
-                    czdh.Label = phoneNumber.Label;
-                contact.Phonenumbers.Add(czdh);
+                    googlePhoneNumber.Label = phoneNumber.Label;
+                contact.Phonenumbers.Add(googlePhoneNumber);
 
-                if (czdh.Primary && !flag) flag = true;
+                if (googlePhoneNumber.Primary && !flag) flag = true;
             }
 
             flag = false;
@@ -256,13 +256,13 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             // This list holds the addresses already emitted, used for case-insensitive duplicate
             // detection.
-            IList<string> companys = new List<string>();
+            IList<string> addedValues = new List<string>();
             bool hasDefault = contact.Emails.Any(x => x.Primary);
             foreach (EMail gEmailField in contact.Emails)
             {
                 // A duplicate is skipped. If the duplicate is primary, it still promotes the entry
                 // already emitted to default.
-                if (companys.Any(x => x.EqualsIgnoreCase(gEmailField.Address)))
+                if (addedValues.Any(x => x.EqualsIgnoreCase(gEmailField.Address)))
                 {
                     if (gEmailField.Primary)
                     {
@@ -297,16 +297,16 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     Address = gEmailField.Address,
                     IsDefault = isDefault
                 });
-                companys.Add(gEmailField.Address);
+                addedValues.Add(gEmailField.Address);
             }
 
-            companys = new List<string>();
+            addedValues = new List<string>();
             hasDefault = contact.Phonenumbers.Any(x => x.Primary);
             foreach (PhoneNumber gPhoneNumber in contact.Phonenumbers)
             {
                 // Duplicates are detected on the raw Google value, but the lookup below matches on
                 // the parsed, formatted number.
-                if (companys.Any(x => x.EqualsIgnoreCase(gPhoneNumber.Value)))
+                if (addedValues.Any(x => x.EqualsIgnoreCase(gPhoneNumber.Value)))
                 {
                     if (gPhoneNumber.Primary)
                     {
@@ -352,7 +352,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
                 googleContact.ContactLong.PhoneNumbers.Add(phoneNumber);
 
-                companys.Add(gPhoneNumber.Value);
+                addedValues.Add(gPhoneNumber.Value);
             }
 
             // Postal addresses have no duplicate check, so repeated addresses are all copied.
@@ -412,12 +412,12 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PELDEBEX.ServerCluster.Property.PhoneNumber GetPhoneNumber(string phoneNumberStr)
         {
-            string gjdm = null, qhdm = null, sjh = null;
-            bool ewbj = false;
-            string fjh = null;
-            PELDEBEX.Library.CommonLibrary.Format.ParsePhoneNumber(phoneNumberStr, ref gjdm, ref qhdm, ref sjh, ref fjh, ref ewbj, false);
+            string countryCode = null, areaCode = null, number = null;
+            bool parsed = false;
+            string extension = null;
+            PELDEBEX.Library.CommonLibrary.Format.ParsePhoneNumber(phoneNumberStr, ref countryCode, ref areaCode, ref number, ref extension, ref parsed, false);
 
-            return ewbj ? new PELDEBEX.ServerCluster.Property.PhoneNumber{CountryCode = gjdm, AreaCode = qhdm, Number = sjh, Extension = fjh} : new PELDEBEX.ServerCluster.Property.PhoneNumber{Number = phoneNumberStr};
+            return parsed ? new PELDEBEX.ServerCluster.Property.PhoneNumber{CountryCode = countryCode, AreaCode = areaCode, Number = number, Extension = extension} : new PELDEBEX.ServerCluster.Property.PhoneNumber{Number = phoneNumberStr};
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             destContact.Contact.Homepage = srcContact.ContactLong.Contact.Homepage;
             destContact.Contact.JobTitle = srcContact.ContactLong.Contact.JobTitle;
 
-            var deleteEmailAddress = new List<EmailAddress>();
+            var mergedEmailAddresses = new List<EmailAddress>();
             // This query is deferred. It is evaluated at AddRange below, against
             // destContact.EmailAddresses before that list is replaced.
             IEnumerable<EmailAddress> filterEmailAddress = from src in srcContact.ContactLong.EmailAddresses
@@ -446,8 +446,8 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 select src;
             // Existing entries whose address also appears in the source are kept in place, so
             // their identity is preserved. Entries not in the source are dropped.
-            IList<EmailAddress> deleteOutLook = destContact.EmailAddresses.Where(dest => srcContact.ContactLong.EmailAddresses.Any(src => src.Address.EqualsIgnoreCase(dest.Address))).ToList();
-            foreach (var emailAddress in deleteOutLook)
+            IList<EmailAddress> keptEmailAddresses = destContact.EmailAddresses.Where(dest => srcContact.ContactLong.EmailAddresses.Any(src => src.Address.EqualsIgnoreCase(dest.Address))).ToList();
+            foreach (var emailAddress in keptEmailAddresses)
             {
                 // Single throws if two source addresses are equal ignoring case.
                 EmailAddress emailAddress1 = srcContact.ContactLong.EmailAddresses.Single(e => e.Address.EqualsIgnoreCase(emailAddress.Address));
@@ -458,16 +458,16 @@ namespace PELDEBEX.ServerCluster.Sync.Google
 
             // The order is kept entries first, then new ones. Replacing the list at the end
             // discards local entries absent from the source.
-            deleteEmailAddress.AddRange(deleteOutLook);
-            deleteEmailAddress.AddRange(filterEmailAddress);
-            destContact.EmailAddresses = deleteEmailAddress;
+            mergedEmailAddresses.AddRange(keptEmailAddresses);
+            mergedEmailAddresses.AddRange(filterEmailAddress);
+            destContact.EmailAddresses = mergedEmailAddresses;
 
-            var deletePhoneNumber = new List<PELDEBEX.ServerCluster.Property.PhoneNumber>();
+            var mergedPhoneNumbers = new List<PELDEBEX.ServerCluster.Property.PhoneNumber>();
             IEnumerable<PELDEBEX.ServerCluster.Property.PhoneNumber> filterPhoneNumber = from src in srcContact.ContactLong.PhoneNumbers
                 where destContact.PhoneNumbers.All(dest => !dest.FormatedFullNumber.EqualsIgnoreCase(src.FormatedFullNumber))
                 select src;
-            var deleteOutLookPhoneNumber = destContact.PhoneNumbers.Where(dest => srcContact.ContactLong.PhoneNumbers.Any(src => src.FormatedFullNumber.EqualsIgnoreCase(dest.FormatedFullNumber))).ToList();
-            foreach (var phoneNumber in deleteOutLookPhoneNumber)
+            var keptPhoneNumbers = destContact.PhoneNumbers.Where(dest => srcContact.ContactLong.PhoneNumbers.Any(src => src.FormatedFullNumber.EqualsIgnoreCase(dest.FormatedFullNumber))).ToList();
+            foreach (var phoneNumber in keptPhoneNumbers)
             {
                 // Matching is on the formatted full number. Single throws on case-insensitive
                 // duplicates in the source.
@@ -480,16 +480,16 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 phoneNumber.Extension = phoneNumber1.Extension;
             }
 
-            deletePhoneNumber.AddRange(deleteOutLookPhoneNumber);
-            deletePhoneNumber.AddRange(filterPhoneNumber);
-            destContact.PhoneNumbers = deletePhoneNumber;
+            mergedPhoneNumbers.AddRange(keptPhoneNumbers);
+            mergedPhoneNumbers.AddRange(filterPhoneNumber);
+            destContact.PhoneNumbers = mergedPhoneNumbers;
 
-            var deletePostAddress = new List<PostAddress>();
+            var mergedPostAddresses = new List<PostAddress>();
             IEnumerable<PostAddress> filterPostAddress = from src in srcContact.ContactLong.PostAddresses
                 where destContact.PostAddresses.All(dest => !dest.ToString().EqualsIgnoreCase(src.ToString()))
                 select src;
-            var deleteOutLookPostAddress = destContact.PostAddresses.Where(dest => srcContact.ContactLong.PostAddresses.Any(src => src.ToString().EqualsIgnoreCase(dest.ToString()))).ToList();
-            foreach (var postAddress in deleteOutLookPostAddress)
+            var keptPostAddresses = destContact.PostAddresses.Where(dest => srcContact.ContactLong.PostAddresses.Any(src => src.ToString().EqualsIgnoreCase(dest.ToString()))).ToList();
+            foreach (var postAddress in keptPostAddresses)
             {
                 // Addresses match on their ToString form. Single throws if two source addresses
                 // render the same.
@@ -504,9 +504,9 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 postAddress.PostalCode = postAddress1.PostalCode;
             }
 
-            deletePostAddress.AddRange(deleteOutLookPostAddress);
-            deletePostAddress.AddRange(filterPostAddress);
-            destContact.PostAddresses = deletePostAddress;
+            mergedPostAddresses.AddRange(keptPostAddresses);
+            mergedPostAddresses.AddRange(filterPostAddress);
+            destContact.PostAddresses = mergedPostAddresses;
 
             // Only the first source photo is considered, and it counts only with non-empty bytes.
             PhotoLong photo = srcContact.ContactLong.Photos == null || srcContact.ContactLong.Photos.Count <= 0 || srcContact.ContactLong.Photos[0].PictureStream == null || srcContact.ContactLong.Photos[0].PictureStream.Length == 0
@@ -638,7 +638,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             // flag starts true if a surviving destination e-mail is already primary. In that case
             // that e-mail stays primary and no other entry is made primary here.
             bool flag = destContact.Emails.Any(x => x.Primary);
-            bool other = srcContact.ContactLong.EmailAddresses.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.Address));
+            bool hasDefault = srcContact.ContactLong.EmailAddresses.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.Address));
             foreach (EmailAddress emailAddress in srcContact.ContactLong.EmailAddresses)
             {
                 if (string.IsNullOrWhiteSpace(emailAddress.Address)) continue;
@@ -666,7 +666,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 var email = destContact.Emails.SingleOrDefault(e => e.Address.EqualsIgnoreCase(emailAddress.Address));
                 if (email == null)
                 {
-                    email = new EMail {Address = emailAddress.Address, Primary = !(other || flag) || (!flag && emailAddress.IsDefault), Rel = relValue};
+                    email = new EMail {Address = emailAddress.Address, Primary = !(hasDefault || flag) || (!flag && emailAddress.IsDefault), Rel = relValue};
                     if (string.IsNullOrWhiteSpace(relValue))
                     {
                         email.Label = emailAddress.Label;
@@ -677,7 +677,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 else
                 {
                     email.Address = emailAddress.Address;
-                    email.Primary = (flag && email.Primary) || !(other || flag) || (!flag && emailAddress.IsDefault);
+                    email.Primary = (flag && email.Primary) || !(hasDefault || flag) || (!flag && emailAddress.IsDefault);
                     // For an unrecognized label, Rel is cleared only when the entry had no custom
                     // label. The custom label then replaces any existing one.
                     if (string.IsNullOrEmpty(relValue))
@@ -706,14 +706,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                 .Where(dest => srcPhoneNumbers.All(src => !src.FormatedFullNumber.EqualsIgnoreCase(dest.Value)))
                 .ToList();
 
-            foreach (PhoneNumber mail in deletePhoneNumber)
+            foreach (PhoneNumber phone in deletePhoneNumber)
             {
-                destContact.Phonenumbers.Remove(mail);
+                destContact.Phonenumbers.Remove(phone);
             }
 
             // This uses the same primary carry-over rule as for e-mails.
             flag = destContact.Phonenumbers.Any(x => x.Primary);
-            other = srcContact.ContactLong.PhoneNumbers.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.FormatedFullNumber));
+            hasDefault = srcContact.ContactLong.PhoneNumbers.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.FormatedFullNumber));
             foreach (PELDEBEX.ServerCluster.Property.PhoneNumber phoneNumber in srcContact.ContactLong.PhoneNumbers)
             {
                 if (string.IsNullOrWhiteSpace(phoneNumber.FormatedFullNumber)) continue;
@@ -757,42 +757,42 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     relvalue = ContactsRelationships.IsOther;
 
                 // SingleOrDefault throws on case-insensitive duplicate values in the destination.
-                var czdh = destContact.Phonenumbers.SingleOrDefault(e => e.Value.EqualsIgnoreCase(phoneNumber.FormatedFullNumber));
-                if (czdh == null)
+                var googlePhoneNumber = destContact.Phonenumbers.SingleOrDefault(e => e.Value.EqualsIgnoreCase(phoneNumber.FormatedFullNumber));
+                if (googlePhoneNumber == null)
                 {
-                    czdh = new PhoneNumber
+                    googlePhoneNumber = new PhoneNumber
                     {
                         Value = phoneNumber.FormatedFullNumber,
-                        Primary = !(other || flag) || (!flag && phoneNumber.IsDefault),
+                        Primary = !(hasDefault || flag) || (!flag && phoneNumber.IsDefault),
                         Rel = relvalue
                     };
 
                     if (string.IsNullOrWhiteSpace(relvalue))
                     {
-                        czdh.Label = phoneNumber.Label;
+                        googlePhoneNumber.Label = phoneNumber.Label;
                     }
 
-                    destContact.Phonenumbers.Add(czdh);
+                    destContact.Phonenumbers.Add(googlePhoneNumber);
                 }
                 else
                 {
-                    czdh.Value = phoneNumber.FormatedFullNumber;
-                    czdh.Primary = (flag && czdh.Primary) || !(other || flag) || (!flag && phoneNumber.IsDefault);
+                    googlePhoneNumber.Value = phoneNumber.FormatedFullNumber;
+                    googlePhoneNumber.Primary = (flag && googlePhoneNumber.Primary) || !(hasDefault || flag) || (!flag && phoneNumber.IsDefault);
                     if (string.IsNullOrEmpty(relvalue))
                     {
-                        if (czdh.Label == null)
-                            czdh.Rel = null;
-                        czdh.Label = phoneNumber.Label;
+                        if (googlePhoneNumber.Label == null)
+                            googlePhoneNumber.Rel = null;
+                        googlePhoneNumber.Label = phoneNumber.Label;
                     }
                     else
                     {
-                        if (czdh.Rel == null)
-                            czdh.Label = null;
-                        czdh.Rel = relvalue;
+                        if (googlePhoneNumber.Rel == null)
+                            googlePhoneNumber.Label = null;
+                        googlePhoneNumber.Rel = relvalue;
                     }
                 }
 
-                if (czdh.Primary && !flag) flag = true;
+                if (googlePhoneNumber.Primary && !flag) flag = true;
             }
 
             IList<PostAddress> srcPostAddresses = srcContact.ContactLong.PostAddresses;
@@ -809,7 +809,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
             }
 
             flag = destContact.PostalAddresses.Any(x => x.Primary);
-            other = srcContact.ContactLong.PostAddresses.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.ToString()));
+            hasDefault = srcContact.ContactLong.PostAddresses.Any(x => x.IsDefault && !string.IsNullOrWhiteSpace(x.ToString()));
             foreach (PostAddress postAddress in srcContact.ContactLong.PostAddresses)
             {
                 if (string.IsNullOrWhiteSpace(postAddress.ToString())) continue;
@@ -849,7 +849,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                         Street = postAddress.Street,
                         Postcode = postcode,
                         Pobox = postAddress.Additional,
-                        Primary = !(other || flag) || (!flag && postAddress.IsDefault),
+                        Primary = !(hasDefault || flag) || (!flag && postAddress.IsDefault),
                         Rel = relValue
                     };
 
@@ -868,7 +868,7 @@ namespace PELDEBEX.ServerCluster.Sync.Google
                     structuredPostalAddress.Street = postAddress.Street;
                     structuredPostalAddress.Postcode = postcode;
                     structuredPostalAddress.Pobox = postAddress.Additional;
-                    structuredPostalAddress.Primary = (flag && structuredPostalAddress.Primary) || !(other || flag) || (!flag && postAddress.IsDefault);
+                    structuredPostalAddress.Primary = (flag && structuredPostalAddress.Primary) || !(hasDefault || flag) || (!flag && postAddress.IsDefault);
                     if (string.IsNullOrEmpty(relValue))
                     {
                         if (structuredPostalAddress.Label == null)
@@ -893,14 +893,14 @@ namespace PELDEBEX.ServerCluster.Sync.Google
         /// Compares every address part case-insensitively. The label and primary flag are ignored.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsPostAddressEquals(PostAddress source, StructuredPostalAddress targe)
+        private static bool IsPostAddressEquals(PostAddress source, StructuredPostalAddress target)
         {
-            if (!source.Country.EqualsIgnoreCase(targe.Country)) return false;
-            if (!source.Province.EqualsIgnoreCase(targe.Region)) return false;
-            if (!source.City.EqualsIgnoreCase(targe.City)) return false;
-            if (!source.Street.EqualsIgnoreCase(targe.Street)) return false;
-            if (!source.Additional.EqualsIgnoreCase(targe.Pobox)) return false;
-            if (!source.PostalCode.EqualsIgnoreCase(targe.Postcode)) return false;
+            if (!source.Country.EqualsIgnoreCase(target.Country)) return false;
+            if (!source.Province.EqualsIgnoreCase(target.Region)) return false;
+            if (!source.City.EqualsIgnoreCase(target.City)) return false;
+            if (!source.Street.EqualsIgnoreCase(target.Street)) return false;
+            if (!source.Additional.EqualsIgnoreCase(target.Pobox)) return false;
+            if (!source.PostalCode.EqualsIgnoreCase(target.Postcode)) return false;
             return true;
         }
 
